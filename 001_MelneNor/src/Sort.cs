@@ -198,8 +198,8 @@ namespace MelneNor {
       int arraySize = array.Length;
       // Using a 16 bit chunk over 2 iterations we get a complexity O(n*2)
       int indexCount = 2;
-      // The most bits being used per chunk (mask to 2^15 - 1 or 32767)
-      int maxValue = 32767;
+      // The most bits being used per chunk (mask to 2^16 - 1 or 65535)
+      int maxValue = 65535;
       int[] postCount = new int[indexCount];
       postCount.Initialize();
 
@@ -223,8 +223,8 @@ namespace MelneNor {
 
       // 1 or 2 indexes
       postCount[0] = localMax & maxValue;
-      // These derived bounds are replaced below by a fixed 32768, so every bucket table covers the
-      // whole 15-bit mask.
+      // These derived bounds are replaced below by a fixed 65536, so every bucket table covers the
+      // whole 16-bit mask.
       postCount[1] = (localMax >> 16) & maxValue;
       
       // For safety increment the value of 1
@@ -232,13 +232,13 @@ namespace MelneNor {
       ++postCount[1];
 
       // Just in case some overflow problems exist
-      postCount[0] = 32768;
-      postCount[1] = 32768;
+      postCount[0] = 65536;
+      postCount[1] = 65536;
 
       // If 1's are max just move to next value
       if (postCount[1] == 1) indexCount = 1;
 
-      // Since postCount[1] is always 32768 here, indexCount stays 2 and both passes run.
+      // Since postCount[1] is always 65536 here, indexCount stays 2 and both passes run.
       int[] tempArray = new int[array.Length];
       int ii2 = 0;
 

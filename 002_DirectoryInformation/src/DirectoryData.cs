@@ -115,8 +115,8 @@ namespace DirectoryInformation
             {
                 // Segments are compared exactly, so "C:\\Data" is not a parent of "C:\\Database";
                 // the comparison is case-sensitive.
-                string[] mainPath = path.Split('\\');
-                string[] mainSubPath = subPath.Split('\\');
+                string[] mainPath = path.Split(Path.DirectorySeparatorChar);
+                string[] mainSubPath = subPath.Split(Path.DirectorySeparatorChar);
 
                 for (int i = 0; i < mainPath.Length; i++)
                 {
@@ -178,7 +178,7 @@ namespace DirectoryInformation
                 // CreateDirectory does nothing if the folder already exists, so repeated calls for
                 // sibling files are harmless.
                 Directory.CreateDirectory(destinationPath);
-                File.Copy(currentPath, destinationPath + "\\" + Path.GetFileName(currentPath));
+                File.Copy(currentPath, destinationPath + Path.DirectorySeparatorChar + Path.GetFileName(currentPath));
             }
             else
             {
@@ -195,7 +195,7 @@ namespace DirectoryInformation
                     // Each child is copied into the new folder by BulkCopyDirectory, which
                     // recurses back into CopyDirectory for subfolders and files alike.
                     string toComparePath = currentPath;
-                    int lastIndex = toComparePath.LastIndexOf("\\");
+                    int lastIndex = toComparePath.LastIndexOf(Path.DirectorySeparatorChar);
                     // Keeps the last path segment with its leading backslash, e.g.
                     // "C:\\Data\\Photos" gives "\\Photos", so the copy lands in
                     // destinationPath\\Photos rather than directly in destinationPath.
@@ -227,6 +227,7 @@ namespace DirectoryInformation
                 {
                     DirectoryAttributes subAttributes = GetDirectoryInformation(directory);
                     attributes.fileCount += subAttributes.fileCount;
+                    attributes.directoryCount += subAttributes.directoryCount;
                     attributes.files.AddRange(subAttributes.files);
                     // Adding through the property recomputes sizeType after every addition, so
                     // GetSize stays in step with the running total.
@@ -329,8 +330,8 @@ namespace DirectoryInformation
             int index = 0;
             int totalIndex = 0;
 
-            string[] subPathSplit = subPath.ToString().Split('\\');
-            string[] pathSplit = path.Split('\\');
+            string[] subPathSplit = subPath.ToString().Split(Path.DirectorySeparatorChar);
+            string[] pathSplit = path.Split(Path.DirectorySeparatorChar);
             // Counts how many leading segments subPath and path share; path must have at least as
             // many segments as subPath.
             for (int i = 0; i < subPathSplit.Length; i++)
@@ -349,11 +350,11 @@ namespace DirectoryInformation
 
                 subFolderResult = subPath.ToString();
             }
-            int lastIndex = subFolderResult.LastIndexOf('\\');
+            int lastIndex = subFolderResult.LastIndexOf(Path.DirectorySeparatorChar);
             // Joins the last segment of subPath with the rest of path, e.g. path "C:\\A\\B\\C" and
             // subPath "C:\\A\\B" give "\\B\\C".
             string actualDestination = subFolderResult.Substring(lastIndex, subFolderResult.Length - lastIndex) +
-                "\\" + path.Substring(subFolderResult.Length + 1, (path.Length - (subFolderResult.Length + 1)));
+                Path.DirectorySeparatorChar + path.Substring(subFolderResult.Length + 1, (path.Length - (subFolderResult.Length + 1)));
             return actualDestination;
         }
     }
