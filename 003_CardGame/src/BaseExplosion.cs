@@ -1,5 +1,4 @@
 using PixelBurst_Core;
-using PixelBurst_Core.NorMap2D;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

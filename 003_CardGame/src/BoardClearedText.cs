@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
 using CardGame;
 using SpriteSheetRuntime;
-using PixelBurst_Core.World;
-using CardGame.PowerGridGame;
 
 namespace CardGame
 {

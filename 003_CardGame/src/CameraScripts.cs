@@ -1,6 +1,5 @@
 using System;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using PixelBurst_Core;
-using PixelBurst_Core.NorMap2D;
+using static PixelBurst_Core.NorMap2D;
 
 namespace CardGame
 {
@@ -879,7 +879,7 @@ namespace CardGame
             Jitter(600, 10, CompleteLv4Explosion);
         }
 
-        public void Jitter(float jitterTime, int jitterIntensity, Action executeMethod)
+        public void Jitter(float jitterTime, int jitterIntensity, Action executeMethod = null)
         {
             this.jitterIntensity = jitterIntensity;
 

@@ -47,7 +47,7 @@ namespace CardGame
                 360f,
                 0f,
                 ref particle,
-                DynamicParticleSystem.Priority.hight);
+                DynamicParticleSystem.Priority.High);
             explosionSystem.IsInfinite = false;
             explosionSystem.SaveState = false;
             explosionSystem.AutoSetRenderStates = false;

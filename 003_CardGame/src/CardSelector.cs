@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using PixelBurst_Core;
+using SpriteSheetRuntime;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace CardGame

@@ -399,20 +399,20 @@ namespace CardGame
                         new Vector2((0.55f * (consecutiveCardsExploded + 1))),
                         0.45f * (consecutiveCardsExploded + 1),
                         consecutiveCardsExploded + 50 + (int)(consecutiveCardsExploded * 1.75f),
-                        BlastBlob.ColorTypes.White
+                        1
                         );
                 }
                 else if (consecutiveCardsExploded == 4)
                 {
-                    chain[consecutiveCardsExploded].Explode(new Vector2((0.75f * (consecutiveCardsExploded + 1))), 0.35f * (consecutiveCardsExploded + 1), 1.0f, BlastBlob.ColorTypes.Orange);
+                    chain[consecutiveCardsExploded].Explode(new Vector2((0.75f * (consecutiveCardsExploded + 1))), 0.35f * (consecutiveCardsExploded + 1), 1.0f, 2);
                 }
                 else if (consecutiveCardsExploded > 4 && consecutiveCardsExploded < 7)
                 {
-                    chain[consecutiveCardsExploded].Explode(new Vector2((1.15f * (consecutiveCardsExploded + 1))), 0.35f * (consecutiveCardsExploded + 1), 1.0f, BlastBlob.ColorTypes.Red);
+                    chain[consecutiveCardsExploded].Explode(new Vector2((1.15f * (consecutiveCardsExploded + 1))), 0.35f * (consecutiveCardsExploded + 1), 1.0f, 3);
                 }
                 else
                 {
-                    chain[consecutiveCardsExploded].Explode(new Vector2((1.15f * (consecutiveCardsExploded + 1))), 0.35f * (consecutiveCardsExploded + 1), 1.0f, BlastBlob.ColorTypes.Blue);
+                    chain[consecutiveCardsExploded].Explode(new Vector2((1.15f * (consecutiveCardsExploded + 1))), 0.35f * (consecutiveCardsExploded + 1), 1.0f, 4);
                 }
 
                 explodeTimer.Reset();

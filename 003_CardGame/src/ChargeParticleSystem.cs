@@ -5,11 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
 using PixelBurst_Core;
-using PixelBurst_Core.World;
-using PixelBurst_Core.AnimEngine;
-using PixelBurst_Core.PBParticle;
-using VelnovikCloudLib.StorageObject;
-using VelnovikCloudLib.EngineAbstractions;
 using SpriteSheetRuntime;
 
 namespace CardGame

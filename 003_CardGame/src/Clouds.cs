@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 using SpriteSheetRuntime;
 
 namespace CardGame
@@ -177,7 +176,7 @@ namespace CardGame
 
                     rotationVariance = -0.3f,
 
-                    Blending = ParticleParameters.BlendType.Alpha,
+                    Blending = ParticleParameters.BlendType.AlphaBlend,
 
                     Texture = game.Content.Load<Texture2D>("Clouds/Clouds1"),
 
@@ -218,7 +217,7 @@ namespace CardGame
 
                     rotationVariance = 0.5f,
 
-                    Blending = ParticleParameters.BlendType.Alpha,
+                    Blending = ParticleParameters.BlendType.AlphaBlend,
 
                     Texture = game.Content.Load<Texture2D>("Clouds/Clouds2"),
 
@@ -257,7 +256,7 @@ namespace CardGame
 
                     rotationVariance = 0.3f,
 
-                    Blending = ParticleParameters.BlendType.Alpha,
+                    Blending = ParticleParameters.BlendType.AlphaBlend,
 
                     Texture = game.Content.Load<Texture2D>("Clouds/Clouds3"),
 

@@ -4,11 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using SpriteSheetRuntime;
 
 using PixelBurst_Core;
-using PixelBurst_Core.World;
-using PixelBurst_Core.AnimEngine;
-using PixelBurst_Core.PBParticle;
-using VelnovikCloudLib.StorageObject;
-using VelnovikCloudLib.EngineAbstractions;
 
 namespace CardGame
 {

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using SpriteSheetRuntime;
 
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {
@@ -85,7 +84,7 @@ namespace CardGame
             purpleSparklesGenerator.endColor = Color.TransparentWhite;
 
             // Sizes the pool at 2625 particles; the burst later emits the whole pool in one go.
-            purpleSparkleSystem = new DynamicParticleSystem(2625, Vector2.Zero, 0, 360, 0, ref purpleSparklesGenerator, DynamicParticleSystem.Priority.HighestPriority);
+            purpleSparkleSystem = new DynamicParticleSystem(2625, Vector2.Zero, 0, 360, 0, ref purpleSparklesGenerator, DynamicParticleSystem.Priority.Highest);
 
             eventSchedular = new EventSchedular();
             // Fires 2000 ms after the scheduler is unpaused, while the cards have been glowing and

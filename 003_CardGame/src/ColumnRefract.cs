@@ -1,7 +1,6 @@
 using PixelBurst_Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

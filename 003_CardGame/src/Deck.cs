@@ -7,9 +7,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 using IO = System.IO;
-using PixelBurst_Core.NorMap2D;
+using static PixelBurst_Core.NorMap2D;
 namespace CardGame
 {
     /// <summary>

@@ -15,6 +15,35 @@ namespace CardGame
 
         //-------------------------------
 
+        public DesatDarkenAndBlur(int alpha) : base()
+        {
+            Texture2D blackTex = new Texture2D(Game.GraphicsDevice, 1, 1);
+            blackTex.SetData(new Color[] { Color.Black });
+            darkenBackground = new Sprite();
+            darkenBackground.Texture = blackTex;
+            darkenBackground.UseRectScale = true;
+            darkenBackground.RectangleCoords = new Rectangle(0, 0, World.WorldProperties.ScreenWidth, World.WorldProperties.ScreenHeight);
+            darkenBackground.Color = Color.TransparentBlack;
+
+            ColorCurve curve = new ColorCurve();
+            curve.AddColorKey(Color.TransparentBlack, 0);
+            curve.AddColorKey(new Color(Color.Black, (byte)alpha), 500);
+            darkenIn = new ColorCurvePlayer(curve);
+            darkenIn.EvaluateAction = UpdateDarkenIn;
+            darkenIn.ScriptCompletedEvent += () => { darkenIn.RemoveFromWorld(); };
+            darkenIn.Pause();
+
+            curve = new ColorCurve();
+            curve.AddColorKey(new Color(Color.Black, (byte)alpha), 0);
+            curve.AddColorKey(Color.TransparentBlack, 500);
+            darkenOut = new ColorCurvePlayer(curve);
+            darkenOut.EvaluateAction = UpdateDarkenOut;
+            darkenOut.ScriptCompletedEvent += DarkenOutCompleted;
+            darkenOut.Pause();
+        }
+
+        //-------------------------------
+
         public override void Show()
         {
             darkenOut.Reset();

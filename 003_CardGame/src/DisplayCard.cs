@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SpriteSheetRuntime;
 using System;
-using PixelBurst_Core; using PixelBurst_Core.World;
+using PixelBurst_Core;
 
 namespace CardGame
 {

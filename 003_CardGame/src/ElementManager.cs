@@ -8,11 +8,8 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SpriteSheetRuntime;
-using LotusEffects;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
-using PixelBurst_Core.NorMap2D;
-using PixelBurst_Core.Animation;
+using static PixelBurst_Core.NorMap2D;
 namespace CardGame
 {
     public class ElementManager : PBComponent

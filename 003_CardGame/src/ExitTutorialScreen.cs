@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using System.Xml.Serialization;
-using CardLibrary;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework.Input;

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

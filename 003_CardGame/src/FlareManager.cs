@@ -1,5 +1,6 @@
 using PixelBurst_Core;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace CardGame
 {

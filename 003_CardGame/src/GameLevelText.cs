@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
+using SpriteSheetRuntime;
 using System;
 using System.Collections.Generic;
 

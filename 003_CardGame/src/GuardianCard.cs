@@ -1,5 +1,4 @@
 using PixelBurst_Core;
-using PixelBurst_Framework;
 using Microsoft.Xna.Framework;
 
 namespace CardGame

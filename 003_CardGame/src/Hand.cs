@@ -105,6 +105,195 @@ namespace CardGame
         }
 
         /// <summary>
+        /// Starts hidden and disabled, out of the world; its owner updates and draws it by hand.
+        /// </summary>
+        public Hand()
+        {
+            Visible = false;
+            Enabled = false;
+
+            sound = SoundManager.GetSoundManager();
+            noise = World.PostProcessEffects.GetEffect("Noise") as Noise;
+            effect = Game.Content.Load<Effect>("Effects//BillboardedHand");
+            vertexDeclaration = new VertexDeclaration(Game.GraphicsDevice, DalvaNo.BillboardVertexPlane.VertexElements);
+            handWorldMatrix = Matrix.Identity;
+
+            handPos = World.WorldProperties.DesiredResolution * new Vector2(0.72f, 0.55f);
+            inScale = Vector2.One;
+            outScale = new Vector2(.45f);
+            desiredScale = outScale;
+            handScale = outScale;
+            springForces = new Vector2[2];
+            spring = new Spring(0, 2.75f);
+
+            #region Cut-out rig
+            // Fingers pivot at their bottom centre, each tacked to the segment it grows from.
+            handAnimation = new CutOutAnimation();
+            baseHandSegment = CreateSegment("BaseHand", Vector2.Zero, false);
+            pinkyFingerSegment = CreateSegment("PinkyFinger", new Vector2(-60, -70), true);
+            baseRingFingerSegment = CreateSegment("BaseRingFinger", new Vector2(-25, -90), true);
+            endRingFingerSegment = CreateSegment("EndRingFinger", new Vector2(0, -55), true);
+            baseMiddleFingerSegment = CreateSegment("BaseMiddleFinger", new Vector2(10, -95), true);
+            endMiddleFingerSegment = CreateSegment("EndMiddleFinger", new Vector2(0, -60), true);
+            indexFingerSegment = CreateSegment("IndexFinger", new Vector2(45, -85), true);
+            baseThumbSegment = CreateSegment("BaseThumb", new Vector2(70, -10), true);
+            endThumbSegment = CreateSegment("EndThumb", new Vector2(25, -35), true);
+
+            handAnimation.Tack(pinkyFingerSegment, baseHandSegment);
+            handAnimation.Tack(baseRingFingerSegment, baseHandSegment);
+            handAnimation.Tack(endRingFingerSegment, baseRingFingerSegment);
+            handAnimation.Tack(baseMiddleFingerSegment, baseHandSegment);
+            handAnimation.Tack(endMiddleFingerSegment, baseMiddleFingerSegment);
+            handAnimation.Tack(indexFingerSegment, baseHandSegment);
+            handAnimation.Tack(baseThumbSegment, baseHandSegment);
+            handAnimation.Tack(endThumbSegment, baseThumbSegment);
+            handAnimation.Visible = false;
+            handAnimation.Move(handPos);
+
+            Spring smoothSpring = new Spring(0, 0.25f);
+            defaultSequence = new AnimationSequence();
+            actionSequence = new AnimationSequence();
+            SetUpDefaultSequence(smoothSpring);
+            SetUpActionSequence(smoothSpring);
+            #endregion
+
+            #region Glows
+            displayGlow = new Sprite();
+            displayGlow.LoadTexture("Menu//Hand//HandGlow");
+            displayGlow.CenterOrigin();
+            displayGlow.Color = Color.TransparentWhite;
+            displayGlow3D = (Sprite)displayGlow.Clone();
+            displayGlow3D.Coords = World.WorldProperties.ScreenCenter + new Vector2(0, 25);
+
+            displayGlow2 = new Sprite();
+            displayGlow2.LoadTexture("Menu//Hand//HandGlowRing");
+            displayGlow2.CenterOrigin();
+            displayGlow3 = (Sprite)displayGlow2.Clone();
+            #endregion
+
+            #region Players
+            // The glow flares as the hand appears or leaves, and fades out by 2500 ms.
+            ColorCurve cc = new ColorCurve();
+            cc.AddColorKey(Color.TransparentWhite, 0);
+            cc.AddColorKey(Color.White, 500);
+            cc.AddColorKey(Color.TransparentWhite, 2500);
+            displayGlowCurve = new ColorCurvePlayer(cc);
+            displayGlowCurve.Pause();
+
+            cc = new ColorCurve();
+            cc.AddColorKey(new Color(Color.White, (byte)150), 0);
+            cc.AddColorKey(Color.White, 2000);
+            cc.AddColorKey(new Color(Color.White, (byte)150), 4000);
+            glowColorCurve = new ColorCurvePlayer(cc);
+            glowColorCurve.PlayCount = -1;
+
+            PBCurve curve = new PBCurve();
+            curve.AddKey(new CurveKey(0, 0));
+            curve.AddKey(new CurveKey(4000, 35));
+            attractorIntensityIn = new PBCurvePlayer(curve);
+            attractorIntensityIn.EvaluateAction = OnAttractorIntensityInTick;
+            attractorIntensityIn.ScriptCompletedEvent += OnAttractorIntensityInComplete;
+            attractorIntensityIn.Pause();
+
+            curve = new PBCurve();
+            curve.AddKey(new CurveKey(0, 35));
+            curve.AddKey(new CurveKey(2000, 0));
+            attractorIntensityOut = new PBCurvePlayer(curve);
+            attractorIntensityOut.EvaluateAction = OnAttractorIntensityOutTick;
+            attractorIntensityOut.ScriptCompletedEvent += OnAttractorIntensityOutComplete;
+            attractorIntensityOut.Pause();
+
+            // The music volume rises to full over 3000 ms; the sound manager plays it.
+            curve = new PBCurve();
+            curve.AddKey(new CurveKey(0, 0));
+            curve.AddKey(new CurveKey(3000, 100));
+            fadeCurve = new PBCurvePlayer(curve);
+
+            curve = new PBCurve();
+            curve.AddKey(new CurveKey(0, 0));
+            curve.AddKey(new CurveKey(2000, 1));
+            fadeIn3DHand = new PBCurvePlayer(curve);
+            fadeIn3DHand.EvaluateAction = OnFadeIn3DHandTick;
+            fadeIn3DHand.ScriptCompletedEvent += () => { fadeIn3DHand.RemoveFromWorld(); };
+            fadeIn3DHand.Pause();
+
+            GenericScript script = new GenericScript(new CurveBinding[]
+                {
+                    new CurveBinding("Scale", "X,Y", ','),
+                    new CurveBinding("Color", "Red,Green,Blue,Alpha", ',')
+                }, CurveLoopType.Constant);
+            script.AddKey("Scale", new float[] { 0f, 0f }, 0f);
+            script.AddKey("Scale", new float[] { 3f, 3f }, 1000f);
+            script.AddKey("Scale", new float[] { 2f, 2f }, 3000f);
+            script.AddKey("Color", new float[] { 1f, 1f, 1f, 0f }, 0f);
+            script.AddKey("Color", new float[] { 1f, 1f, 1f, 1f }, 1000f);
+            script.AddKey("Color", new float[] { 1f, 1f, 1f, 0.6f }, 3000f);
+            glow3DPlayer = new GenericScriptPlayer(script);
+            glow3DPlayer.EvaluateAction = OnGlow3DTick;
+            glow3DPlayer.ScriptCompletedEvent += () => { glow3DPlayer.RemoveFromWorld(); };
+            glow3DPlayer.Pause();
+            #endregion
+
+            #region Particles
+            SpriteSheetRuntime.SpriteSheet spriteSheet = Game.Content.Load<SpriteSheetRuntime.SpriteSheet>("ExplosionParticleSpriteSheet");
+            ParticleParameters sparkleParams = new ParticleParameters();
+            sparkleParams.startScale = new Vector2(1.5f);
+            sparkleParams.scaleVariance = new Vector2(2f);
+            sparkleParams.endScale = Vector2.Zero;
+            sparkleParams.lifeTime = 1600;
+            sparkleParams.lifetimeVariance = 250;
+            sparkleParams.rotationAmt = 3f;
+            sparkleParams.rotationVariance = 10f;
+            sparkleParams.Blending = ParticleParameters.BlendType.Additive;
+            sparkleParams.Texture = spriteSheet.Texture;
+            sparkleParams.useAsSpriteSheet = true;
+            sparkleParams.SourceRectangle = spriteSheet["SmallSparkleParticle"];
+            sparkleParams.speed = 1f;
+            sparkleParams.speedVariance = 2f;
+            sparkleParams.startColor = new Color(Color.LightBlue, 255);
+            sparkleParams.endColor = new Color(Color.WhiteSmoke, 0);
+
+            showSystem = new DynamicParticleSystem(425, handPos, 0, 360, 0, ref sparkleParams, DynamicParticleSystem.Priority.LOW);
+            showSystem.IsInfinite = true;
+            showSystem.FreezeSystem();
+            #endregion
+
+            #region Timing
+            // The hand appears once the glow has flared.
+            displayHand = new Timer(500, DisplayHand);
+            displayHand.Pause();
+            displayHand.RemoveFromWorld();
+
+            // After a hide: the hand vanishes at 500 ms and the component shuts down at 2500 ms,
+            // when the glow is out.
+            removeHand = new EventSchedular();
+            removeHand.Schedule(RemoveHand, 500);
+            removeHand.Schedule(HideHand, 2500);
+            removeHand.Schedule(() =>
+            {
+                removeHand.Reset();
+                removeHand.IsPaused = true;
+                removeHand.RemoveFromWorld();
+            }, 2500);
+            removeHand.RemoveFromWorld();
+            #endregion
+
+            PreResolver.AddMethod(PreDraw);
+        }
+
+        private CutOutSegment CreateSegment(string name, Vector2 offset, bool pivotAtBottom)
+        {
+            Sprite sprite = new Sprite();
+            sprite.LoadTexture("Menu//Hand//" + name);
+            sprite.Origin = new Vector2(sprite.Texture.Width / 2f, pivotAtBottom ? sprite.Texture.Height : sprite.Texture.Height / 2f);
+
+            CutOutSegment segment = new CutOutSegment(sprite, name);
+            segment.Translate(offset);
+            handAnimation.AddSegment(segment);
+            return segment;
+        }
+
+        /// <summary>
         /// Each finger holds its start angle until "tracker", then eases toward its end angle,
         /// reaching it at "tracker2". Both values advance per finger, so the motion ripples from
         /// the pinky to the thumb.

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 using SpriteSheetRuntime;
 
 namespace CardGame

@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework;
-using PixelBurst_Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PixelBurst_ParticleSystem;
-using LotusSoftware_SortAlgorithms;
-using PixelBurst_Editor;
-using PixelBurst_UserInterface;
 
 namespace CardGame
 {

@@ -104,7 +104,7 @@ namespace CardGame
             }
 
             // A card still selected cannot be released yet; Update retries once it is deselected.
-            if (activeCard.State != Card.CardState.Deselected)
+            if (activeCard.State != Card.CardState.Waiting)
             {
                 tryEndSelection = true;
                 return;
@@ -244,11 +244,11 @@ namespace CardGame
         {
             // The idle clock only runs while resolving or in the tutorial, and only while nothing
             // is selected and no hint is active.
-            if (gameScreen.GetGameState == GameScreen.GameState.Resolve
+            if (gameScreen.GetGameState == GameScreen.GameState.Playing
                 || tutorialHelp)
             {
                 bounceTimer.Update(gameTime);
-                if (gameScreen.GetCursor.State == Cursor.CursorState.Deselected && !autoHelping && !requestActive)
+                if (gameScreen.GetCursor.State == Cursor.CursorState.NonSelecting && !autoHelping && !requestActive)
                 {
                     timeSinceLastSelection += gameTime.ms();
                 }
@@ -279,7 +279,7 @@ namespace CardGame
             if (tryEndSelection)
             {
                 if (activeCard != null
-                    && activeCard.State == Card.CardState.Deselected)
+                    && activeCard.State == Card.CardState.Waiting)
                 {
                     KillSelection();
                 }

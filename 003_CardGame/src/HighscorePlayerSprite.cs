@@ -46,7 +46,7 @@ namespace CardGame
                 lifetimeVariance = 275,
                 rotationAmt = -0.10f,
                 rotationVariance = 0.3f,
-                Blending = ParticleParameters.BlendType.Add,
+                Blending = ParticleParameters.BlendType.Additive,
                 Texture = starSheet.Texture,
                 useAsSpriteSheet = true,
                 SourceRectangle = starSheet["SmallSparkleParticle"],

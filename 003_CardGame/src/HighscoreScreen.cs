@@ -1,7 +1,5 @@
 using System;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
-using PixelBurst_Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 using SpriteSheetRuntime;
 
 namespace CardGame

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 using SpriteSheetRuntime;
 
@@ -97,7 +96,7 @@ namespace CardGame
             baseFlameParams.acceleration = new Vector2( 0, 0 );
             baseFlameParams.Blending = ParticleParameters.BlendType.Additive;
 
-            baseFlameSystem = new DynamicParticleSystem( 500, Vector2.Zero, 80, 100, 5000, ref baseFlameParams, DynamicParticleSystem.Priority.HIGH );
+            baseFlameSystem = new DynamicParticleSystem( 500, Vector2.Zero, 80, 100, 5000, ref baseFlameParams, DynamicParticleSystem.Priority.High );
             baseFlameSystem.IsInfinite = true;
             baseFlameSystem.DrawOrder = 0;
 
@@ -117,7 +116,7 @@ namespace CardGame
             sparkleParams.startColor = new Color( Color.LightBlue, 255 );
             sparkleParams.endColor = new Color( Color.WhiteSmoke, 0 );
 
-            sparkleSystem = new DynamicParticleSystem( 425, Vector2.Zero, 80, 100, 0, ref sparkleParams, DynamicParticleSystem.Priority.HIGH );
+            sparkleSystem = new DynamicParticleSystem( 425, Vector2.Zero, 80, 100, 0, ref sparkleParams, DynamicParticleSystem.Priority.High );
             sparkleSystem.IsInfinite = true;
             sparkleSystem.DrawOrder = 1;
 
@@ -164,6 +163,48 @@ namespace CardGame
                 secondarySpiritOrb.Visible = true;
             } ), -1 );
             releaseSecondaryOrb.Pause();
+
+            PBCurve curve = new PBCurve();
+            curve.AddKey( new CurveKey( 0, 0 ) );
+            curve.AddKey( new CurveKey( 1000, 1 ) );
+            movementCurve = new PBCurvePlayer( curve );
+            movementCurve.PlayCount = -1;
+            particleFadeInPlayer = new PBCurvePlayer( curve );
+            particleFadeInPlayer.Pause();
+            spiritOrbOuterFadeIn = new PBCurvePlayer( curve );
+            spiritOrbOuterFadeIn.Pause();
+
+            ColorCurve cc = new ColorCurve();
+            cc.AddColorKey( Color.White, 0 );
+            cc.AddColorKey( Color.LightCyan, 750 );
+            cc.AddColorKey( Color.White, 1500 );
+            spiritOrbColorPlayer = new ColorCurvePlayer( cc );
+            spiritOrbColorPlayer.Pause();
+
+            cc = new ColorCurve();
+            cc.AddColorKey( Color.TransparentWhite, 0 );
+            cc.AddColorKey( Color.White, 300 );
+            cc.AddColorKey( Color.TransparentWhite, 2000 );
+            secondaryColorPlayer = new ColorCurvePlayer( cc );
+            secondaryColorPlayer.Pause();
+
+            cc = new ColorCurve();
+            cc.AddColorKey( Color.White, 0 );
+            cc.AddColorKey( Color.TransparentWhite, 500 );
+            fadeOutPlayer = new ColorCurvePlayer( cc );
+            fadeOutPlayer.Pause();
+
+            MotionScript script = new MotionScript();
+            script.AddKey( 0, Vector2.Zero, 0, Vector2.Zero );
+            script.AddKey( 2000, Vector2.Zero, MathHelper.ToRadians( 90 ), new Vector2( 1.5f ) );
+            secondaryMotionPlayer = new MotionScriptPlayer( script );
+            secondaryMotionPlayer.Pause();
+
+            script = new MotionScript();
+            script.AddKey( 0, Vector2.Zero, 0, new Vector2( .85f ) );
+            script.AddKey( 500, Vector2.Zero, 0, Vector2.Zero );
+            orbDismissPlayer = new MotionScriptPlayer( script );
+            orbDismissPlayer.Pause();
 
             SetUpCurves();
 

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 using IntermediateStructs;
 
 namespace CardGame

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework.Graphics;
-using AnalyticsLibrary;
 using Microsoft.Xna.Framework.Input;
 
 namespace CardGame

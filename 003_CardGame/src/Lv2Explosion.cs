@@ -1,5 +1,5 @@
 using PixelBurst_Core;
-using PixelBurst_Core.NorMap2D;
+using static PixelBurst_Core.NorMap2D;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -2,9 +2,6 @@ using PixelBurst_Core;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using PixelBurst_Framework;
-using PixelBurst_Editor;
-using PixelBurst_UserInterface;
 
 namespace CardGame
 {

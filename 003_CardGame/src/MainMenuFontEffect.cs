@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

@@ -16,6 +16,32 @@ namespace CardGame
 
         protected Sprite mantle;
 
+        public MantleBase(TutorialManager2 tutManager, int mantleIndex, Vector2 offset)
+            : base(tutManager)
+        {
+            mantle = new Sprite();
+            mantle.LoadTexture("Menu//Tutorial//Mantle" + mantleIndex);
+            mantle.CenterOrigin();
+            mantle.Coords = World.WorldProperties.GetPixelCoord(0.5f, 0.35f) + offset;
+            mantle.Color = Color.TransparentWhite;
+
+            ColorCurve cc = new ColorCurve();
+            cc.AddColorKey(Color.TransparentWhite, 0);
+            cc.AddColorKey(Color.White, 350);
+            depectionFadeIn = new ColorCurvePlayer(cc);
+            depectionFadeIn.EvaluateAction = depectionFadeIn_PlayingEvent;
+            depectionFadeIn.ScriptCompletedEvent += () => { depectionFadeIn.RemoveFromWorld(); };
+            depectionFadeIn.Pause();
+
+            cc = new ColorCurve();
+            cc.AddColorKey(Color.White, 0);
+            cc.AddColorKey(Color.TransparentWhite, 350);
+            depectionFadeOut = new ColorCurvePlayer(cc);
+            depectionFadeOut.EvaluateAction = depFadeOut_PlayingEvent;
+            depectionFadeOut.ScriptCompletedEvent += DepectionFadeOut_CurveCompletedEvent;
+            depectionFadeOut.Pause();
+        }
+
         public override void Show()
         {
             depectionFadeIn.Reset();

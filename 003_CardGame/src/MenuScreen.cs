@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using PixelBurst_Core.World;
 using SpriteSheetRuntime;
 
 namespace CardGame

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IntermediateStructs;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 using System.Xml.Serialization;
 
 namespace CardGame
@@ -67,7 +66,7 @@ namespace CardGame
             basePP.rotationAmt = 5f;
             basePP.rotationVariance = 2f;
             basePP.acceleration = new Vector2(0);
-            basePP.Blending = ParticleParameters.BlendType.Alpha;
+            basePP.Blending = ParticleParameters.BlendType.AlphaBlend;
 
             basePP.acceleration = new Vector2(0f, -10f);
 

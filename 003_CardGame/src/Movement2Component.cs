@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.Collections.Generic;
-using VelnovikOS;
-using LotusSoftware_SortAlgorithms;
 
 namespace CardGame
 {

@@ -2,7 +2,6 @@ using System;
 using PixelBurst_Core;
 using SpriteSheetRuntime;
 using IntermediateStructs;
-using PixelBurst_Core.World;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -236,7 +235,7 @@ namespace CardGame
             parameters.endColor = new Color(Color.LightBlue, 0);
 
             // All 2250 particles are released at once by Show through Burst.
-            appearSystem = new DynamicParticleSystem(2250, Vector2.Zero, 0, 360, 0, ref parameters, DynamicParticleSystem.Priority.Low);
+            appearSystem = new DynamicParticleSystem(2250, Vector2.Zero, 0, 360, 0, ref parameters, DynamicParticleSystem.Priority.LOW);
             // The bar rectangle is stored by its centre, so half the width and height are taken
             // off to give the top-left corner for the particle bounds.
             Rectangle rec = textBar.RectangleCoords;

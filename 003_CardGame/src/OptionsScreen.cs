@@ -26,6 +26,9 @@ namespace CardGame
             volumeButton = new VolumeButton(GetButtonPos());
             AddButton(volumeButton);
 
+            graphicsButton = new GraphicsButton(GetButtonPos());
+            AddButton(graphicsButton);
+
             storiesButton = new ReadStoriesButton(GetButtonPos());
             AddButton(storiesButton);
 

@@ -94,7 +94,7 @@ namespace CardGame
             parameters.rotationAmt = 8f;
             parameters.rotationVariance = 4f;
             parameters.lifeTime = 1450f;
-            parameters.Blending = ParticleParameters.BlendType.Alpha;
+            parameters.Blending = ParticleParameters.BlendType.AlphaBlend;
 
             // Particle bounds come from the card's current source rectangle and scale; Update
             // recomputes them each frame while sparkling.
@@ -196,7 +196,7 @@ namespace CardGame
                 {
                     // Polled every second with no limit on repeats; it only stops once it has
                     // either shown the instructions or found no playable moves.
-                    if (CardGame.Card.gameBoard.gameScreen.GetGameState != GameScreen.GameState.IsPlaying)
+                    if (CardGame.Card.gameBoard.gameScreen.GetGameState != GameScreen.GameState.Playing)
                         return;
 
                     if (CardGame.Card.gameBoard.IsBoardBeingFilled())
@@ -357,7 +357,7 @@ namespace CardGame
         void Jingle()
         {
             if (CardGame.Card.gameBoard.gameScreen.GetGameState == 
-                GameScreen.GameState.IsPlaying)
+                GameScreen.GameState.Playing)
             {
                 // After the first chime at 1500, later chimes wait 12500; a chime skipped while
                 // not playing keeps the old limit.

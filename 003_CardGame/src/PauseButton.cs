@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using MelsaLix_Core;
+using PixelBurst_Core;
 
 namespace CardGame
 {

@@ -75,13 +75,13 @@ namespace CardGame
 
             for (int i = 0; i < plasmaSystems.Length; i++)
             {
-                plasmaSystems[i] = new DynamicParticleSystem(400, Vector2.Zero, 0, 360, 0, ref plasmaParameters, DynamicParticleSystem.Priority.Low);
+                plasmaSystems[i] = new DynamicParticleSystem(400, Vector2.Zero, 0, 360, 0, ref plasmaParameters, DynamicParticleSystem.Priority.LOW);
                 plasmaSystems[i].SaveState = false;
                 plasmaSystems[i].DrawOrder = 1000;
                 plasmaSystems[i].UpdateOrder = 1000;
                 plasmaSystems[i].Visible = false;
 
-                flareSystems[i] = new DynamicParticleSystem(2000, Vector2.Zero, -20f, 200, 0f, ref flareParameters, DynamicParticleSystem.Priority.Low);
+                flareSystems[i] = new DynamicParticleSystem(2000, Vector2.Zero, -20f, 200, 0f, ref flareParameters, DynamicParticleSystem.Priority.LOW);
                 flareSystems[i].SaveState = false;
                 flareSystems[i].DrawOrder = 1000;
                 flareSystems[i].UpdateOrder = 1000;

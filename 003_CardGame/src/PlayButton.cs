@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 using CardGame;
 

@@ -39,6 +39,31 @@ namespace CardGame
 		SpriteFont font;
 		bool added;
 
+		public PlayDidgeryComponent(TutorialManager2 tutManager)
+			: base(tutManager)
+		{
+			font = GameFonts.GetFont("PrimerPrint_Regular");
+			playGame = new Text("You are ready. Press A to begin your first game!", font, Vector2.Zero, Vector2.One, 0, Color.TransparentWhite);
+			playGame.CenterOrigin();
+			playGame.Coords = World.WorldProperties.GetPixelCoord(0.5f, 0.75f) - playGame.Origin;
+
+			ColorCurve cc = new ColorCurve();
+			cc.AddColorKey(Color.TransparentWhite, 0);
+			cc.AddColorKey(Color.White, 500);
+			colorIn = new ColorCurvePlayer(cc);
+			colorIn.EvaluateAction = UpdateColorIn;
+			colorIn.ScriptCompletedEvent += () => { colorIn.RemoveFromWorld(); };
+			colorIn.Pause();
+
+			cc = new ColorCurve();
+			cc.AddColorKey(Color.White, 0);
+			cc.AddColorKey(Color.TransparentWhite, 500);
+			colorOut = new ColorCurvePlayer(cc);
+			colorOut.EvaluateAction = UpdateColorOut;
+			colorOut.ScriptCompletedEvent += ColorOutCompleted;
+			colorOut.Pause();
+		}
+
 		public override void Hide()
 		{
 			// The fade-in is stopped and removed before the fade-out starts, so the two never both

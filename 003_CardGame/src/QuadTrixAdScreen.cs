@@ -2,9 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework.Input;
-using PixelBurst_Core.TransitionNamespace;
 using Microsoft.Xna.Framework.Media;
-using VelnovikCloudSystemLibrary;
 
 namespace CardGame
 {
@@ -12,7 +10,7 @@ namespace CardGame
     /// Plays a promotional video inside a framed background, then returns to the main menu when it
     /// ends or when B is pressed on controller one.
     /// </summary>
-    public class QuadTrixAdScreen : VelnovikScreen
+    public class QuadTrixAdScreen : DidgeryScreen
     {
         #region Purpose
         PixelBurst_Core.InputManager input;

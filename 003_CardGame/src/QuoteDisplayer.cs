@@ -2,11 +2,6 @@ using System;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using PixelBurst_TweenSystem;
-using PixelBurst_Framework;
-using PixelBurst_Editor;
-using PixelBurst_UserInterface;
-using PixelBurst_ParticleSystem;
 using Microsoft.Xna.Framework.Input;
 
 namespace CardGame

@@ -2,8 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework.Graphics;
-using PixelBurst_Core.World;
-using PixelBurst_Core.TransitionNamespace;
 
 namespace CardGame
 {

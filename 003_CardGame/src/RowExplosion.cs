@@ -57,7 +57,7 @@ namespace CardGame
                 lifetimeVariance = 1750,
                 rotationAmt = 1f,
                 rotationVariance = 5.5f,
-                Blending = ParticleParameters.BlendType.Alpha,
+                Blending = ParticleParameters.BlendType.AlphaBlend,
                 Texture = spriteSheet.Texture,
                 useAsSpriteSheet = true,
                 SourceRectangle = spriteSheet["LightningParticle"],

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using PixelBurst_Core;
-using CardGame.VisualLayer;
-using BoardGameWorld.GameBoard;
-using BoardGameWorld;
 
 namespace CardGame
 {

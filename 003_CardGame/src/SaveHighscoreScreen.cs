@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

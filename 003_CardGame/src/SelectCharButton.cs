@@ -1,4 +1,5 @@
 using PixelBurst_Core;
+using SpriteSheetRuntime;
 using System;
 using System.Globalization;
 

@@ -65,7 +65,7 @@ namespace CardGame
       p.lifetimeVariance = 175f;
       p.rotationAmt = 3f;
       p.rotationVariance = 5f;
-      p.Blending = ParticleParameters.BlendType.additive;
+      p.Blending = ParticleParameters.BlendType.Additive;
       p.Texture = explosionSpriteSheet.Texture;
       p.useAsSpriteSheet = true;
       p.SourceRectangle = explosionSpriteSheet["ShieldParticle"];

@@ -48,7 +48,7 @@ namespace CardGame
 			pParams.rotationAmt = 3;
 			pParams.rotationVariance = 5;
 
-			pParams.Blending = ParticleParameters.BlendType.Addative;
+			pParams.Blending = ParticleParameters.BlendType.Additive;
 			pParams.Texture = Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>("Game/ShieldParticle");
 				pParams.startColor = new Microsoft.Xna.Framework.Graphics.Color(Microsoft.Xna.Framework.Graphics.Color.White, 255);
 			pParams.endColor = Microsoft.Xna.Framework.Graphics.Color.TransparentWhite;

@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
-using PixelBurst_Core.LiveGameUtilities;
-using PixelBurst_Core.MouseExtensions;
-using PixelBurst_Core.Tweening;
 
 namespace CardGame
 {

@@ -159,7 +159,7 @@ namespace CardGame
             particle.lifetimeVariance = 600f;
             particle.rotationAmt = 3f;
             particle.rotationVariance = 5f;
-            particle.Blending = ParticleParameters.BlendType.ADDITIVE;
+            particle.Blending = ParticleParameters.BlendType.Additive;
             particle.Texture = spriteSheet.Texture;
             particle.useAsSpriteSheet = true;
             particle.SourceRectangle = spriteSheet["SmallSparkleParticle"];
@@ -172,7 +172,7 @@ namespace CardGame
             // The four sparkle strips are each 40 pixels wide and hug the background's edges.
             // Their bounds are computed once here, from the background's texture size and centered
             // position. They do not follow the spring-driven scale.
-            sparklesLeftSystem = new DynamicParticleSystem(825, Vector2.Zero, 160f, 210f, 0f, ref particle, DynamicParticleSystem.Priority.HIGH);
+            sparklesLeftSystem = new DynamicParticleSystem(825, Vector2.Zero, 160f, 210f, 0f, ref particle, DynamicParticleSystem.Priority.High);
             sparklesLeftSystem.DrawOrder = 550;
             sparklesLeftSystem.IsLayerIndependent = true;
             sparklesLeftSystem.SaveState = false;
@@ -183,7 +183,7 @@ namespace CardGame
             coords.Height = background.RectangleCoords.Height;
             sparklesLeftSystem.SetParticleBounds(coords);
 
-            sparklesRightSystem = new DynamicParticleSystem(825, Vector2.Zero, -20f, 20f, 0f, ref particle, DynamicParticleSystem.Priority.HIGH);
+            sparklesRightSystem = new DynamicParticleSystem(825, Vector2.Zero, -20f, 20f, 0f, ref particle, DynamicParticleSystem.Priority.High);
             sparklesRightSystem.DrawOrder = 550;
             sparklesRightSystem.IsLayerIndependent = true;
             sparklesRightSystem.SaveState = false;
@@ -195,7 +195,7 @@ namespace CardGame
             coords.Height = background.RectangleCoords.Height;
             sparklesRightSystem.SetParticleBounds(coords);
 
-            sparklesTopSystem = new DynamicParticleSystem(825, Vector2.Zero, 250f, 290f, 0f, ref particle, DynamicParticleSystem.Priority.HIGH);
+            sparklesTopSystem = new DynamicParticleSystem(825, Vector2.Zero, 250f, 290f, 0f, ref particle, DynamicParticleSystem.Priority.High);
             sparklesTopSystem.DrawOrder = 550;
             sparklesTopSystem.IsLayerIndependent = true;
             sparklesTopSystem.SaveState = false;
@@ -207,7 +207,7 @@ namespace CardGame
             coords.Height = 40;
             sparklesTopSystem.SetParticleBounds(coords);
 
-            sparklesBottomSystem = new DynamicParticleSystem(825, Vector2.Zero, 70f, 110f, 0f, ref particle, DynamicParticleSystem.Priority.HIGH);
+            sparklesBottomSystem = new DynamicParticleSystem(825, Vector2.Zero, 70f, 110f, 0f, ref particle, DynamicParticleSystem.Priority.High);
             sparklesBottomSystem.DrawOrder = 550;
             sparklesBottomSystem.IsLayerIndependent = true;
             sparklesBottomSystem.SaveState = false;

@@ -209,7 +209,7 @@ namespace CardGame
         }
 
         #region show
-        public void Show(Vector2 coords, string description, string value, string grade, bool wasRecordBroken, float centerOffset)
+        public void Show(Vector2 coords, string description, string value, string grade, bool wasRecordBroken = false, float centerOffset = 0)
         {
             sound.PlaySound("ShowStat");
             this.wasRecordBroken = wasRecordBroken;

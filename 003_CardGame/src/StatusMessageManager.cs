@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using PixelBurst_Core;
-using PixelBurst_Core.LiveGameUtilities;
 
 namespace CardGame
 {

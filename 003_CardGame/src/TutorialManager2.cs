@@ -7,6 +7,7 @@ using PixelBurst_Core;
 using IntermediateStructs;
 using System.IO.Compression;
 using System.Threading;
+using CardGame.Screens;
 
 namespace CardGame
 {
@@ -91,7 +92,7 @@ namespace CardGame
             loadingScreen = new LoadingScreen(LoadingScreen.DisplayLocation.BottomRight);
             // Fires 2750 ms after Show, which gives the scene time to appear before its frame is
             // captured for the loading backdrop.
-            beginLoadingThread = new Timer(2750f, delegate()
+            beginLoadingThread = new PixelBurst_Core.Timer(2750f, delegate()
             {
                 //Prime our current screen for resolving
                 this.resolveTex = new ResolveTexture2D(
@@ -107,6 +108,7 @@ namespace CardGame
 
                 // Draws and updates through these hooks while loading; they are removed under
                 // lockObject once loading ends.
+                loadingScreen.Show();
                 game1.AddDrawUpdateMethod("Tutorial", ManualDraw, ManualUpdate);
 
                 loadingThread = new Thread(new ThreadStart(LoadTutScreens));
@@ -530,7 +532,7 @@ namespace CardGame
         }
 
         private volatile LoadingScreen loadingScreen;
-        private Timer beginLoadingThread;
+        private PixelBurst_Core.Timer beginLoadingThread;
 
         private Game1 game1;
 

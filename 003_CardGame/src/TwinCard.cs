@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SpriteSheetRuntime;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace CardGame
 {

@@ -1,4 +1,3 @@
-using CardGameCloudSystem;
 using Microsoft.Xna.Framework;
 using PixelBurst_Core;
 using Microsoft.Xna.Framework.Graphics;

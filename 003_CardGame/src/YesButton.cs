@@ -3,17 +3,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework;
 
-using PixelBurst_Core.World;
-using PixelBurst_Core.AnimEngine;
-using PixelBurst_Core.PBParticle;
-
-using VelnovikCloudLib.StorageObject;
-using VelnovikCloudLib.EngineAbstractions;
-using VelnovikCloudLib.AnimEngine;
-using VelnovikCloudLib.PBParticle;
-
-using LotusSoftware_SortAlgorithms;
-
 namespace CardGame
 {
 	/// <summary>

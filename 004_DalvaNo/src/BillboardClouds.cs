@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
 
 namespace DalvaNo
 {
@@ -610,7 +609,7 @@ namespace DalvaNo
 		public sealed override void Update(GameTime gameTime)
 		{
             // Pressing the X button fires a shockwave.
-            if (InputManager.GetInputManager().ButtonClicked(Buttons.X))
+            if (InputManager.GetInputManager().ButtonClicked(Buttons.X) != null)
             {
                 ReleaseShockwave();
             }

@@ -9,6 +9,7 @@ namespace DalvaNo
     public struct BillboardSpriteSheet
     {
         public Texture2D texture;
+        public Texture2D normalMap;
         public Vector4[] cellBounds;
         public Vector2 cellSize;
     }

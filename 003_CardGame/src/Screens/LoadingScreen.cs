@@ -1,6 +1,6 @@
 using System;
 using PixelBurst_Core;
-using PixelBurst_Core.World;
+using SpriteSheetRuntime;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -33,8 +33,15 @@ namespace CardGame.Screens
         Vector2[] springForces;
         Spring spring;
         Vector2[] desiredScales;
+        float size = 1;
 
-        public LoadingScreen() : base()
+        public enum DisplayLocation { Center, BottomRight }
+
+        public LoadingScreen() : this(DisplayLocation.Center)
+        {
+        }
+
+        public LoadingScreen(DisplayLocation location) : base()
         {
             Game game = Game;
 
@@ -45,11 +52,16 @@ namespace CardGame.Screens
             spriteSheet = new SpriteSheet(game.Content.Load<Texture2D>("Cards/CharCard_Sheet"), new Vector2(150, 217));
             cells = spriteSheet.Cells;
             screenCenter = WorldProperties.ScreenCenter;
+            if (location == DisplayLocation.BottomRight)
+            {
+                size = 0.5f;
+                screenCenter = WorldProperties.GetPixelCoord(0.78f, 0.85f);
+            }
 
             Vector2 startCoord = screenCenter;
             // Integer division: "Loading".Length / 2 is 3, so the first card starts 384 pixels
             // left of centre.
-            startCoord.X = screenCenter.X - "Loading".Length / 2 * 128;
+            startCoord.X = screenCenter.X - "Loading".Length / 2 * 128 * size;
 
             origin = new Vector2();
             // Half of the 150 by 217 card cell, rounded, so cards rotate and scale about their
@@ -77,8 +89,8 @@ namespace CardGame.Screens
             {
                 coords[i] = startCoord;
                 colors[i] = Color.TransparentWhite;
-                scales[i] = new Vector2(0.45f);
-                desiredScales[i] = new Vector2(0.85f);
+                scales[i] = new Vector2(0.45f * size);
+                desiredScales[i] = new Vector2(0.85f * size);
                 // Each letter starts 95 ms further in the past (0, -95, -190 ...), so letters
                 // appear one after another. Nothing moves until its time reaches zero.
                 times[i] = i * -letterTime;
@@ -145,7 +157,7 @@ namespace CardGame.Screens
 
             for (int i = 0; i < scales.Length; i++)
             {
-                desiredScales[i] = new Vector2(0.45f);
+                desiredScales[i] = new Vector2(0.45f * size);
             }
         }
 
@@ -193,7 +205,7 @@ namespace CardGame.Screens
 
                     // Each letter gets a 400 ms phase offset, reversed by index, so the wave runs
                     // across the word. The amplitude is 50 pixels around screen centre.
-                    desiredLocation[i].Y = (float)(Math.Sin(((times[i] + (times.Length - 1 - i) * 400) / 1000)) * 50) + screenCenter.Y;
+                    desiredLocation[i].Y = (float)(Math.Sin(((times[i] + (times.Length - 1 - i) * 400) / 1000)) * 50 * size) + screenCenter.Y;
                     coords[i].Y += spring.CalculateForce(coords[i].Y, desiredLocation[i].Y).X / gameTime.ElapsedGameTime.Milliseconds;
                 }
             }
