@@ -18,6 +18,11 @@ public static class GameHarness
 
     public static void Run(Action<Driver> body, string storage = null)
     {
+        Start(body, storage);
+    }
+
+    static void Start(Delegate body, string storage)
+    {
         AppDomain domain = AppDomain.CreateDomain("game", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
         try
         {
@@ -28,14 +33,21 @@ public static class GameHarness
         finally { AppDomain.Unload(domain); }
     }
 
+    // Runs a body that starts its own host in a fresh AppDomain.
+    public static void Isolated(Action body)
+    {
+        Start(body, null);
+    }
+
     public class Runner : MarshalByRefObject
     {
-        public string Run(Action<Driver> body, string storage)
+        public string Run(Delegate body, string storage)
         {
             try
             {
                 StorageManager.RootFolder = storage;
-                using (var driver = new Driver()) body(driver);
+                if (body is Action isolated) isolated();
+                else using (var driver = new Driver()) ((Action<Driver>)body)(driver);
                 return null;
             }
             catch (Exception e) { return e.ToString(); }
@@ -73,7 +85,7 @@ public class Driver : IDisposable
     {
         GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, buttons));
         Tick();
-        GamePad.SetState(PlayerIndex.One, new GamePadState());
+        GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0));
         Tick();
     }
 

@@ -344,17 +344,17 @@ namespace CardGame
             bool somethingUnlocked = UnlockedCardManager.UnlockCards(deck, totalHarmony);
             UnlockedCardManager.UnlockErrors ude = UnlockedCardManager.GrabErrors();
 
-            // An unpurchased game still shows the unlock screen, passing false to Show, even if no
+            // An unpurchased game still shows the unlock screen, locked (true to Show), even if no
             // card was unlocked.
             if (somethingUnlocked || ude == UnlockedCardManager.UnlockErrors.GameNotPurchased)
             {
                 if (ude == UnlockedCardManager.UnlockErrors.GameNotPurchased)
                 {
-                    this.unlockedCardScreen.Show(false);
+                    this.unlockedCardScreen.Show(true);
                 }
                 else
                 {
-                    this.unlockedCardScreen.Show(true);
+                    this.unlockedCardScreen.Show(false);
                 }
 
             }

@@ -53,24 +53,19 @@ namespace DalvaNo.Example
 
             // Two clouds of 64 point sprites each, spread through the meshes of the cloud model.
             PointClouds = new CloudManager2(sheet.texture, Camera);
-            Model bounds = LoadCloudBounds();
-            if (bounds != null)
-            {
-                Cloud cloud = new Cloud();
-                cloud.CloudBounds = bounds;
-                cloud.CloudCenter = new Vector3(0, 200, 0);
-                cloud.cloudTint = Color.White;
-                cloud.particlesInCloud = 64;
-                cloud.particleLifetime = 5000;
-                cloud.particleScale = 1;
-                PointClouds.AddCloud(ref cloud);
-                cloud.CloudCenter = new Vector3(400, 250, -300);
-                PointClouds.AddCloud(ref cloud);
-            }
+            Model bounds = Content.Load<Model>("Clouds/CloudBounds");
+            Cloud cloud = new Cloud();
+            cloud.CloudBounds = bounds;
+            cloud.CloudCenter = new Vector3(0, 200, 0);
+            cloud.cloudTint = Color.White;
+            cloud.particlesInCloud = 64;
+            cloud.particleLifetime = 5000;
+            cloud.particleScale = 1;
+            PointClouds.AddCloud(ref cloud);
+            cloud.CloudCenter = new Vector3(400, 250, -300);
+            PointClouds.AddCloud(ref cloud);
             PointClouds.PrepareParticles();
-            // CloudManager2 draws only with at least one cloud.
-            if (bounds != null)
-                PointClouds.AddToLevel(0, 0);
+            PointClouds.AddToLevel(0, 0);
         }
 
         protected override void Update(GameTime gameTime)
@@ -80,18 +75,6 @@ namespace DalvaNo.Example
             base.Update(gameTime);
         }
 
-        Model LoadCloudBounds()
-        {
-            try
-            {
-                return Content.Load<Model>("Clouds/CloudBounds");
-            }
-            catch (ContentLoadException e)
-            {
-                Console.WriteLine("No cloud model ({0}); CloudManager2 stays empty.", e.Message);
-                return null;
-            }
-        }
     }
 
     static class Program

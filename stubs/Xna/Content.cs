@@ -23,6 +23,7 @@ namespace Microsoft.Xna.Framework.Content
             { typeof(SpriteFont), () => new SpriteFont() },
             { typeof(Effect), () => new Effect(null) },
             { typeof(Video), () => new Video() },
+            { typeof(Model), () => Model.Placeholder() },
         };
 
         private readonly Dictionary<string, object> loaded = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);

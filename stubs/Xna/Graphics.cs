@@ -458,6 +458,18 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         internal Model() { Meshes = new ModelMeshCollection(new ModelMesh[0]); }
 
+        // The blank placeholder: one mesh holding the eight corners of a 100-unit box.
+        internal static Model Placeholder()
+        {
+            VertexPositionColorTexture[] corners = new VertexPositionColorTexture[8];
+            for (int i = 0; i < 8; i++)
+                corners[i].Position = new Vector3((i & 1) * 100 - 50, (i >> 1 & 1) * 100 - 50, (i >> 2) * 100 - 50);
+            ModelMesh mesh = new ModelMesh { ParentBone = new ModelBone(), VertexBuffer = new VertexBuffer(null, 8 * VertexPositionColorTexture.SizeInBytes, BufferUsage.WriteOnly) };
+            mesh.VertexBuffer.SetData(corners);
+            mesh.BoundingSphere = new BoundingSphere(Vector3.Zero, 87f);
+            return new Model { Meshes = new ModelMeshCollection(new[] { mesh }) };
+        }
+
         public ModelMeshCollection Meshes { get; private set; }
     }
 }

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CardGame;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using PixelBurst_Core;
+using Xunit;
+using S = CardGame.Card.CardSuite;
+
+public class StoryTests
+{
+    const string Saves = "Didgery_TheAncientTableOfSaves";
+    const string Progress = "UnlockableStoryDta.txt";
+
+    static string Storage(string progress)
+    {
+        string dir = GameHarness.NewStorage();
+        Directory.CreateDirectory(Path.Combine(dir, Saves));
+        File.WriteAllText(Path.Combine(dir, Saves, Progress), progress);
+        return dir;
+    }
+
+    static string Saved(string dir) { return File.ReadAllText(Path.Combine(dir, Saves, Progress)); }
+
+    static InstructionViewer Reader { get { return (InstructionViewer)Driver.Field(typeof(StoryLineManager), "parchment"); } }
+
+    // Plays level 1 (tutorial done) with the deck ordered so that spades K..8 lie in a snake from the top left,
+    // ending at (0,1), and the deck's parchment card is dealt under it at (0,2).
+    static ParchmentCard DealParchment(Driver d)
+    {
+        d.StartToMainMenu();
+        PlayStatus.WritePlayStatusAsTrue();
+        d.Select();
+        d.Tick(30);
+        d.Press(Buttons.A);
+        var gs = d.Service<GameScreen>();
+        d.TickUntil(() => gs.GetLevel == 1);
+        var list = (List<Card>)Driver.Field(gs.GetDeck, "deck");
+        Assert.DoesNotContain(list, c => c is ParchmentCard);
+        var parchment = (ParchmentCard)Driver.Field(gs.GetDeck, "parchmentCard");
+        parchment.Reset();
+        var deal = new Card[20];
+        int[] slots = { 15, 16, 17, 12, 11, 10 };
+        for (int i = 0; i < 6; i++) deal[slots[i]] = list.Single(c => c.Suite == S.Spade && c.FaceValue == 12 - i);
+        deal[5] = parchment;
+        foreach (var c in deal) list.Remove(c);
+        for (int k = 0; k < 20; k++) if (deal[k] == null) { deal[k] = list.Last(); list.RemoveAt(list.Count - 1); }
+        for (int k = 19; k >= 0; k--) list.Add(deal[k]);
+        d.TickUntil(() => gs.GetCursor.Visible && !gs.GetGameBoard.IsBoardBeingFilled());
+        if (StoryLineManager.GetMaxUnlockedScreen == -1)
+        {
+            var help = (InstructionViewer)Driver.Field(typeof(ParchmentCard), "instructions");
+            d.TickUntil(() => help.IsInputEnabled);
+            d.Press(Buttons.Back);
+        }
+        d.TickUntil(() => gs.GetGameState == GameScreen.GameState.Playing);
+        d.Tick(60);
+        return parchment;
+    }
+
+    // Chains the six spades, bursts (the last one's blast reaches the parchment), then chains the parchment.
+    static void UnlockAndChain(Driver d, ParchmentCard parchment)
+    {
+        d.Press(Buttons.A);
+        foreach (var m in new[] { Buttons.DPadRight, Buttons.DPadRight, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadLeft })
+        {
+            d.Press(m);
+            d.Press(Buttons.A);
+        }
+        d.Press(Buttons.A);
+        d.Press(Buttons.A);
+        d.TickUntil(() => !parchment.IsUnreadable);
+        d.Tick(300);
+        d.Press(Buttons.DPadDown);
+        d.Press(Buttons.A);
+    }
+
+    [Fact]
+    public void ABlastUnlocksTheParchmentAndChainingItShowsAndSavesTheNextChapter()
+    {
+        string dir = GameHarness.NewStorage();
+        GameHarness.Run(d =>
+        {
+            var parchment = DealParchment(d);
+            var gs = d.Service<GameScreen>();
+            Assert.True(parchment.IsUnreadable);
+            d.Press(Buttons.DPadDown);
+            d.Press(Buttons.DPadDown);
+            d.Press(Buttons.A);
+            Assert.Equal(0, gs.GetChainManager.GetChainLength);
+            d.Press(Buttons.DPadUp);
+            d.Press(Buttons.DPadUp);
+
+            float harmony = gs.GetElementManager.Harmony;
+            UnlockAndChain(d, parchment);
+            Assert.True(gs.GetElementManager.Harmony - harmony > 1000);
+            Assert.Equal(GameScreen.GameState.Paused, gs.GetGameState);
+            Assert.Equal(0, StoryLineManager.GetMaxUnlockedScreen);
+            Assert.True(Reader.IsInWorld);
+            Assert.Equal("Parchment 1", Reader.Chapter.Title);
+
+            d.TickUntil(() => Reader.IsInputEnabled);
+            d.Press(Buttons.Back);
+            d.TickUntil(() => gs.GetGameState == GameScreen.GameState.Playing);
+            d.TickUntil(() => !Reader.IsInWorld);
+        }, dir);
+        Assert.Equal("0", Saved(dir));
+        GameHarness.Run(d =>
+        {
+            d.StartToMainMenu();
+            Assert.Equal(0, StoryLineManager.GetMaxUnlockedScreen);
+        }, dir);
+    }
+
+    [Fact]
+    public void InTheTrialTheSixthChapterAsksToBuyYesBuysNothingAndNopeResumesPlay()
+    {
+        string dir = Storage("4");
+        GameHarness.Run(d =>
+        {
+            UnlockAndChain(d, DealParchment(d));
+            var gs = d.Service<GameScreen>();
+            var prompt = (BookPurchaseScreen)Driver.Field(typeof(StoryLineManager), "bookPurchaseScreen");
+            Assert.True(prompt.IsInWorld);
+            Assert.False(Reader.IsInWorld);
+            Assert.Equal(GameScreen.GameState.Paused, gs.GetGameState);
+
+            d.TickUntil(() => (bool)Driver.Field(prompt, "isMenuEnabled"));
+            d.Press(Buttons.A);
+            d.Tick(60);
+            Assert.True(Guide.IsTrialMode);
+            Assert.True(prompt.IsInWorld && prompt.Visible);
+            Assert.Equal(4, StoryLineManager.GetMaxUnlockedScreen);
+
+            d.Press(Buttons.DPadDown);
+            d.Press(Buttons.A);
+            d.TickUntil(() => gs.GetGameState == GameScreen.GameState.Playing);
+            d.TickUntil(() => !prompt.IsInWorld);
+            Assert.Equal(4, StoryLineManager.GetMaxUnlockedScreen);
+        }, dir);
+        Assert.Equal("4", Saved(dir));
+    }
+
+    [Fact]
+    public void APurchaseWhileTheBuyPromptIsOpenShowsTheSixthChapter()
+    {
+        string dir = Storage("4");
+        GameHarness.Run(d =>
+        {
+            UnlockAndChain(d, DealParchment(d));
+            var prompt = (BookPurchaseScreen)Driver.Field(typeof(StoryLineManager), "bookPurchaseScreen");
+            d.Tick(30);
+            Guide.SimulateTrialMode = false;
+            d.TickUntil(() => Reader.IsInWorld);
+            Assert.Equal("Parchment 6", Reader.Chapter.Title);
+            Assert.True(StoryLineManager.IsAllParchmentsUnlocked());
+            d.TickUntil(() => !prompt.IsInWorld);
+        }, dir);
+        Assert.Equal("5", Saved(dir));
+    }
+
+    [Fact]
+    public void AnUnreadableProgressSaveLoadsAsNoChapterUnlocked()
+    {
+        GameHarness.Run(d =>
+        {
+            d.StartToMainMenu();
+            Assert.Equal(-1, StoryLineManager.GetMaxUnlockedScreen);
+        }, Storage("chapter two"));
+    }
+
+    static void Choose<T>(Driver d) where T : MainMenuButton
+    {
+        d.Tick(60);
+        var button = ((List<MainMenuButton>)Driver.Field(d.CurrentMenu, "buttons")).OfType<T>().Single();
+        for (int i = 0; i < 9 && !button.IsSelected; i++) d.Press(Buttons.DPadDown);
+        d.Press(Buttons.A);
+    }
+
+    [Fact]
+    public void TheBookShelfOpensOnlyTheSavedUnlockedChaptersAndBackReturnsToOptions()
+    {
+        GameHarness.Run(d =>
+        {
+            d.StartToMainMenu();
+            Choose<OptionsButton>(d);
+            d.TickUntil(() => d.CurrentMenu is OptionsScreen);
+            Choose<ReadStoriesButton>(d);
+            d.TickUntil(() => d.CurrentMenu is BookShelf);
+            var shelf = d.CurrentMenu;
+            d.Tick(60);
+
+            d.Press(Buttons.DPadRight);
+            Assert.Equal(1, Driver.Field(shelf, "activeReader"));
+            d.Press(Buttons.A);
+            Assert.True(Reader.IsInWorld);
+            Assert.Equal("Parchment 2", Reader.Chapter.Title);
+            d.TickUntil(() => Reader.IsInputEnabled);
+            d.Press(Buttons.Back);
+            d.TickUntil(() => !(bool)Driver.Field(shelf, "isPaused"));
+            Assert.IsType<BookShelf>(d.CurrentMenu);
+
+            d.Press(Buttons.DPadRight);
+            Assert.Equal(2, Driver.Field(shelf, "activeReader"));
+            d.TickUntil(() => !Reader.IsInWorld);
+            d.Press(Buttons.A);
+            d.Tick(30);
+            Assert.False(Reader.IsInWorld);
+
+            d.Press(Buttons.Back);
+            d.TickUntil(() => d.CurrentMenu is OptionsScreen);
+        }, Storage("1"));
+    }
+}
