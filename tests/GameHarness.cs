@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using CardGame;
@@ -111,6 +112,15 @@ public class Driver : IDisposable
     }
 
     public object CurrentMenu { get { return Field(typeof(MenuManager), "currentScreen"); } }
+
+    // Waits out the menu's input delay, moves down to the menu's button of type T and clicks it.
+    public void Choose<T>() where T : MainMenuButton
+    {
+        Tick(60);
+        T button = ((System.Collections.Generic.List<MainMenuButton>)Field(CurrentMenu, "buttons")).OfType<T>().Single();
+        for (int i = 0; i < 9 && !button.IsSelected; i++) Press(Buttons.DPadDown);
+        Press(Buttons.A);
+    }
 
     // Waits out the menu's input delay, then presses Select (A).
     public void Select(int ticksFirst = 60)

@@ -226,13 +226,9 @@ public class HighscoreTests
             d.StartToMainMenu();
             HighscoreBoard board = d.Service<HighscoreBoard>();
             Assert.Equal(new[] { "TOP", "LOW" }, board.highScorePlayers.ConvertAll(p => p.name).ToArray());
-            d.Press(Buttons.DPadDown);
-            d.Press(Buttons.DPadDown);
-            d.Press(Buttons.A);
+            d.Choose<OptionsButton>();
             d.TickUntil(() => d.CurrentMenu is OptionsScreen);
-            d.Tick(60);
-            for (int i = 0; i < 3; i++) d.Press(Buttons.DPadDown);
-            d.Press(Buttons.A);
+            d.Choose<ViewHighscoresButton>();
             d.TickUntil(() => d.CurrentMenu is HighscoreScreen);
             d.Tick(120);
             var rows = (HighscorePlayerSprite[])Driver.Field(d.CurrentMenu, "highscores");

@@ -17,22 +17,10 @@ public class MenuTests
     static List<MainMenuButton> Items(Driver d) { return (List<MainMenuButton>)Driver.Field(d.CurrentMenu, "buttons"); }
 
     // Moves down the current menu until its T button is selected, then presses Select (A).
-    static void Choose<T>(Driver d) where T : MainMenuButton
-    {
-        d.Tick(60);
-        T button = Items(d).OfType<T>().Single();
-        for (int i = 0; !button.IsSelected; i++)
-        {
-            Assert.True(i < Items(d).Count, typeof(T).Name + " never selected");
-            d.Press(Buttons.DPadDown);
-        }
-        d.Press(Buttons.A);
-    }
-
     static void ToOptions(Driver d)
     {
         d.StartToMainMenu();
-        Choose<OptionsButton>(d);
+        d.Choose<OptionsButton>();
         d.TickUntil(() => d.CurrentMenu is OptionsScreen);
     }
 
@@ -75,7 +63,7 @@ public class MenuTests
             Assert.Equal(new[] { typeof(CreditsButton), typeof(GraphicsButton), typeof(OverallStatsButton), typeof(ReadStoriesButton),
                 typeof(ReturnButton), typeof(ViewHighscoresButton), typeof(VolumeButton) }, Items(d).Select(b => b.GetType()).OrderBy(t => t.Name));
             Assert.IsType<ReturnButton>(Items(d).Last());
-            Choose<ReturnButton>(d);
+            d.Choose<ReturnButton>();
             d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
         });
     }
@@ -87,7 +75,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             ToOptions(d);
-            Choose<VolumeButton>(d);
+            d.Choose<VolumeButton>();
             d.TickUntil(() => d.CurrentMenu is VolumeScreen);
             d.Tick(60);
             d.Press(Buttons.DPadLeft);
@@ -102,11 +90,11 @@ public class MenuTests
             d.Press(Buttons.DPadLeft);
             Assert.Equal(90f, VolumeManager.GetMusicVolume);
             Assert.Equal(0.9f, Category("Music"), 3);
-            Choose<ReturnToOptionsButton>(d);
+            d.Choose<ReturnToOptionsButton>();
             d.TickUntil(() => d.CurrentMenu is OptionsScreen);
-            Choose<ReturnButton>(d);
+            d.Choose<ReturnButton>();
             d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
-            Choose<ExitButton>(d);
+            d.Choose<ExitButton>();
             Assert.True((bool)Driver.Field(d.Game, "exitRequested"));
         }, storage);
         VolumeConfig saved = ReadVolume(storage);
@@ -131,7 +119,7 @@ public class MenuTests
             VolumeConfig saved = ReadVolume(StorageManager.RootFolder);
             Assert.Equal(100f, saved.MusicVolume);
             Assert.Equal(100f, saved.SoundVolume);
-            Choose<VolumeButton>(d);
+            d.Choose<VolumeButton>();
             d.TickUntil(() => d.CurrentMenu is VolumeScreen);
             d.Tick(60);
             for (int i = 0; i < 12; i++) d.Press(Buttons.DPadLeft);
@@ -146,7 +134,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             ToOptions(d);
-            Choose<ReadStoriesButton>(d);
+            d.Choose<ReadStoriesButton>();
             d.TickUntil(() => d.CurrentMenu is BookShelf);
             d.Tick(120);
             d.Press(Buttons.Back);
@@ -160,9 +148,9 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             ToOptions(d);
-            Choose<ViewHighscoresButton>(d);
+            d.Choose<ViewHighscoresButton>();
             Assert.Equal(StatusMessageManager.Notifications.HighscoresDisabled, StatusMessageManager.ActiveScreen);
-            Choose<OverallStatsButton>(d);
+            d.Choose<OverallStatsButton>();
             Assert.Equal(StatusMessageManager.Notifications.StatsDisabled, StatusMessageManager.ActiveScreen);
             d.Tick(60);
             Assert.IsType<OptionsScreen>(d.CurrentMenu);
@@ -179,7 +167,7 @@ public class MenuTests
             board.AddHighScore(new HighscorePlayer { name = "ABC", score = 500 });
             board.SaveHighscores();
             ToOptions(d);
-            Choose<ViewHighscoresButton>(d);
+            d.Choose<ViewHighscoresButton>();
             d.TickUntil(() => d.CurrentMenu is HighscoreScreen);
             d.Tick(60);
             var rows = (HighscorePlayerSprite[])Driver.Field(d.CurrentMenu, "highscores");
@@ -200,7 +188,7 @@ public class MenuTests
             StatsManager.WriteStatsToDisk();
             StatsManager.IncrementGameOverCount();
             ToOptions(d);
-            Choose<OverallStatsButton>(d);
+            d.Choose<OverallStatsButton>();
             d.TickUntil(() => d.CurrentMenu is StatViewerScreen);
             d.Tick(250);
             Assert.Equal(": 2", ((Text)Driver.Field(Driver.Field(d.CurrentMenu, "gameOverStat"), "value")).TextString);
@@ -215,7 +203,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             ToOptions(d);
-            Choose<CreditsButton>(d);
+            d.Choose<CreditsButton>();
             d.TickUntil(() => d.CurrentMenu is CreditsScreen);
             d.TickUntil(() => d.CurrentMenu is OptionsScreen, 20000);
         });
@@ -227,7 +215,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             ToOptions(d);
-            Choose<CreditsButton>(d);
+            d.Choose<CreditsButton>();
             d.TickUntil(() => d.CurrentMenu is CreditsScreen);
             d.Press(Buttons.B);
             Assert.IsType<CreditsScreen>(d.CurrentMenu);
@@ -243,9 +231,9 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             ToOptions(d);
-            Choose<GraphicsButton>(d);
+            d.Choose<GraphicsButton>();
             d.TickUntil(() => d.CurrentMenu is GraphicsSettingsScreen);
-            Choose<ReturnToOptionsButton>(d);
+            d.Choose<ReturnToOptionsButton>();
             d.TickUntil(() => d.CurrentMenu is OptionsScreen);
         });
     }
@@ -256,7 +244,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             d.StartToMainMenu();
-            Choose<OtherGamesButton>(d);
+            d.Choose<OtherGamesButton>();
             d.TickUntil(() => d.CurrentMenu is QuadTrixAdScreen);
             var player = (VideoPlayer)Driver.Field(d.CurrentMenu, "videoPlayer");
             d.TickUntil(() => player.State == MediaState.Playing, 300);
@@ -271,7 +259,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             d.StartToMainMenu();
-            Choose<OtherGamesButton>(d);
+            d.Choose<OtherGamesButton>();
             d.TickUntil(() => d.CurrentMenu is QuadTrixAdScreen);
             d.Tick(60);
             d.Press(Buttons.B);
@@ -285,7 +273,7 @@ public class MenuTests
         GameHarness.Run(d =>
         {
             d.StartToMainMenu();
-            Choose<PurchaseButton>(d);
+            d.Choose<PurchaseButton>();
             Assert.Equal(StatusMessageManager.Notifications.PurchaseDisabled, StatusMessageManager.ActiveScreen);
             Assert.True(TrialManager.IsTrialMode());
             Assert.IsType<MainMenuScreen>(d.CurrentMenu);
@@ -312,7 +300,7 @@ public class MenuTests
         {
             d.StartToMainMenu();
             VolumeManager.MaxAllowedSoundVolume = 30;
-            Choose<ExitButton>(d);
+            d.Choose<ExitButton>();
             Assert.True((bool)Driver.Field(d.Game, "exitRequested"));
             Assert.False(((Thread)Driver.Field(d.Game, "preSerializationThread")).IsAlive);
         }, storage);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -172,23 +171,15 @@ public class StoryTests
         }, Storage("chapter two"));
     }
 
-    static void Choose<T>(Driver d) where T : MainMenuButton
-    {
-        d.Tick(60);
-        var button = ((List<MainMenuButton>)Driver.Field(d.CurrentMenu, "buttons")).OfType<T>().Single();
-        for (int i = 0; i < 9 && !button.IsSelected; i++) d.Press(Buttons.DPadDown);
-        d.Press(Buttons.A);
-    }
-
     [Fact]
     public void TheBookShelfOpensOnlyTheSavedUnlockedChaptersAndBackReturnsToOptions()
     {
         GameHarness.Run(d =>
         {
             d.StartToMainMenu();
-            Choose<OptionsButton>(d);
+            d.Choose<OptionsButton>();
             d.TickUntil(() => d.CurrentMenu is OptionsScreen);
-            Choose<ReadStoriesButton>(d);
+            d.Choose<ReadStoriesButton>();
             d.TickUntil(() => d.CurrentMenu is BookShelf);
             var shelf = d.CurrentMenu;
             d.Tick(60);
@@ -203,7 +194,9 @@ public class StoryTests
             d.TickUntil(() => !(bool)Driver.Field(shelf, "isPaused"));
             Assert.IsType<BookShelf>(d.CurrentMenu);
 
-            d.Press(Buttons.DPadRight);
+            GamePad.SetState(PlayerIndex.One, new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 0));
+            d.Tick();
+            d.Press(new Buttons[0]);
             Assert.Equal(2, Driver.Field(shelf, "activeReader"));
             d.TickUntil(() => !Reader.IsInWorld);
             d.Press(Buttons.A);

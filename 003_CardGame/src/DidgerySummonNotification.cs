@@ -109,7 +109,7 @@ namespace CardGame
             dismissTimer.Reset();
             dismissTimer.Pause();
 
-            removeFromWorldTimer.Pause();
+            removeFromWorldTimer.Resume();
             removeFromWorldTimer.Reset();
             // The timer only ticks while in the level, so it is added here and removed again by
             // its own callback.

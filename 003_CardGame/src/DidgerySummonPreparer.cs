@@ -8,7 +8,8 @@ namespace CardGame
     /// Shows the summon notification while all four elements are in perfect harmony, and starts
     /// the summon when player one presses Back meanwhile. The summon spends the perfect harmony,
     /// holds the board for its whole length and runs in world level 1; IsSummoning stays true
-    /// from the press until the summon reports that it has finished.
+    /// from the press until the summon reports that it has finished. Then its two flames come
+    /// back as the holy explosion over the board, and the summon is counted in the stats.
     /// </summary>
     public class DidgerySummonPreparer : PBComponent
     {
@@ -82,7 +83,6 @@ namespace CardGame
             elementManager.GameScreen.RequestHold();
             HideNotification();
             elementManager.KillAllPerfectHarmony();
-            StatsManager.IncrementDidgerySummonCount();
 
             summonTimer.Reset();
             summonTimer.Resume();
@@ -106,6 +106,8 @@ namespace CardGame
         {
             didgerySummon.RemoveFromWorld();
             elementManager.GameScreen.ReleaseHold();
+            elementManager.GameScreen.GetExplosionManager.ReleaseHolyFlamesAsExplosions();
+            StatsManager.IncrementDidgerySummonCount();
             isSummoning = false;
         }
     }

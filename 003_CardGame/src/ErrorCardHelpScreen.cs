@@ -54,7 +54,7 @@ namespace CardGame
             time += gameTime.ms();
             // Spring step scaled by elapsed seconds; currentAlpha is not reset in Show, so a
             // reshow continues from the last alpha.
-            currentAlpha += spring.CalculateForce(currentAlpha, desiredAlpha).X * (gameTime.ms() / 1000);
+            currentAlpha += spring.CalculateForce(currentAlpha, desiredAlpha).X * (gameTime.ms() / 1000f);
             background.Color = new Color(background.Color, currentAlpha);
             text.Color = new Color(text.Color, currentAlpha);
             // The 100 ms delay keeps the click that opened the overlay from closing it at once.

@@ -245,6 +245,7 @@ namespace CardGame
                     }
                 }
             }
+            gameScreen.GetGameBoard.DropCards();
             gameScreen.GetChainManager.ExplodeChain();
         }
 

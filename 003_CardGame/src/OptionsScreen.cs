@@ -26,9 +26,6 @@ namespace CardGame
             volumeButton = new VolumeButton(GetButtonPos());
             AddButton(volumeButton);
 
-            graphicsButton = new GraphicsButton(GetButtonPos());
-            AddButton(graphicsButton);
-
             storiesButton = new ReadStoriesButton(GetButtonPos());
             AddButton(storiesButton);
 
@@ -40,6 +37,9 @@ namespace CardGame
 
             creditsButton = new CreditsButton(GetButtonPos());
             AddButton(creditsButton);
+
+            graphicsButton = new GraphicsButton(GetButtonPos());
+            AddButton(graphicsButton);
 
             // Not added here; Xbox360HandleButtons adds it when storage is not ready.
             storageButton = new ChangeStoreDeviceButton(GetButtonPos());

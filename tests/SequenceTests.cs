@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using CardGame;
+using Microsoft.Xna.Framework.Input;
+using PixelBurst_Core;
+using Xunit;
+
+// The timed sequences of the game's screens and overlays run to the handler that ends them.
+public class SequenceTests
+{
+    static bool In(object owner, string name) { return ((PBComponent)Driver.Field(owner, name)).IsInWorld; }
+
+    [Fact]
+    public void TheLogoExpiresByItselfAfterTheLoadsEndAndFiveAndAHalfSecondsAndShowsTheStartScreen()
+    {
+        GameHarness.Run(d =>
+        {
+            d.WaitForLoad();
+            int frames = 0;
+            d.TickUntil(() => { frames++; return ((StartScreen)Driver.Field(d.Game, "startScreen")).IsInWorld; }, 600);
+            Assert.InRange(frames, 400, 420);
+            Assert.False(World.PostProcessEffects.GetEffect<Bloom>().Visible);
+            var start = (StartScreen)Driver.Field(d.Game, "startScreen");
+            d.TickUntil(() => (bool)Driver.Field(start, "isInputReady"), 600);
+            d.Press(Buttons.Start);
+            d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
+        });
+    }
+
+    [Fact]
+    public void TheGameOverExitCuesRunToTheirEndAfterTheMainMenuShows()
+    {
+        GameHarness.Run(d =>
+        {
+            d.StartToMainMenu();
+            PlayStatus.WritePlayStatusAsTrue();
+            d.Select();
+            d.Tick(30);
+            d.Press(Buttons.A);
+            var gs = d.Service<GameScreen>();
+            d.TickUntil(() => gs.GetCursor.Visible);
+            gs.EndGame();
+            var over = (GameOverScreen)Driver.Field(gs, "gameOverScreen");
+            d.TickUntil(() => (bool)Driver.Field(over, "isInputEnabled"));
+            Assert.False(In(over, "eventSchedular"));
+            d.Press(Buttons.A);
+            d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
+            d.TickUntil(() => !In(over, "aButtonClickedEventSchedular"), 400);
+            Assert.False(over.IsInWorld || In(over, "systemTop") || In(over, "white") || In(over, "exitCurve"));
+            Assert.Equal(1f, ((ColorAdjust)d.Game.Services.GetService(typeof(ColorAdjust))).SaturationIntensity, 3);
+        });
+    }
+
+    [Fact]
+    public void TheCreditsOverlayFadesOutAndLeavesTheWorldAndTheMenuTitlesSwitch()
+    {
+        GameHarness.Run(d =>
+        {
+            d.StartToMainMenu();
+            d.Press(Buttons.DPadDown);
+            d.Press(Buttons.A);
+            d.TickUntil(() => d.CurrentMenu is OptionsScreen);
+            d.Tick(60);
+            var titles = (Dictionary<string, MainMenuFontEffect2>)Driver.Field(Driver.Field(typeof(MenuManager), "nameDisplayer"), "menuNames");
+            Assert.Single(titles.Values, t => t.Visible);
+            Assert.Same(Driver.Field(Driver.Field(typeof(MenuManager), "nameDisplayer"), "currentMenuEffect"), titles.Values.Single(t => t.Visible));
+            var items = (List<MainMenuButton>)Driver.Field(d.CurrentMenu, "buttons");
+            while (!items.OfType<CreditsButton>().Single().IsSelected) d.Press(Buttons.DPadDown);
+            d.Press(Buttons.A);
+            d.TickUntil(() => d.CurrentMenu is CreditsScreen);
+            var overlay = (DesatDarkenAndBlur)Driver.Field(d.CurrentMenu, "desatBlur");
+            var blur = (GaussianBlur)Driver.Field(overlay, "blur");
+            var colour = (ColorAdjust)d.Game.Services.GetService(typeof(ColorAdjust));
+            d.Tick(60);
+            Assert.True(overlay.IsInWorld);
+            Assert.Same(blur, World.PostProcessEffects.GetEffect<GaussianBlur>());
+            Assert.Equal(0.25f, colour.SaturationIntensity, 3);
+            Assert.Equal(2f, blur.BlurIntensity, 3);
+            d.Press(Buttons.Back);
+            d.TickUntil(() => d.CurrentMenu is OptionsScreen);
+            d.TickUntil(() => !In(overlay, "weakenBlurPlayer") && !overlay.IsInWorld, 120);
+            Assert.Null(World.PostProcessEffects.GetEffect<GaussianBlur>());
+            Assert.Equal(1f, colour.SaturationIntensity, 3);
+            Assert.Equal(0f, blur.BlurIntensity, 3);
+            Assert.Single(titles.Values, t => t.Visible);
+        });
+    }
+
+    [Fact]
+    public void LeavingTheTutorialOpensThePauseInstructionsAndClosingThemFadesThePauseBackIn()
+    {
+        GameHarness.Run(d =>
+        {
+            d.StartToMainMenu();
+            d.Select();
+            var gs = d.Service<GameScreen>();
+            var tm = gs.GetTutorialScreen;
+            d.TickUntil(() => Driver.Field(tm, "loadingThread") != null);
+            ((Thread)Driver.Field(tm, "loadingThread")).Join();
+            d.TickUntil(() => tm.GetActiveChapter != null && (bool)Driver.Field(tm, "isBackEnabled"));
+            d.Press(Buttons.Back);
+            var exit = Driver.Field(tm, "exitScreen");
+            Assert.True(((PBComponent)exit).IsInWorld);
+            d.TickUntil(() => !(bool)Driver.Field(exit, "isLocked"));
+            d.Press(Buttons.A);
+            d.TickUntil(() => !tm.IsInWorld, 300);
+            Assert.False(((PBComponent)exit).IsInWorld);
+            Assert.False(PlayStatus.IsFirstTimePlaying);
+            var pause = Driver.Field(gs, "pauseScreen");
+            var help = (PauseScreenInstructions)Driver.Field(Driver.Field(pause, "instructionsButton"), "pauseScreenInstructions");
+            d.TickUntil(() => help.Visible, 300);
+            Assert.Equal(GameScreen.GameState.Paused, gs.GetGameState);
+            Assert.False((bool)Driver.Field(pause, "allowMenu"));
+            var viewer = (InstructionViewer)Driver.Field(help, "instructionsScreen");
+            d.TickUntil(() => viewer.IsInputEnabled);
+            d.Press(Buttons.Back);
+            d.TickUntil(() => !help.IsInWorld);
+            d.TickUntil(() => (bool)Driver.Field(pause, "allowMenu"), 120);
+            Assert.False(In(pause, "instructionsFadeIn"));
+            d.Tick(60);
+            d.Press(Buttons.B);
+            Assert.Equal(GameScreen.GameState.Playing, gs.GetGameState);
+        });
+    }
+}
