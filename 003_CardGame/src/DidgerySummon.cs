@@ -307,7 +307,7 @@ namespace CardGame {
         /// </summary>
         private void UpdateHolyFlames(GameTime gameTime) {
 
-            float elapsedTime = gameTime.ms() / 1000;
+            float elapsedTime = gameTime.ms() / 1000f;
             float rotationRadiusChange = 75;
 
             for (int i = 0; i < holyFlames.Length; i++) {

@@ -119,7 +119,7 @@ namespace CardGame
         public override void Update(GameTime gameTime)
         {
             // Milliseconds to seconds, so spring forces scale with frame time.
-            float deltaT = gameTime.ms() / 1000;
+            float deltaT = gameTime.ms() / 1000f;
 
             intermediateAlpha += spring.CalculateForce(intermediateAlpha, desiredAlpha).X * deltaT;
             // The spring can overshoot; clamping keeps alpha inside the valid 0 to 1 range.

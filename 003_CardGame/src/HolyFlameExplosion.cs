@@ -376,7 +376,7 @@ namespace CardGame
             {
                 // Frame time is converted to seconds so the spread speed is per second. For
                 // example, a 16 ms frame adds about 0.19 to the radius.
-                float time = gameTime.ms() / 1000;
+                float time = gameTime.ms() / 1000f;
                 shockwaveRadius += time * shockwaveSpreadSpeed;
                 shockwave.Scale = new Vector2(shockwaveRadius);
                 // The refraction ring is kept 0.55 scale units larger than the visible shockwave.
@@ -412,7 +412,7 @@ namespace CardGame
         {
             if (!base.Enabled)
                 return;
-            currentTime += gameTime.ms() / 1000;
+            currentTime += gameTime.ms() / 1000f;
             UpdateShockwave(gameTime);
             UpdatePreExplosion(gameTime);
         }

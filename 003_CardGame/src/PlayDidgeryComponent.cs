@@ -43,7 +43,7 @@ namespace CardGame
 			: base(tutManager)
 		{
 			font = GameFonts.GetFont("PrimerPrint_Regular");
-			playGame = new Text("You are ready. Press A to begin your first game!", font, Vector2.Zero, Vector2.One, 0, Color.TransparentWhite);
+			playGame = new Text("Press A to play", font, Vector2.Zero, Vector2.One, 0, Color.TransparentWhite);
 			playGame.CenterOrigin();
 			playGame.Coords = World.WorldProperties.GetPixelCoord(0.5f, 0.75f) - playGame.Origin;
 

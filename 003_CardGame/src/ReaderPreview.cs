@@ -141,7 +141,7 @@ namespace CardGame
         {
             // Converts milliseconds to seconds, so each spring force acts as a rate per second.
             // For example, 16 ms gives a delta of 0.016.
-            float delta = gameTime.ms() / 1000;
+            float delta = gameTime.ms() / 1000f;
             UpdateCoords(delta);
             UpdateScale(delta);
             UpdateColor(delta);

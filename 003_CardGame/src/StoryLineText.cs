@@ -137,7 +137,7 @@ namespace CardGame
 
             if (inputEnabled)
             {
-                float delta = gameTime.ms() / 1000;
+                float delta = gameTime.ms() / 1000f;
 
                 float drag = 0.9f;
                 // Drag per second of 0.9 makes the velocity decay smoothly when no stick is held.

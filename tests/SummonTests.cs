@@ -1,0 +1,110 @@
+using System.IO;
+using CardGame;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using PixelBurst_Core;
+using Xunit;
+
+public class SummonTests
+{
+    // Storage of a player who has played before, so Play Game skips the tutorial.
+    static string PlayedBefore()
+    {
+        string dir = GameHarness.NewStorage();
+        Directory.CreateDirectory(Path.Combine(dir, "Didgery_TheAncientTableOfSaves"));
+        File.WriteAllText(Path.Combine(dir, "Didgery_TheAncientTableOfSaves", "PlayStatus.txt"), "False");
+        return dir;
+    }
+
+    // From the game's start: Play Game, skip the quote, wait until the board takes input.
+    static GameScreen StartLevel(Driver d)
+    {
+        d.StartToMainMenu();
+        d.Select();
+        d.Tick(30);
+        d.Press(Buttons.A);
+        GameScreen gs = d.Service<GameScreen>();
+        d.TickUntil(() => gs.GetCursor.Visible && !gs.GetCursor.IsBound(Cursor.CursorBind.BindAll));
+        return gs;
+    }
+
+    // Fills the named elements to the top, as the element manager's own X cheat does.
+    static void Fill(ElementManager em, params string[] elements)
+    {
+        foreach (string name in elements)
+            ((Element)Driver.Field(em, name)).IncreaseHarmony(100000, 1);
+    }
+
+    static bool IsShown(DidgerySummonPreparer prep)
+    {
+        return ((PBComponent)Driver.Field(prep, "notification")).IsInWorld;
+    }
+
+    [Fact]
+    public void SummonRunsFromFourPerfectElementsToItsEndThenBurstsTheBoardAndPlayGoesOn()
+    {
+        GameHarness.Run(d =>
+        {
+            GameScreen gs = StartLevel(d);
+            ElementManager em = gs.GetElementManager;
+            DidgerySummonPreparer prep = em.DidgerySummonPreparer;
+            int count = StatsManager.GetDidgerySummonCount;
+            Fill(em, "heart", "spade", "diamond", "club");
+            Assert.True(IsShown(prep));
+
+            d.Press(Buttons.Back);
+            Assert.True(prep.IsSummoning);
+            Assert.False(em.CanSummonDidgery());
+            d.TickUntil(() => World.GetWorld.CurrentLevel == 1, 120);
+            d.Tick(60 * 20);
+            Assert.True(prep.IsSummoning);
+            Assert.True(gs.GetCursor.IsBound(Cursor.CursorBind.BindAll));
+            Assert.Equal(count, StatsManager.GetDidgerySummonCount);
+
+            d.TickUntil(() => !prep.IsSummoning, 60 * 21);
+            Assert.Equal(count + 1, StatsManager.GetDidgerySummonCount);
+            Assert.Equal(0, World.GetWorld.CurrentLevel);
+            Assert.False(IsShown(prep));
+            Assert.Equal(GameScreen.GameState.Playing, gs.GetGameState);
+            Assert.False(gs.GetCursor.IsBound(Cursor.CursorBind.BindAll));
+
+            // The summon's flames come back, burst every card for harmony, and the board refills.
+            float harmony = em.Harmony;
+            d.TickUntil(() => gs.GetGameBoard.IsBoardCleared(), 600);
+            Assert.True(em.Harmony > harmony + 100);
+            d.TickUntil(() => !gs.GetGameBoard.IsAnySlotNull() && !gs.GetGameBoard.IsHoldIssued(), 600);
+            Point slot = gs.GetCursor.Slot;
+            d.Press(Buttons.DPadDown);
+            Assert.Equal(new Point(slot.X, slot.Y + 1), gs.GetCursor.Slot);
+        }, PlayedBefore());
+    }
+
+    [Fact]
+    public void SummonInputNeedsAllFourElementsNoHoldAndHarmonyNotRunOut()
+    {
+        GameHarness.Run(d =>
+        {
+            GameScreen gs = StartLevel(d);
+            ElementManager em = gs.GetElementManager;
+            DidgerySummonPreparer prep = em.DidgerySummonPreparer;
+            Fill(em, "heart", "spade", "diamond");
+            Assert.False(IsShown(prep));
+            d.Press(Buttons.Back);
+            Assert.False(prep.IsSummoning);
+
+            Fill(em, "club");
+            Assert.True(IsShown(prep));
+            gs.RequestHold();
+            d.Press(Buttons.Back);
+            Assert.False(prep.IsSummoning);
+            gs.ReleaseHold();
+
+            // Perfect harmony lasts 20 s; then the input does nothing.
+            d.TickUntil(() => !em.CanSummonDidgery(), 60 * 21);
+            Assert.False(IsShown(prep));
+            d.Press(Buttons.Back);
+            Assert.False(prep.IsSummoning);
+            Assert.True(gs.GetCursor.Visible);
+        }, PlayedBefore());
+    }
+}
