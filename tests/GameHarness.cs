@@ -12,10 +12,29 @@ using PixelBurst_Core;
 // The body must capture nothing (it crosses the domain); saves go to the storage folder given.
 public static class GameHarness
 {
+    public const string Saves = "Didgery_TheAncientTableOfSaves";
+
     public static string NewStorage()
     {
         return Path.Combine(Path.GetTempPath(), "cardgame-tests", Path.GetRandomFileName());
     }
+
+    // Writes a file into the game's save container in the storage folder; returns the folder.
+    public static string Save(string storage, string file, string text)
+    {
+        Directory.CreateDirectory(Path.Combine(storage, Saves));
+        File.WriteAllText(Path.Combine(storage, Saves, file), text);
+        return storage;
+    }
+
+    public static string Saved(string storage, string file)
+    {
+        string path = Path.Combine(storage, Saves, file);
+        return File.Exists(path) ? File.ReadAllText(path) : null;
+    }
+
+    // The storage of a player who has played before, so Play Game skips the tutorial.
+    public static string PlayedBefore() { return Save(NewStorage(), "PlayStatus.txt", "False"); }
 
     public static void Run(Action<Driver> body, string storage = null)
     {

@@ -6,20 +6,10 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
 using Xunit;
+using static GameHarness;
 
 public class HighscoreTests
 {
-    const string Saves = "Didgery_TheAncientTableOfSaves";
-
-    // A storage folder of a player who has played before, so no tutorial starts.
-    static string PlayedBefore()
-    {
-        string dir = GameHarness.NewStorage();
-        Directory.CreateDirectory(Path.Combine(dir, Saves));
-        File.WriteAllText(Path.Combine(dir, Saves, "PlayStatus.txt"), "False");
-        return dir;
-    }
-
     static HighscoreBoard SavedBoard(string dir)
     {
         using (FileStream f = File.OpenRead(Path.Combine(dir, Saves, "Highscores.xml")))

@@ -9,10 +9,10 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using PixelBurst_Core;
 using Xunit;
+using static GameHarness;
 
 public class MenuTests
 {
-    const string Saves = "Didgery_TheAncientTableOfSaves";
 
     static List<MainMenuButton> Items(Driver d) { return (List<MainMenuButton>)Driver.Field(d.CurrentMenu, "buttons"); }
 

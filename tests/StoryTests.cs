@@ -7,22 +7,12 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
 using Xunit;
+using static GameHarness;
 using S = CardGame.Card.CardSuite;
 
 public class StoryTests
 {
-    const string Saves = "Didgery_TheAncientTableOfSaves";
     const string Progress = "UnlockableStoryDta.txt";
-
-    static string Storage(string progress)
-    {
-        string dir = GameHarness.NewStorage();
-        Directory.CreateDirectory(Path.Combine(dir, Saves));
-        File.WriteAllText(Path.Combine(dir, Saves, Progress), progress);
-        return dir;
-    }
-
-    static string Saved(string dir) { return File.ReadAllText(Path.Combine(dir, Saves, Progress)); }
 
     static InstructionViewer Reader { get { return (InstructionViewer)Driver.Field(typeof(StoryLineManager), "parchment"); } }
 
@@ -106,7 +96,7 @@ public class StoryTests
             d.TickUntil(() => gs.GetGameState == GameScreen.GameState.Playing);
             d.TickUntil(() => !Reader.IsInWorld);
         }, dir);
-        Assert.Equal("0", Saved(dir));
+        Assert.Equal("0", Saved(dir, Progress));
         GameHarness.Run(d =>
         {
             d.StartToMainMenu();
@@ -117,7 +107,7 @@ public class StoryTests
     [Fact]
     public void InTheTrialTheSixthChapterAsksToBuyYesBuysNothingAndNopeResumesPlay()
     {
-        string dir = Storage("4");
+        string dir = Save(NewStorage(), Progress, "4");
         GameHarness.Run(d =>
         {
             UnlockAndChain(d, DealParchment(d));
@@ -140,13 +130,13 @@ public class StoryTests
             d.TickUntil(() => !prompt.IsInWorld);
             Assert.Equal(4, StoryLineManager.GetMaxUnlockedScreen);
         }, dir);
-        Assert.Equal("4", Saved(dir));
+        Assert.Equal("4", Saved(dir, Progress));
     }
 
     [Fact]
     public void APurchaseWhileTheBuyPromptIsOpenShowsTheSixthChapter()
     {
-        string dir = Storage("4");
+        string dir = Save(NewStorage(), Progress, "4");
         GameHarness.Run(d =>
         {
             UnlockAndChain(d, DealParchment(d));
@@ -158,7 +148,7 @@ public class StoryTests
             Assert.True(StoryLineManager.IsAllParchmentsUnlocked());
             d.TickUntil(() => !prompt.IsInWorld);
         }, dir);
-        Assert.Equal("5", Saved(dir));
+        Assert.Equal("5", Saved(dir, Progress));
     }
 
     [Fact]
@@ -168,7 +158,7 @@ public class StoryTests
         {
             d.StartToMainMenu();
             Assert.Equal(-1, StoryLineManager.GetMaxUnlockedScreen);
-        }, Storage("chapter two"));
+        }, Save(NewStorage(), Progress, "chapter two"));
     }
 
     [Fact]
@@ -205,6 +195,6 @@ public class StoryTests
 
             d.Press(Buttons.Back);
             d.TickUntil(() => d.CurrentMenu is OptionsScreen);
-        }, Storage("1"));
+        }, Save(NewStorage(), Progress, "1"));
     }
 }

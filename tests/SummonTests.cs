@@ -4,18 +4,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
 using Xunit;
+using static GameHarness;
 
 public class SummonTests
 {
-    // Storage of a player who has played before, so Play Game skips the tutorial.
-    static string PlayedBefore()
-    {
-        string dir = GameHarness.NewStorage();
-        Directory.CreateDirectory(Path.Combine(dir, "Didgery_TheAncientTableOfSaves"));
-        File.WriteAllText(Path.Combine(dir, "Didgery_TheAncientTableOfSaves", "PlayStatus.txt"), "False");
-        return dir;
-    }
-
     // From the game's start: Play Game, skip the quote, wait until the board takes input.
     static GameScreen StartLevel(Driver d)
     {

@@ -10,23 +10,10 @@ using CardGame.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static GameHarness;
 
 public class TutorialTests
 {
-    const string Saves = "Didgery_TheAncientTableOfSaves";
-
-    static void Save(string dir, string file, string text)
-    {
-        Directory.CreateDirectory(Path.Combine(dir, Saves));
-        File.WriteAllText(Path.Combine(dir, Saves, file), text);
-    }
-
-    static string Saved(string dir, string file)
-    {
-        string path = Path.Combine(dir, Saves, file);
-        return File.Exists(path) ? File.ReadAllText(path) : null;
-    }
-
     // From the game's start to Play Game, with the deck's shuffle seeded; returns once the tutorial's loading thread has started.
     static TutorialManager2 ToTutorial(Driver d)
     {
