@@ -91,9 +91,10 @@ namespace PixelBurst_Core
             foreach (Cue c in Playing(cue)) new Fade(c, variable, c.GetVariable(variable), target, ms, null).AddToLevel();
         }
 
-        /// <summary>Sets the variable from the curve player's value until the player completes.</summary>
+        /// <summary>Plays the curve player and sets the variable from its value until it completes.</summary>
         public void FadeVariable(string cue, string variable, PBCurvePlayer player)
         {
+            player.Play();
             foreach (Cue c in Playing(cue)) new Fade(c, variable, 0, 0, 0, player).AddToLevel();
         }
 
@@ -119,6 +120,7 @@ namespace PixelBurst_Core
             {
                 if (player != null)
                 {
+                    player.Update(gameTime);
                     cue.SetVariable(variable, player.Evaluate());
                     if (player.IsCompleted || cue.IsStopped) RemoveFromWorld();
                     return;
