@@ -158,6 +158,31 @@ public class Driver : IDisposable
         Tick(60);
     }
 
+    // With the tutorial done (as the game records it): Play Game, A skips the quote (once a 25th of
+    // it has shown), then waits until the board takes input.
+    public GameScreen Play()
+    {
+        PlayStatus.WritePlayStatusAsTrue();
+        Select();
+        Tick(60);
+        Press(Buttons.A);
+        GameScreen gs = Service<GameScreen>();
+        WaitForCursor(gs);
+        return gs;
+    }
+
+    public GameScreen StartLevel()
+    {
+        StartToMainMenu();
+        return Play();
+    }
+
+    public void WaitForCursor(GameScreen gs)
+    {
+        TickUntil(() => gs.GetCursor.Visible && gs.GetGameState == GameScreen.GameState.Playing
+            && !gs.GetGameBoard.IsBoardBeingFilled() && !gs.GetGameBoard.IsHoldIssued() && !gs.GetCursor.IsBound(Cursor.CursorBind.BindAll));
+    }
+
     bool StartScreenReady()
     {
         Press(Buttons.A);

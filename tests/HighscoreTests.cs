@@ -20,12 +20,7 @@ public class HighscoreTests
     // waits until the save-highscore screen takes input. Returns the game's total harmony.
     static float ToSaveScreen(Driver d, float gain = 200)
     {
-        d.StartToMainMenu();
-        d.Select();
-        GameScreen gs = d.Service<GameScreen>();
-        d.Tick(30);
-        d.Press(Buttons.A);
-        d.TickUntil(() => gs.GetCursor.Visible);
+        GameScreen gs = d.StartLevel();
         gs.GetElementManager.GiveBonus(gain);
         gs.EndLevel();
         object stats = Driver.Field(gs, "statsScreen");

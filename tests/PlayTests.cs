@@ -10,31 +10,6 @@ using S = CardGame.Card.CardSuite;
 
 public class PlayTests
 {
-    // From the game's start with the tutorial done (as the game records it): Play Game, skip the quote, wait for the cursor.
-    static GameScreen StartLevel(Driver d)
-    {
-        d.StartToMainMenu();
-        var gs = d.Service<GameScreen>();
-        Play(d, gs);
-        return gs;
-    }
-
-    // Tutorial done, as the game records it; Play Game; A skips the quote (once a 25th of it has shown).
-    static void Play(Driver d, GameScreen gs)
-    {
-        PlayStatus.WritePlayStatusAsTrue();
-        d.Select();
-        d.Tick(60);
-        Go(d, A);
-        WaitForCursor(d, gs);
-    }
-
-    static void WaitForCursor(Driver d, GameScreen gs)
-    {
-        d.TickUntil(() => gs.GetCursor.Visible && gs.GetGameState == GameScreen.GameState.Playing
-            && !gs.GetGameBoard.IsBoardBeingFilled() && !gs.GetGameBoard.IsHoldIssued() && !gs.GetCursor.IsBound(Cursor.CursorBind.BindAll));
-    }
-
     // Lays the board: with fill, 20 cards with no move (suits alternate in 2x2 blocks, faces differ between
     // neighbours), else an empty board; then the given cards as x, y, card.
     static void Lay(Driver d, GameScreen gs, bool fill, params object[] cards)
@@ -78,7 +53,7 @@ public class PlayTests
 
     static float Payout(GameScreen gs) { return gs.GetLocalStats.localStats.largestPayout; }
 
-    static string Saves() { return Path.Combine(StorageManager.RootFolder, "Didgery_TheAncientTableOfSaves"); }
+    static string Saves() { return Path.Combine(StorageManager.RootFolder, GameHarness.Saves); }
 
     static void Go(Driver d, params Buttons[] presses)
     {
@@ -102,7 +77,7 @@ public class PlayTests
             Assert.Equal(1, gs.GetLevel);
             Assert.True(((GameLevelText)Driver.Field(gs, "gameLevelText")).Visible);
             Assert.False(gs.GetCursor.Visible);
-            WaitForCursor(d, gs);
+            d.WaitForCursor(gs);
             Assert.False(gs.GetGameBoard.IsAnySlotNull());
             Assert.Equal(32, DeckCards(gs).Count);
             Assert.True(gs.GetMoveManager.DoesGameBoardContainPlayableMoves());
@@ -116,7 +91,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Lay(d, gs, true, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12), 2, 0, C(gs, S.Diamond, 11));
             var cm = gs.GetChainManager;
             Go(d, LeftThumbstickDown);
@@ -145,7 +120,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Lay(d, gs, true, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12), 2, 0, C(gs, S.Diamond, 11));
             var cm = gs.GetChainManager;
             Go(d, A, DPadRight, A, DPadRight, A, X);
@@ -162,7 +137,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             var kh = C(gs, S.Heart, 12);
             Lay(d, gs, true, 0, 0, kh, 1, 0, C(gs, S.Diamond, 12), 2, 0, C(gs, S.Diamond, 11));
             var heart = (Element)Driver.Field(gs.GetElementManager, "heart");
@@ -176,7 +151,7 @@ public class PlayTests
             Assert.Equal(3, gs.GetLocalStats.localStats.longestChain);
             Assert.InRange(gs.GetElementManager.Harmony - harmony, 49f, 50.25f);
             Assert.True(heart.Charge > charge);
-            WaitForCursor(d, gs);
+            d.WaitForCursor(gs);
             Assert.False(gs.GetGameBoard.IsAnySlotNull());
             Assert.NotSame(kh, At(gs, 0, 0));
             Assert.Equal(29, DeckCards(gs).Count);
@@ -188,7 +163,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Lay(d, gs, true, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
             var help = gs.GetHelpManager;
             for (int i = 0; i < 5; i++)
@@ -213,7 +188,7 @@ public class PlayTests
             d.StartToMainMenu();
             var gs = d.Service<GameScreen>();
             Assert.True(UnlockedCardManager.UnlockCards(gs.GetDeck, 300));
-            Play(d, gs);
+            d.Play();
             var dealt = new List<Card>(DeckCards(gs));
             foreach (var p in gs.GetGameBoard.GetBoardEnumerator()) dealt.Add(At(gs, p.X, p.Y));
             Assert.Single(dealt, c => c is JesterCard);
@@ -236,7 +211,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             var b = gs.GetGameBoard;
             Lay(d, gs, true, 0, 0, C(gs, S.Heart, 12), 1, 0, new PortalCard(b), 4, 3, new PortalCard(b), 3, 3, C(gs, S.Club, 12));
             Go(d, A, DPadRight, A);
@@ -255,7 +230,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12), 3, 3, C(gs, S.Spade, 4), 4, 3, C(gs, S.Club, 1));
             EmptyDeck(gs);
             Go(d, A, DPadRight, A, A, A);
@@ -272,7 +247,7 @@ public class PlayTests
             Go(d, A);
             Assert.True(File.Exists(Path.Combine(Saves(), "Stats.xml")));
             d.TickUntil(() => gs.GetLevel == 2);
-            WaitForCursor(d, gs);
+            d.WaitForCursor(gs);
             Assert.False(gs.GetGameBoard.IsAnySlotNull());
             Assert.Equal(2, gs.GetLocalStats.localStats.level);
         });
@@ -283,7 +258,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
             EmptyDeck(gs);
             Go(d, A, DPadRight, A, A, A);
@@ -300,7 +275,7 @@ public class PlayTests
             Assert.Contains("IsJesterUnlocked>true", File.ReadAllText(Path.Combine(Saves(), "UnlockedCards.xml")));
             Go(d, DPadDown, A);
             d.TickUntil(() => gs.GetLevel == 2);
-            WaitForCursor(d, gs);
+            d.WaitForCursor(gs);
         });
     }
 
@@ -315,7 +290,7 @@ public class PlayTests
             UnlockedCardManager.UnlockCards(gs.GetDeck, 5000);
             Assert.False(UnlockedCardManager.UnlockCards(gs.GetDeck, 5000));
             Assert.Equal(UnlockedCardManager.UnlockErrors.GameNotPurchased, UnlockedCardManager.GrabErrors());
-            Play(d, gs);
+            d.Play();
             Set(gs, "totalHarmony", 3000f);
             Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
             EmptyDeck(gs);
@@ -335,7 +310,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Go(d, Start);
             Assert.Equal(GameScreen.GameState.Paused, gs.GetGameState);
             d.Tick(60);
@@ -354,7 +329,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Go(d, Start);
             d.Tick(60);
             Go(d, DPadDown, A);
@@ -370,7 +345,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Go(d, Start);
             d.Tick(60);
             Go(d, DPadDown, DPadDown, A);
@@ -385,7 +360,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             var king = C(gs, S.Heart, 12);
             while (gs.GetElementManager.Harmony > 0) gs.GetElementManager.SubtractCardValueFromHarmonyChain(king);
             d.Tick(2);
@@ -405,7 +380,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Set(gs, "totalHarmony", 500f);
             var king = C(gs, S.Heart, 12);
             while (gs.GetElementManager.Harmony > 0) gs.GetElementManager.SubtractCardValueFromHarmonyChain(king);
@@ -424,7 +399,7 @@ public class PlayTests
     {
         GameHarness.Run(d =>
         {
-            var gs = StartLevel(d);
+            var gs = d.StartLevel();
             Lay(d, gs, true, 0, 0, C(gs, S.Heart, 12), 1, 0, new BridgeCard(gs.GetGameBoard), 2, 0, C(gs, S.Spade, 12));
             Go(d, A, A);
             Assert.Equal(Cursor.CursorStatusState.None, gs.GetCursor.GetCursorStatusState);

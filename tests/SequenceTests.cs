@@ -33,13 +33,7 @@ public class SequenceTests
     {
         GameHarness.Run(d =>
         {
-            d.StartToMainMenu();
-            PlayStatus.WritePlayStatusAsTrue();
-            d.Select();
-            d.Tick(30);
-            d.Press(Buttons.A);
-            var gs = d.Service<GameScreen>();
-            d.TickUntil(() => gs.GetCursor.Visible);
+            var gs = d.StartLevel();
             gs.EndGame();
             var over = (GameOverScreen)Driver.Field(gs, "gameOverScreen");
             d.TickUntil(() => (bool)Driver.Field(over, "isInputEnabled"));

@@ -8,18 +8,6 @@ using static GameHarness;
 
 public class SummonTests
 {
-    // From the game's start: Play Game, skip the quote, wait until the board takes input.
-    static GameScreen StartLevel(Driver d)
-    {
-        d.StartToMainMenu();
-        d.Select();
-        d.Tick(30);
-        d.Press(Buttons.A);
-        GameScreen gs = d.Service<GameScreen>();
-        d.TickUntil(() => gs.GetCursor.Visible && !gs.GetCursor.IsBound(Cursor.CursorBind.BindAll));
-        return gs;
-    }
-
     // Fills the named elements to the top, as the element manager's own X cheat does.
     static void Fill(ElementManager em, params string[] elements)
     {
@@ -37,7 +25,7 @@ public class SummonTests
     {
         GameHarness.Run(d =>
         {
-            GameScreen gs = StartLevel(d);
+            GameScreen gs = d.StartLevel();
             ElementManager em = gs.GetElementManager;
             DidgerySummonPreparer prep = em.DidgerySummonPreparer;
             int count = StatsManager.GetDidgerySummonCount;
@@ -76,7 +64,7 @@ public class SummonTests
     {
         GameHarness.Run(d =>
         {
-            GameScreen gs = StartLevel(d);
+            GameScreen gs = d.StartLevel();
             ElementManager em = gs.GetElementManager;
             DidgerySummonPreparer prep = em.DidgerySummonPreparer;
             Fill(em, "heart", "spade", "diamond");
