@@ -44,9 +44,12 @@ public class MelneNorTests {
 
   [Fact]
   public void RadixSortKeyValuePairsByKey() {
-    var pairs = new[] { new KeyValuePair<int, int>(30, 0), new KeyValuePair<int, int>(4, 1), new KeyValuePair<int, int>(17, 2) };
+    var pairs = new[] { new KeyValuePair<int, int>(40000, 0), new KeyValuePair<int, int>(7, 1), new KeyValuePair<int, int>(32768, 2), new KeyValuePair<int, int>(100, 3) };
     var sorted = Sort.RadixSort(pairs);
-    Assert.Equal(new[] { 4, 17, 30 }, System.Array.ConvertAll(sorted, p => p.Key));
-    Assert.Equal(new[] { 1, 2, 0 }, System.Array.ConvertAll(sorted, p => p.Value));
+    Assert.Equal(new[] { 7, 100, 32768, 40000 }, System.Array.ConvertAll(sorted, p => p.Key));
+    Assert.Equal(new[] { 1, 3, 2, 0 }, System.Array.ConvertAll(sorted, p => p.Value));
+    // The smallest key first, and one past 16 bits: each pass still sorts its digit.
+    pairs = new[] { new KeyValuePair<int, int>(4, 0), new KeyValuePair<int, int>(70000, 1), new KeyValuePair<int, int>(30, 2), new KeyValuePair<int, int>(17, 3) };
+    Assert.Equal(new[] { 4, 17, 30, 70000 }, System.Array.ConvertAll(Sort.RadixSort(pairs), p => p.Key));
   }
 }

@@ -138,23 +138,29 @@ public class PlayTests
         GameHarness.Run(d =>
         {
             var gs = d.StartLevel();
-            var kh = C(gs, S.Heart, 12);
-            Lay(d, gs, true, 0, 0, kh, 1, 0, C(gs, S.Diamond, 12), 2, 0, C(gs, S.Diamond, 11));
+            // KS 5S 5C 5D along the top row, then 2D 2S 2H AH back along the second (no full row or
+            // column, so no blast): 8 cards explode at once.
+            var chain = new[] { C(gs, S.Spade, 12), C(gs, S.Spade, 4), C(gs, S.Club, 4), C(gs, S.Diamond, 4),
+                C(gs, S.Diamond, 1), C(gs, S.Spade, 1), C(gs, S.Heart, 1), C(gs, S.Heart, 0) };
+            Lay(d, gs, true, 0, 0, chain[0], 1, 0, chain[1], 2, 0, chain[2], 3, 0, chain[3],
+                3, 1, chain[4], 2, 1, chain[5], 1, 1, chain[6], 0, 1, chain[7]);
             var heart = (Element)Driver.Field(gs.GetElementManager, "heart");
             float charge = heart.Charge, harmony = gs.GetElementManager.Harmony;
-            Go(d, A, DPadRight, A, DPadRight, A, A);
+            Go(d, A, DPadRight, A, DPadRight, A, DPadRight, A, DPadDown, A, DPadLeft, A, DPadLeft, A, DPadLeft, A, A);
             Assert.Equal(Cursor.CursorStatusState.Burst, gs.GetCursor.GetCursorStatusState);
             Go(d, A);
             d.TickUntil(() => Payout(gs) > 0 && gs.GetChainManager.GetChainLength == 0);
-            // 13 x 1 + 13 x 1.25 + 12 x 1.75: the multiplier grows by chain length / 4 per card.
-            Assert.Equal(50.25f, Payout(gs));
-            Assert.Equal(3, gs.GetLocalStats.localStats.longestChain);
-            Assert.InRange(gs.GetElementManager.Harmony - harmony, 49f, 50.25f);
+            // The chain alone pays 13 x 1 + 5 x 1.25 + 5 x 1.75 + 5 x 2.5 + 2 x 3.5 + 2 x 4.75 + 2 x 6.25 + 1 x 8
+            // (the multiplier grows by chain length / 4 per card); the last card's level 4 blast adds the cards around it.
+            Assert.True(Payout(gs) > 77.5f);
+            Assert.Equal(8, gs.GetLocalStats.localStats.longestChain);
+            Assert.True(gs.GetElementManager.Harmony - harmony > 77.5f);
             Assert.True(heart.Charge > charge);
+            d.TickUntil(() => !gs.GetGameBoard.IsAnySlotNull());
             d.WaitForCursor(gs);
-            Assert.False(gs.GetGameBoard.IsAnySlotNull());
-            Assert.NotSame(kh, At(gs, 0, 0));
-            Assert.Equal(29, DeckCards(gs).Count);
+            foreach (var p in gs.GetGameBoard.GetBoardEnumerator()) Assert.DoesNotContain(At(gs, p.X, p.Y), chain);
+            // The refill dealt the 8 chain cards and the 6 others within 2 slots of the last one.
+            Assert.Equal(18, DeckCards(gs).Count);
         });
     }
 
@@ -241,6 +247,8 @@ public class PlayTests
             Assert.Equal(GameScreen.GameState.DisplayingStatsScreen, gs.GetGameState);
             Assert.Equal(2, gs.GetLocalStats.OrphanCount);
             Assert.Equal(1, gs.GetLocalStats.localStats.level);
+            // One chain of 2 cards: "Total Chains" counts the chains, not the longest.
+            Assert.Equal(": 1", ((Text)Driver.Field(Driver.Field(stats, "totalChainsCreatedStat"), "value")).TextString);
             Assert.False(File.Exists(Path.Combine(Saves(), "Stats.xml")));
             Go(d, Start);
             Assert.Equal(GameScreen.GameState.DisplayingStatsScreen, gs.GetGameState);
@@ -368,6 +376,7 @@ public class PlayTests
             Assert.Equal(GameScreen.GameState.GameOver, gs.GetGameState);
             Assert.True(over.IsScreenShowing);
             Assert.Equal(1, Driver.Field(Driver.Field(typeof(StatsManager), "bestStats"), "gameOverCount"));
+            Assert.Contains("<gameOverCount>1</gameOverCount>", File.ReadAllText(Path.Combine(Saves(), "Stats.xml")));
             d.TickUntil(() => (bool)Driver.Field(over, "isInputEnabled"), 1000);
             Go(d, A);
             d.TickUntil(() => d.CurrentMenu is MainMenuScreen, 1000);

@@ -286,7 +286,8 @@ namespace MelneNor {
       if (array.Length == 0) return array;
       int arraySize = array.Length;
       int indexCount = 2;
-      int maxValue = 32767;
+      // 16-bit digits over 2 passes, as in the int overload (mask to 2^16 - 1 or 65535)
+      int maxValue = 65535;
 
       int maxIntValue = 0;
       bool needsSorting = true;
@@ -295,8 +296,7 @@ namespace MelneNor {
 
       for (int ii = 0; ii < array.Length; ++ii) {
         int index1 = (array[ii].Key) & maxValue;
-        // This second index shifts by 2 bits, unlike the 16-bit shift the sorting passes use.
-        int index2 = (array[ii].Key >> 2) & maxValue;
+        int index2 = (array[ii].Key >> 16) & maxValue;
         if (index1 > maxIntValue) maxIntValue = index1;
         if (index2 > maxIntValue) maxIntValue = index2;
         if (previousVal > array[ii].Key) {
@@ -308,10 +308,6 @@ namespace MelneNor {
       maxIntValue = maxIntValue + 1;
 
       if (needsSorting) return array;
-
-      // maxIntValue is at most 32768 after the increment, so only one pass runs unless a masked
-      // index is 32767.
-      if (maxIntValue <= 32767) indexCount = 1;
 
       KeyValuePair<int, int>[] tempArray = new KeyValuePair<int, int>[array.Length];
       int[] postCount = new int[maxIntValue];
@@ -328,9 +324,10 @@ namespace MelneNor {
         for (int kk = 0; kk < arraySize; ++kk) {
           int value = array[kk].Key >> ii2 & maxValue;
           postCount[value]++;
-          // previousVal is set once before this loop, so the flag drops only when some index is
-          // below the first element's index; otherwise the pass moves nothing.
+          // The flag drops when some index is below the one before it; a pass whose indexes are
+          // already in order moves nothing.
           if (previousVal > value) needsMorePasses = false;
+          previousVal = value;
         }
         if (needsMorePasses == false) {
 

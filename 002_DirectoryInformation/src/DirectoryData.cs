@@ -196,9 +196,9 @@ namespace DirectoryInformation
                     // recurses back into CopyDirectory for subfolders and files alike.
                     string toComparePath = currentPath;
                     int lastIndex = toComparePath.LastIndexOf(Path.DirectorySeparatorChar);
-                    // Keeps the last path segment with its leading backslash, e.g.
-                    // "C:\\Data\\Photos" gives "\\Photos", so the copy lands in
-                    // destinationPath\\Photos rather than directly in destinationPath.
+                    // Keeps the last path segment with its leading separator, e.g.
+                    // "/Data/Photos" gives "/Photos", so the copy lands in
+                    // destinationPath/Photos rather than directly in destinationPath.
                     toComparePath = toComparePath.Substring(lastIndex, toComparePath.Length - lastIndex);
 
                     destinationPath = destinationPath + toComparePath;

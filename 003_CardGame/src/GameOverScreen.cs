@@ -245,6 +245,7 @@ namespace CardGame
             // Show is the single entry point that starts the whole sequence; each call counts as
             // one game over in the stats.
             StatsManager.IncrementGameOverCount();
+            StatsManager.WriteStatsToDisk();
 
             // The game screen is held for the whole sequence and released only in FullyHideScreen,
             // so Show and FullyHideScreen must stay paired.

@@ -242,7 +242,7 @@ namespace CardGame
 
         public override void Update(GameTime gameTime)
         {
-            // The idle clock only runs while resolving or in the tutorial, and only while nothing
+            // The idle clock only runs while playing or in the tutorial, and only while nothing
             // is selected and no hint is active.
             if (gameScreen.GetGameState == GameScreen.GameState.Playing
                 || tutorialHelp)

@@ -394,7 +394,7 @@ namespace CardGame
             {
                 statPos.Y += 55;
 
-                totalChainsCreatedStat.Show(statPos, "Total Chains", levelStats.localStats.longestChain.ToString(), "");
+                totalChainsCreatedStat.Show(statPos, "Total Chains", StatsManager.GetTotalChainsCount.ToString(), "");
             }
             else if (!longestChainStat.Visible)
             {

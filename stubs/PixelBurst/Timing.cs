@@ -138,14 +138,13 @@ namespace PixelBurst_Core
         }
     }
 
-    /// <summary>A fixed-capacity pool: Dequeue gives a free object (made by the factory on first need) or default(T) when all are active.</summary>
+    /// <summary>A pool whose capacity is its starting size: Dequeue gives a free object, or makes one more with the factory when none is free.</summary>
     public class ObjectPool<T>
     {
         readonly int capacity;
         readonly Func<T> factory;
         readonly Queue<T> free = new Queue<T>();
         readonly List<T> active = new List<T>();
-        int created;
 
         public ObjectPool(int capacity, Func<T> factory)
         {
@@ -162,13 +161,8 @@ namespace PixelBurst_Core
             T item;
             if (free.Count > 0)
                 item = free.Dequeue();
-            else if (created < capacity)
-            {
-                created++;
-                item = factory();
-            }
             else
-                return default(T);
+                item = factory();
             active.Add(item);
             return item;
         }
