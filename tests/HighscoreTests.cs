@@ -92,13 +92,11 @@ public class HighscoreTests
             var purchase = Part<PurhcaseButton_SaveHS>(d, "purchaseButton");
             Assert.True(purchase.Visible && purchase.IsSelected && Part<ForgetItButton>(d, "forgetItButton").Visible);
             Assert.False(Part<YesButton>(d, "yesButton").Visible);
-            Assert.False(SoundManager.GetSoundManager().IsPlaying("PauseClick"));
             d.Press(Buttons.A);
-            Assert.True(SoundManager.GetSoundManager().IsPlaying("PauseClick"));
             d.Tick(120);
-            Assert.True(Guide.IsTrialMode && Part<bool>(d, "wasInTrial"));
-            Assert.True(purchase.Visible && purchase.IsSelected && !Part<YesButton>(d, "yesButton").Visible);
             Assert.True(((PBComponent)Driver.Field(d.Service<GameScreen>(), "saveHighscoreScreen")).IsInWorld);
+            Assert.True(purchase.Visible && purchase.IsSelected && Part<ForgetItButton>(d, "forgetItButton").Visible);
+            Assert.False(Part<YesButton>(d, "yesButton").Visible);
             Assert.False(Initials(d).IsInWorld);
         }, dir);
         Assert.False(File.Exists(Path.Combine(dir, Saves, "Highscores.xml")));

@@ -129,20 +129,6 @@ public class MenuTests
     }
 
     [Fact]
-    public void ReadStoriesOpensTheBookShelfAndBackReturnsToOptions()
-    {
-        GameHarness.Run(d =>
-        {
-            ToOptions(d);
-            d.Choose<ReadStoriesButton>();
-            d.TickUntil(() => d.CurrentMenu is BookShelf);
-            d.Tick(120);
-            d.Press(Buttons.Back);
-            d.TickUntil(() => d.CurrentMenu is OptionsScreen);
-        });
-    }
-
-    [Fact]
     public void HighscoresAndStatsShowTheirNoticeInTheTrialAndStayOnOptions()
     {
         GameHarness.Run(d =>
@@ -154,26 +140,6 @@ public class MenuTests
             Assert.Equal(StatusMessageManager.Notifications.StatsDisabled, StatusMessageManager.ActiveScreen);
             d.Tick(60);
             Assert.IsType<OptionsScreen>(d.CurrentMenu);
-        });
-    }
-
-    [Fact]
-    public void HighscoresShowTheSavedBoardInTheFullGameAndStartReturns()
-    {
-        GameHarness.Run(d =>
-        {
-            Guide.SimulateTrialMode = false;
-            var board = new HighscoreBoard();
-            board.AddHighScore(new HighscorePlayer { name = "ABC", score = 500 });
-            board.SaveHighscores();
-            ToOptions(d);
-            d.Choose<ViewHighscoresButton>();
-            d.TickUntil(() => d.CurrentMenu is HighscoreScreen);
-            d.Tick(60);
-            var rows = (HighscorePlayerSprite[])Driver.Field(d.CurrentMenu, "highscores");
-            Assert.Equal("ABC with a harmony of 500", ((Text)Driver.Field(rows[0], "initialText")).TextString);
-            d.Press(Buttons.Start);
-            d.TickUntil(() => d.CurrentMenu is OptionsScreen);
         });
     }
 

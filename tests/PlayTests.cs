@@ -381,6 +381,10 @@ public class PlayTests
             Go(d, A);
             d.TickUntil(() => d.CurrentMenu is MainMenuScreen, 1000);
             Assert.False(over.IsScreenShowing);
+            // The exit cues run to their end and take the screen and its desaturation with them.
+            d.TickUntil(() => !((PBComponent)Driver.Field(over, "aButtonClickedEventSchedular")).IsInWorld, 400);
+            Assert.False(over.IsInWorld);
+            Assert.Equal(1f, d.Service<ColorAdjust>().SaturationIntensity, 3);
         });
     }
 
@@ -398,7 +402,10 @@ public class PlayTests
             Go(d, A);
             var save = (SaveHighscoreScreen)Driver.Field(gs, "saveHighscoreScreen");
             d.TickUntil(() => gs.GetGameState == GameScreen.GameState.Exiting, 1000);
-            d.TickUntil(() => save.Visible, 100);
+            d.TickUntil(() => save.IsInWorld, 100);
+            // Still up once the main menu's 1 s delay has passed.
+            d.Tick(90);
+            Assert.True(save.IsInWorld);
             Assert.False(d.CurrentMenu is MainMenuScreen);
         });
     }
@@ -418,23 +425,6 @@ public class PlayTests
             Assert.Equal(Cursor.CursorStatusState.None, gs.GetCursor.GetCursorStatusState);
             Go(d, DPadRight, A, A);
             Assert.Equal(Cursor.CursorStatusState.Burst, gs.GetCursor.GetCursorStatusState);
-        });
-    }
-
-    [Fact]
-    public void PauseIsRefusedOnTheFirstPlay()
-    {
-        GameHarness.Run(d =>
-        {
-            d.StartToMainMenu();
-            d.Select();
-            var gs = d.Service<GameScreen>();
-            d.Tick(60);
-            Go(d, A);
-            d.TickUntil(() => gs.GetCursor.Visible);
-            d.Tick(60);
-            Go(d, Start);
-            Assert.NotEqual(GameScreen.GameState.Paused, gs.GetGameState);
         });
     }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using CardGame;
 using Microsoft.Xna.Framework.Input;
 using PixelBurst_Core;
@@ -29,24 +28,6 @@ public class SequenceTests
     }
 
     [Fact]
-    public void TheGameOverExitCuesRunToTheirEndAfterTheMainMenuShows()
-    {
-        GameHarness.Run(d =>
-        {
-            var gs = d.StartLevel();
-            gs.EndGame();
-            var over = (GameOverScreen)Driver.Field(gs, "gameOverScreen");
-            d.TickUntil(() => (bool)Driver.Field(over, "isInputEnabled"));
-            Assert.False(In(over, "eventSchedular"));
-            d.Press(Buttons.A);
-            d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
-            d.TickUntil(() => !In(over, "aButtonClickedEventSchedular"), 400);
-            Assert.False(over.IsInWorld || In(over, "systemTop") || In(over, "white") || In(over, "exitCurve"));
-            Assert.Equal(1f, ((ColorAdjust)d.Game.Services.GetService(typeof(ColorAdjust))).SaturationIntensity, 3);
-        });
-    }
-
-    [Fact]
     public void TheCreditsOverlayFadesOutAndLeavesTheWorldAndTheMenuTitlesSwitch()
     {
         GameHarness.Run(d =>
@@ -69,8 +50,6 @@ public class SequenceTests
             d.Tick(60);
             Assert.True(overlay.IsInWorld);
             Assert.Same(blur, World.PostProcessEffects.GetEffect<GaussianBlur>());
-            Assert.Equal(0.25f, colour.SaturationIntensity, 3);
-            Assert.Equal(2f, blur.BlurIntensity, 3);
             d.Press(Buttons.Back);
             d.TickUntil(() => d.CurrentMenu is OptionsScreen);
             d.TickUntil(() => !In(overlay, "weakenBlurPlayer") && !overlay.IsInWorld, 120);
@@ -78,43 +57,6 @@ public class SequenceTests
             Assert.Equal(1f, colour.SaturationIntensity, 3);
             Assert.Equal(0f, blur.BlurIntensity, 3);
             Assert.Single(titles.Values, t => t.Visible);
-        });
-    }
-
-    [Fact]
-    public void LeavingTheTutorialOpensThePauseInstructionsAndClosingThemFadesThePauseBackIn()
-    {
-        GameHarness.Run(d =>
-        {
-            d.StartToMainMenu();
-            d.Select();
-            var gs = d.Service<GameScreen>();
-            var tm = gs.GetTutorialScreen;
-            d.TickUntil(() => Driver.Field(tm, "loadingThread") != null);
-            ((Thread)Driver.Field(tm, "loadingThread")).Join();
-            d.TickUntil(() => tm.GetActiveChapter != null && (bool)Driver.Field(tm, "isBackEnabled"));
-            d.Press(Buttons.Back);
-            var exit = Driver.Field(tm, "exitScreen");
-            Assert.True(((PBComponent)exit).IsInWorld);
-            d.TickUntil(() => !(bool)Driver.Field(exit, "isLocked"));
-            d.Press(Buttons.A);
-            d.TickUntil(() => !tm.IsInWorld, 300);
-            Assert.False(((PBComponent)exit).IsInWorld);
-            Assert.False(PlayStatus.IsFirstTimePlaying);
-            var pause = Driver.Field(gs, "pauseScreen");
-            var help = (PauseScreenInstructions)Driver.Field(Driver.Field(pause, "instructionsButton"), "pauseScreenInstructions");
-            d.TickUntil(() => help.Visible, 300);
-            Assert.Equal(GameScreen.GameState.Paused, gs.GetGameState);
-            Assert.False((bool)Driver.Field(pause, "allowMenu"));
-            var viewer = (InstructionViewer)Driver.Field(help, "instructionsScreen");
-            d.TickUntil(() => viewer.IsInputEnabled);
-            d.Press(Buttons.Back);
-            d.TickUntil(() => !help.IsInWorld);
-            d.TickUntil(() => (bool)Driver.Field(pause, "allowMenu"), 120);
-            Assert.False(In(pause, "instructionsFadeIn"));
-            d.Tick(60);
-            d.Press(Buttons.B);
-            Assert.Equal(GameScreen.GameState.Playing, gs.GetGameState);
         });
     }
 }

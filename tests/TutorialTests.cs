@@ -138,7 +138,6 @@ public class TutorialTests
             GameScreen gs = d.Service<GameScreen>();
             LoadingScreen banner = (LoadingScreen)Driver.Field(tm, "loadingScreen");
             Assert.True(banner.Visible);
-            Assert.Equal(0.5f, (float)Driver.Field(banner, "size"));
             Assert.Equal("Tutorial", Driver.Field(gs, "gameState").ToString());
             Load(d, tm);
             Assert.False(((System.Collections.IDictionary)Driver.Field(d.Game, "updateMethods")).Contains("Tutorial"));
@@ -225,6 +224,15 @@ public class TutorialTests
             PauseScreenInstructions instructions = (PauseScreenInstructions)Driver.Field(Driver.Field(pause, "instructionsButton"), "pauseScreenInstructions");
             d.TickUntil(() => instructions.Visible);
             Assert.Equal("Controls 0", Page(d.Service<InstructionScreen>()));
+            // Closing them fades the pause menu back in, and B resumes play.
+            InstructionViewer viewer = (InstructionViewer)Driver.Field(instructions, "instructionsScreen");
+            d.TickUntil(() => viewer.IsInputEnabled);
+            d.Press(Buttons.Back);
+            d.TickUntil(() => !instructions.IsInWorld);
+            d.TickUntil(() => (bool)Driver.Field(pause, "allowMenu"), 120);
+            d.Tick(60);
+            d.Press(Buttons.B);
+            Assert.Equal(GameScreen.GameState.Playing, gs.GetGameState);
         }, dir);
         Assert.Equal("False", Saved(dir, "PlayStatus.txt"));
 

@@ -49,8 +49,7 @@ namespace PixelBurst_Core
 
     public class Level
     {
-        public int LayerSubdivision { get; private set; } = 1;
-        public void SetLayerSubdivision(int count) { LayerSubdivision = count; }
+        public void SetLayerSubdivision(int count) { }
     }
 
     public class WorldProperties

@@ -302,7 +302,6 @@ namespace PixelBurst_Core
     public static class Converters
     {
         public static Vector2 ConvertToVector2(float[] values) { return new Vector2(values[0], values[1]); }
-        public static Vector3 ConvertToVector3(float[] values) { return new Vector3(values[0], values[1], values[2]); }
         public static Color ConvertToColor(float[] values) { return new Color(new Vector4(values[0], values[1], values[2], values[3])); }
         public static float[] Vector2ToFloats(Vector2 v) { return new float[] { v.X, v.Y }; }
     }

@@ -16,7 +16,6 @@ namespace PixelBurst_Core
 
         public static class LifeType
         {
-            public const int Infinite = -1;
             public const int OneShot = 1;
         }
 

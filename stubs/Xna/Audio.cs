@@ -55,7 +55,6 @@ namespace Microsoft.Xna.Framework.Audio
         public SoundBank(AudioEngine audioEngine, string filename) { }
 
         public Cue GetCue(string name) { return new Cue(name); }
-        public void PlayCue(string name) { GetCue(name).Play(); }
         public void Dispose() { }
     }
 

@@ -12,18 +12,12 @@ namespace Microsoft.Xna.Framework
 {
     public class GameTime
     {
-        public GameTime() { }
-
-        public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+        public GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
         {
-            TotalRealTime = totalRealTime;
-            ElapsedRealTime = elapsedRealTime;
             TotalGameTime = totalGameTime;
             ElapsedGameTime = elapsedGameTime;
         }
 
-        public TimeSpan TotalRealTime { get; private set; }
-        public TimeSpan ElapsedRealTime { get; private set; }
         public TimeSpan TotalGameTime { get; private set; }
         public TimeSpan ElapsedGameTime { get; private set; }
     }
@@ -45,15 +39,6 @@ namespace Microsoft.Xna.Framework
 
         public bool IsPlaying { get { Expire(); return state == 1; } }
         public bool IsPaused { get { Expire(); return state == 2; } }
-        public TimeSpan Position
-        {
-            get
-            {
-                Expire();
-                TimeSpan p = state == 1 ? FrameClock.Now - start : state == 2 ? pausedAt : TimeSpan.Zero;
-                return p > length ? length : p;
-            }
-        }
 
         public void Play() { start = FrameClock.Now; state = 1; }
         public void Pause() { if (IsPlaying) { pausedAt = FrameClock.Now - start; state = 2; } }
@@ -112,7 +97,7 @@ namespace Microsoft.Xna.Framework
             EnsureInitialized();
             totalTime += FrameTime;
             FrameClock.Now += FrameTime;
-            GameTime gameTime = new GameTime(totalTime, FrameTime, totalTime, FrameTime);
+            GameTime gameTime = new GameTime(totalTime, FrameTime);
             Update(gameTime);
             Draw(gameTime);
         }

@@ -71,7 +71,6 @@ namespace Microsoft.Xna.Framework.Input
         public bool IsConnected { get; private set; }
 
         public bool IsButtonDown(Buttons button) { return (down & button) == button; }
-        public bool IsButtonUp(Buttons button) { return (down & button) != button; }
 
         private static Buttons Combine(Buttons[] buttons)
         {
@@ -88,7 +87,6 @@ namespace Microsoft.Xna.Framework.Input
         public KeyboardState(params Keys[] keys) { pressed = keys == null ? new Keys[0] : (Keys[])keys.Clone(); }
 
         public bool IsKeyDown(Keys key) { return pressed != null && Array.IndexOf(pressed, key) >= 0; }
-        public bool IsKeyUp(Keys key) { return !IsKeyDown(key); }
     }
 
     public static class GamePad

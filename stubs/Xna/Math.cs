@@ -21,8 +21,6 @@ namespace Microsoft.Xna.Framework
 
         public float Position { get; private set; }
         public float Value { get; set; }
-        public float TangentIn { get; set; }
-        public float TangentOut { get; set; }
     }
 
     public static class MathHelper

@@ -25,8 +25,6 @@ namespace Microsoft.Xna.Framework.Media
             get { return playhead.IsPlaying ? MediaState.Playing : playhead.IsPaused ? MediaState.Paused : MediaState.Stopped; }
         }
 
-        public TimeSpan PlayPosition { get { return playhead.Position; } }
-
         public void Play(Video video)
         {
             playhead = new Playhead(video.Duration);
