@@ -93,6 +93,9 @@ namespace CardGame {
         public override void Update(GameTime gameTime) {
             //Slowly rise up the cards
             if (shouldShowCards) {
+                // The shared fade-out timer advances once per frame.
+                if (isFadingOut)
+                    fadeOutTime += gameTime.ElapsedGameTime.Milliseconds;
 
                 for (int i = 0; i < cardsTop.Length; i++) {
                     // Milliseconds is only the millisecond part of the elapsed TimeSpan, not the
@@ -106,18 +109,20 @@ namespace CardGame {
                             cardsTop[i].Color = fadeInCurve.GetColor(timesTop[i]);
                         else {
                             // fadeOutTime is a single field shared by all cards, and it grows once
-                            // for every visible card on every frame.
-                            fadeOutTime += elapsedMs;
+                            // per frame.
                             cardsTop[i].Color = fadeOutCurve.GetColor(fadeOutTime);
-                            if (fadeOutTime >= fadeOutCurve.Timeline) {
-                                HideCompleted();
-                            }
                         }
                     }
                     cardsTop[i].Update(gameTime);
                     // Bobs ±10 px around defaultY with a period of 2π seconds. The Y position is
                     // set after the sprite's own Update, so it overrides any movement there.
                     cardsTop[i].Coords = new Vector2(cardsTop[i].Coords.X, (float)Math.Sin(timesTop[i] / 1000.0f) * 10.0f + defaultY);
+                }
+                if (isFadingOut && fadeOutTime >= fadeOutCurve.Timeline) {
+                    shouldShowCards = false;
+                    isFadingOut = false;
+                    fadeOutTime = 0.0f;
+                    HideCompleted();
                 }
             }
         }
