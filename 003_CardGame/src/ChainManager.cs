@@ -199,6 +199,7 @@ namespace CardGame
                 }
                 else if (card.Suite == Card.CardSuite.Twin &&
                          GetTwinCount() == 1 &&
+                         chain.Count >= 2 &&
                          chain[chain.Count - 2].Suite == Card.CardSuite.Twin)
                 {
                     gameScreen.GetArrowManager.HideEndArrow();
@@ -298,8 +299,8 @@ namespace CardGame
                 
                 // Undoing the second twin when it came straight after the first. The plain arrow
                 // between the two cards before it is restored to replace the double-sided one.
-                // This path assumes at least three cards are in the chain.
-                if (lastCard.Suite == Card.CardSuite.Twin && GetTwinCount() == 2 && chain[chain.Count - 3].Suite == Card.CardSuite.Twin)
+                // This path only runs with at least three cards in the chain.
+                if (lastCard.Suite == Card.CardSuite.Twin && GetTwinCount() == 2 && chain.Count >= 3 && chain[chain.Count - 3].Suite == Card.CardSuite.Twin)
                 {
                     gameScreen.GetArrowManager.AddArrow(chain[chain.Count - 3], chain[chain.Count - 2]);
                 }
