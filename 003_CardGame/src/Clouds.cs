@@ -87,15 +87,15 @@ namespace CardGame
             get { return cloudSystemAlpha; }
             set 
             { 
-                // Clamped to 0..255 and passed as the alpha of each layer's colour, keeping its
-                // RGB.
+                // Clamped to 0..255, scaled to 0..1 and passed as the alpha of each layer's colour,
+                // keeping its RGB.
                 cloudSystemAlpha = MathHelper.Clamp(value, 0f, 255f);
 
-                cloudSystem1.Color = new Color(cloudSystem1.Color, cloudSystemAlpha);
+                cloudSystem1.Color = new Color(cloudSystem1.Color, cloudSystemAlpha / 255f);
 
-                cloudSystem2.Color = new Color(cloudSystem2.Color, cloudSystemAlpha);
+                cloudSystem2.Color = new Color(cloudSystem2.Color, cloudSystemAlpha / 255f);
 
-                cloudSystem3.Color = new Color(cloudSystem3.Color, cloudSystemAlpha);
+                cloudSystem3.Color = new Color(cloudSystem3.Color, cloudSystemAlpha / 255f);
             }
         }
 
