@@ -36,6 +36,7 @@ namespace CardGame
             refractWaveLeft.Origin = new Vector2(refractWaveLeft.Texture.Width / 2, refractWaveLeft.Texture.Height / 2);
 
             refractWaveRight = (Sprite)refractWaveLeft.Clone();
+            refractWaveRight.SpriteMirror = SpriteEffects.None;
 
             desiredPosLeft = refractWaveLeft.Coords;
             desiredPosRight = refractWaveRight.Coords;
