@@ -1190,13 +1190,13 @@ namespace CardGame
             int desiredSlot = desiredLocation.Y;
 
             // Moving up onto an empty slot leaves the cursor where it is. Moving down takes the
-            // first occupied slot in the column, starting at the current row.
+            // first occupied slot in the column, starting at the target row.
             if (desiredSlot < current)
             {
                 return currentSlot;
             }
 
-            for (int i = current; i < 4; ++i)
+            for (int i = desiredSlot; i < 4; ++i)
             {
                 slot.Y = i;
                 if (!gameScreen.GetGameBoard.IsSlotNull(ref slot))
