@@ -31,10 +31,12 @@ namespace CardGame
             TextString = text;
             WrapWithin(wrapWithinRect);
 
-            // The arrays are sized from the raw text, while the loop below fills only the
-            // characters that appear in WrappedStrings. Any slot that wrapping drops keeps its
-            // default values.
-            chars = new string[text.Length];
+            // The arrays are sized from the characters that appear in WrappedStrings, which is
+            // exactly what the loop below fills.
+            int charCount = 0;
+            foreach (string s in WrappedStrings)
+                charCount += s.Length;
+            chars = new string[charCount];
             positions = new Vector2[chars.Length];
             desiredPositions = new Vector2[positions.Length];
             scales = new Vector2[positions.Length];
