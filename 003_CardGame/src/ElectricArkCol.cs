@@ -195,6 +195,8 @@ namespace CardGame
 
         public void Hide()
         {
+            addNewAnimation.Reset();
+            addNewAnimation.Pause();
             Reset();
         }
 
