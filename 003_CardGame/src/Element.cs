@@ -448,10 +448,7 @@ namespace CardGame
             if (isPerfectHarmony && !guardianWing.Enabled)
             {
                 shield.Hide();
-                ResetPerfectHarmony();
-                // ResetPerfectHarmony has already raised this event, so listeners get it twice on
-                // this path.
-                PerfectHarmonyLostEvent(); // trigger that perfect harmony was lost to events
+                ResetPerfectHarmony(); // also triggers that perfect harmony was lost to events
             }
         }
 
@@ -473,6 +470,7 @@ namespace CardGame
         private void Resurrect(float charge)
         {
             isBroken = false;
+            restoringCharge = 0f;
             chargeLevel = charge;
             SetOutOfDanger();
             DetermineEffects();
