@@ -236,13 +236,13 @@ namespace CardGame
             return levelsToExplode.Count > 0;
         }
         /// <summary>
-        /// The timer is stopped, yet levelsToExplode keeps any pending levels, so IsHoldIssued can
-        /// stay true until the next ExplodeLevel drains them.
+        /// The timer is stopped and any pending levels are dropped, so IsHoldIssued reports false.
         /// </summary>
         public void BreakExplosions()
         {
             beginLevelExplosions.Pause();
             beginLevelExplosions.Reset();
+            levelsToExplode.Clear();
 
             burstGlowManager.ForceEndAll();
 
