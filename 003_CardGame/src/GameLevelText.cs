@@ -304,9 +304,9 @@ namespace CardGame
                 else
                     text[i].Acceleration = new Vector2(0, 18.8f);
 
-                // Uses the last card in the list, which can be a leftover card beyond the ones in
-                // use from an earlier, longer level.
-                if (text[text.Count - 1].Coords.Y > screenCenter.Y * 2)
+                // Uses the last card in use for this level, not any leftover card from an
+                // earlier, longer level.
+                if (text[numerials.Count + 3].Coords.Y > screenCenter.Y * 2)
                 {
                     Hide();
                 }
