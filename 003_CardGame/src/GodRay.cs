@@ -16,6 +16,8 @@ namespace CardGame
 
         PBComponent parent;
 
+        bool hidden;
+
         public GodRay(int minRotSpeed, int maxRotSpeed, float fadeTime)
         {
             int textureInt = random.Next(3);
@@ -47,7 +49,8 @@ namespace CardGame
             fadeIn = new ColorCurvePlayer(curve);
             fadeIn.EvaluateAction = () =>
             {
-                color = fadeIn.GetColor();
+                if (!hidden)
+                    color = fadeIn.GetColor();
             };
 
             fadeIn.ScriptCompletedEvent += () =>
@@ -75,6 +78,7 @@ namespace CardGame
         {
             parent = component;
             Coords = component.Coords;
+            hidden = false;
 
             // Starts fully transparent so the ray does not flash at full strength before the first
             // fade-in step sets the color.
@@ -88,6 +92,7 @@ namespace CardGame
 
         public void Hide()
         {
+            hidden = true;
             fadeOut.Reset();
             fadeOut.Play();
             fadeOut.AddToLevel(0, 0);
