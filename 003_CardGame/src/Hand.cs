@@ -596,6 +596,7 @@ namespace CardGame
 
             attractorIntensityIn.Reset();
             attractorIntensityIn.Play();
+            attractorIntensityIn.AddToLevel(1, 0);
             
             glow3DPlayer.Reset();
             glow3DPlayer.Play();
@@ -627,6 +628,7 @@ namespace CardGame
             
             attractorIntensityOut.Reset();
             attractorIntensityOut.Play();
+            attractorIntensityOut.AddToLevel(1, 0);
 
             time = 0;
 
@@ -979,7 +981,6 @@ namespace CardGame
             {
                 Set3D();
                 Draw3D(gameTime);
-                DrawHand3D(gameTime);
                 Unset3D();
             }
             base.Draw(gameTime);
