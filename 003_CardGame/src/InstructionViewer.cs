@@ -225,9 +225,10 @@ namespace CardGame
 
 		public void SetChapters(InstructionsChapter[] chapter)
 		{
-			// Only the dictionary is rebuilt; chapterIndex keeps its old titles, so calling this
-			// twice leaves stale or repeated entries in the order list.
+			// Both the dictionary and the order list are rebuilt, so a later call replaces the
+			// earlier chapters.
 			chapters = new Dictionary<string, InstructionsChapter>();
+			chapterIndex.Clear();
 
 			foreach (InstructionsChapter n in chapter)
 			{
