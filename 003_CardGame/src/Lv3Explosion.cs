@@ -135,6 +135,7 @@ namespace CardGame
 
             whirly1.Update(gameTime);
             whirly2.Update(gameTime);
+            explosion.Update(gameTime);
 
             base.Update(gameTime);
         }
@@ -152,6 +153,7 @@ namespace CardGame
         {
             whirly1.Draw(gameTime);
             whirly2.Draw(gameTime);
+            explosion.Draw(gameTime);
         }
     }
 }
