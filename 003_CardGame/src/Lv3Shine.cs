@@ -138,9 +138,9 @@ namespace CardGame
             time += gameTime.ElapsedGameTime.Milliseconds;
             float rotationAmt = godRayRotationAmt * (time / 1000);
             rotationAmt = MathHelper.ToRadians(rotationAmt);
-            // The amount runs past 1 after 200 ms; the resulting scale is set on every ray each
+            // The amount stops at 1 after 200 ms; the resulting scale is set on every ray each
             // frame.
-            float scale = MathHelper.Lerp(.35f, .5f, (time / 200));
+            float scale = MathHelper.Lerp(.35f, .5f, MathHelper.Clamp(time / 200, 0f, 1f));
             
             int counter = 0;
             foreach(var iGodRay in godRays)
