@@ -64,8 +64,8 @@ namespace CardGame
             desiredYPos = DEFAULT_POS.Y;
 
             text.Color = Color.TransparentWhite; 
-            // The text starts at END_POS, so on show it springs from there toward DEFAULT_POS.Y.
-            text.Coords = END_POS;
+            // The text starts at START_POS, so on show it springs from there toward DEFAULT_POS.Y.
+            text.Coords = START_POS;
             fadeOut.Pause();
             // Taking the fade-out out of the world stops a pending hide from finishing after the
             // text is shown again.
