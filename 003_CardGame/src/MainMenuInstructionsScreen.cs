@@ -63,6 +63,7 @@ namespace CardGame
 
         public void Hide()
         {
+            displayTimer.RemoveFromWorld();
             Visible = false;
             Enabled = false;
         }
