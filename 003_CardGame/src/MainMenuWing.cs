@@ -208,7 +208,7 @@ namespace CardGame
             // texture.
             Game.GraphicsDevice.Clear(ClearOptions.Target, Color.TransparentWhite, 0.0f, 0);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
             // Set after Begin because Begin applies its own blend states; One with
             // InverseSourceAlpha treats colours as premultiplied.
