@@ -248,7 +248,7 @@ namespace CardGame
             // watch and its text.
             for (int x = 0; x < watches.Count; x++)
             {
-                wVal = watches[x].Inspect().ToString();
+                wVal = Convert.ToString(watches[x].Inspect());
                 watchText[x].TextString = watches[x].Tagline + " " + wVal;
             }
         }
