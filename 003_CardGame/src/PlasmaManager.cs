@@ -69,10 +69,7 @@ namespace CardGame
             flareSystems = new DynamicParticleSystem[MAX_SYSTEMS];
             returnTimers = new Timer[MAX_SYSTEMS];
 
-            // Bursts go back to the pool in release order: each timer action hides the slot at
-            // this rotating index, not its own slot.
-            int systemToRemove = 0;
-
+            // Each timer action hides its own slot when that slot's burst expires.
             for (int i = 0; i < plasmaSystems.Length; i++)
             {
                 plasmaSystems[i] = new DynamicParticleSystem(400, Vector2.Zero, 0, 360, 0, ref plasmaParameters, DynamicParticleSystem.Priority.LOW);
@@ -87,16 +84,15 @@ namespace CardGame
                 flareSystems[i].UpdateOrder = 1000;
                 flareSystems[i].Visible = false;
 
+                int slot = i;
                 returnTimers[i] = new Timer(3000f, new Timer.Action(() =>
                 {
-                    plasmaSystems[systemToRemove].Visible = false;
-                    flareSystems[systemToRemove].Visible = false;
+                    plasmaSystems[slot].Visible = false;
+                    flareSystems[slot].Visible = false;
 
-                    returnTimers[systemToRemove].Reset();
-                    returnTimers[systemToRemove].Pause();
-                    returnTimers[systemToRemove].RemoveFromWorld();
-                    systemToRemove++;
-                    systemToRemove %= MAX_SYSTEMS;
+                    returnTimers[slot].Reset();
+                    returnTimers[slot].Pause();
+                    returnTimers[slot].RemoveFromWorld();
 
                     visibleSystems--;
 
