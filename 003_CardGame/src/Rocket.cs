@@ -254,6 +254,10 @@ namespace CardGame
             shine.Color = Color.TransparentWhite;
             sound.PlaySound("MoneyBagRocketGain");
             explosionRing.Coords = parent.Coords;
+            scaleCurve.Reset();
+            scaleCurve.Play();
+            ringFade.Reset();
+            ringFade.Play();
             // Removed here rather than in HideRocket so the light goes out together with the card.
             World.PostProcessEffects.GetEffect<NorMap2D>().RemovePointLight(Light);
         }
