@@ -81,22 +81,30 @@ namespace CardGame
                     sound.PlaySound("HardExplosion");
                     sound.PlaySound("RowColExplosion");
                     sound.PlaySound("FlangExplosion");
-                    // Column 0 of the exploding row fixes the vertical position for the refract,
-                    // burst and spark bounds.
+                    // The first remaining card of the exploding row fixes the vertical position
+                    // for the refract, burst and spark bounds.
                     Point pos = new Point(0, row);
                     Card card = gameScreen.GetGameBoard.GetCard(ref pos);
-                    columnRefract.ReleaseRow(card.Coords.X);
-                    columnBurst.ReleaseRow(card);
+                    while (card == null && pos.X < 4)
+                    {
+                        pos.X++;
+                        card = gameScreen.GetGameBoard.GetCard(ref pos);
+                    }
+                    if (card != null)
+                    {
+                        columnRefract.ReleaseRow(card.Coords.X);
+                        columnBurst.ReleaseRow(card);
 
-                    // Sparks are kept to a full-width band from 75 px above the row's card
-                    // coordinate to 100 px below it (height 175).
-                    purpleSparkleSystem.SetParticleBounds(new Rectangle(0,
-                                                           (int)(card.Coords.Y - 75),
-                                                           World.WorldProperties.ScreenWidth,
-                                                           175));
-                    purpleSparkleSystem.Burst(card.Coords, purpleSparkleSystem.ParticleCount);
-                    purpleSparkleSystem.DrawOrder = 3500;
-                    purpleSparkleSystem.AddToLevel();
+                        // Sparks are kept to a full-width band from 75 px above the row's card
+                        // coordinate to 100 px below it (height 175).
+                        purpleSparkleSystem.SetParticleBounds(new Rectangle(0,
+                                                               (int)(card.Coords.Y - 75),
+                                                               World.WorldProperties.ScreenWidth,
+                                                               175));
+                        purpleSparkleSystem.Burst(card.Coords, purpleSparkleSystem.ParticleCount);
+                        purpleSparkleSystem.DrawOrder = 3500;
+                        purpleSparkleSystem.AddToLevel();
+                    }
                     FinishRowExplosion();
                     EndExplosion();
                 }, 2000);
