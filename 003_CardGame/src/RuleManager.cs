@@ -295,8 +295,9 @@ namespace CardGame
         /// </summary>
         public bool GetAllPossibleChains(Point startingSlot, List<Card> referenceChain, List<List<Card>> allChains, int limit)
         {
-            if (limit != -1 && allChains.Count > limit)
+            if (limit != -1 && CountStoredChains(allChains) > limit)
             {
+                referenceChain.RemoveAt(referenceChain.Count - 1);
                 return false;
             }
 
@@ -385,6 +386,18 @@ namespace CardGame
             }
 
             return true;
+        }
+        private int CountStoredChains(List<List<Card>> chains)
+        {
+            int count = 0;
+            foreach (List<Card> stored in chains)
+            {
+                if (stored.Count > 0)
+                {
+                    count++;
+                }
+            }
+            return count;
         }
         private bool FindZeroCount(List<Card> cards)
         {
