@@ -156,9 +156,9 @@ namespace CardGame
             else if (!totalPlayTimeStat.Visible)
             {
                 statPos.Y += 55;
-                // Only the Hour, Minute and Second fields of the DateTime are read, so days in the
-                // value never show.
-                string h = StatsManager.GetTotalPlayTime.Hour.ToString();
+                // Hours are counted from the DateTime's ticks, so whole days are folded into the
+                // hour figure.
+                string h = (StatsManager.GetTotalPlayTime.Ticks / TimeSpan.TicksPerHour).ToString();
                 string min = StatsManager.GetTotalPlayTime.Minute.ToString();
                 string s = StatsManager.GetTotalPlayTime.Second.ToString();
                 totalPlayTimeStat.Show(statPos, "Total Play Time", (h + "h " + min + "m " + s + "s "), "", false, OFFSET_AMT);
