@@ -15,6 +15,12 @@ namespace CardGame
 
         private Timer cleanUpTimer;
 
+        // values needed to rebuild the particles after the cleanup timer has disposed them
+        private int particleCount;
+        private ParticleParameters particleParams;
+        private Rectangle particleBounds;
+        private bool particlesDisposed = false;
+
         private TutorialText2 text;
 
 		/***************************************************
@@ -67,6 +73,10 @@ namespace CardGame
             
             textBoxParticles.SetParticleBounds(box);
 
+            particleCount = numOfParticles;
+            particleParams = puffParam;
+            particleBounds = box;
+
             // set up clean up timer
             cleanUpTimer = new Timer(2500, HideTextBox, 1);
             // The timer is created paused so cleanup only starts after Hide resumes it.
@@ -86,6 +96,19 @@ namespace CardGame
             // enable drawing
             Visible = true;
             Enabled = true;
+
+            // stop any pending cleanup from a previous Hide
+            cleanUpTimer.Reset();
+            cleanUpTimer.Pause();
+
+            if (particlesDisposed)
+            {
+                textBoxParticles = new DynamicParticleSystem(particleCount,
+                    Vector2.Zero, 0, 360, 0.0f, ref particleParams,
+                    DynamicParticleSystem.Priority.AboveDepth);
+                textBoxParticles.SetParticleBounds(particleBounds);
+                particlesDisposed = false;
+            }
 
             textBoxParticles.UnFreeze();
             text.Show();
@@ -114,12 +137,12 @@ namespace CardGame
         /// </summary>
         private void HideTextBox()
         {
-            // The particle system is disposed here, so calling Show again afterwards would
-            // unfreeze a disposed system.
+            // The particle system is disposed here; Show rebuilds it if called again afterwards.
             cleanUpTimer.Reset();
             cleanUpTimer.Pause();
 
             textBoxParticles.Dispose();
+            particlesDisposed = true;
 
             // no longer important
             Visible = false;
