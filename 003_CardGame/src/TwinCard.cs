@@ -19,10 +19,10 @@ namespace CardGame
     {
         
         /// <summary>
-        /// Static, so the count is shared by every TwinCard instance rather than kept per card;
-        /// Show resets it for all of them.
+        /// Kept per card, so each TwinCard counts only its own chain entries;
+        /// Show resets it.
         /// </summary>
-        private static int timesPresentInChain;
+        private int timesPresentInChain;
         
         /***************************************************
          * Constructor
@@ -67,7 +67,7 @@ namespace CardGame
 
 
         /// <summary>
-        /// Showing a card zeroes the shared count, so a count left over from an earlier chain does
+        /// Showing a card zeroes its count, so a count left over from an earlier chain does
         /// not carry into a new one.
         /// </summary>
         public override void Show(float time)
