@@ -25,9 +25,8 @@ namespace CardGame
         private static UnlockErrors errors = UnlockErrors.None;
 
         /// <summary>
-        /// Returns null while Jester is still locked. Otherwise picks a value from 4 up to 4 plus
-        /// the number of unlocked cards, so the upper bound of Next is exclusive and includes one
-        /// extra slot.
+        /// Returns null while Jester is still locked. Otherwise picks a value from 4 up to, but not
+        /// including, 4 plus the number of unlocked cards.
         /// </summary>
         public static Card.CardSuite? GetRandomUnlockedSuite()
         {
@@ -53,8 +52,8 @@ namespace CardGame
             if (unlockedCards.IsPortalUnlocked)
                 numberCardsToChooseFrom++;
 
-            // With only Jester unlocked, count is 1 and result is 0 or 1, giving suite 4 or 5.
-            int result = random.Next(0, numberCardsToChooseFrom + 1);
+            // With only Jester unlocked, count is 1 and result is 0, giving suite 4.
+            int result = random.Next(0, numberCardsToChooseFrom);
 
             int card = result + 4; // The total number of cards before a Special Card.
 
@@ -263,7 +262,7 @@ namespace CardGame
                 unlockedCards = (UnlockedCards)result;
             }
 
-            // Every special card is added to the deck whatever the unlock flags say.
+            // Each of Deck's Add methods skips its card while the card's unlock flag is not set.
             deck.AddJester();
             deck.AddBridge();
             deck.AddImposter();
