@@ -485,6 +485,9 @@ namespace CardGame
 
             Card.CardSuite? mostRecentUnlocked = null;
 
+            cleanUp.Reset();
+            cleanUp.Pause();
+
 
             unlockedCardSprite.Texture = CardSelector.GetTexture();
             
