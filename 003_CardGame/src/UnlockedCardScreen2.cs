@@ -337,6 +337,9 @@ namespace CardGame
             // deceiving them 'til the end
             IsLocked = showWithBlock;
 
+            // keep the screen in the world while it is shown
+            cleanUp.Pause();
+
             // hide text
             topNotification.Visible = false;
             mustPurchaseNotification.Visible = false;
