@@ -77,6 +77,7 @@ namespace CardGame
 
             wasClicked = false;
             this.IsPrepared = false;
+            hideTimer.RemoveFromWorld();
 
             currentAlpha = 0f;
             desiredAlpha = 1f;
