@@ -302,9 +302,9 @@ namespace CardGame
                     playWarningTimer.Reset();
                     playWarningTimer.Pause();
                     warningTextFadeIn.Pause();
-                    // This sets PlayCount to -1, the same value the fade-in handler gives it. It
-                    // does not stop an undulation that is already playing.
-                    warningTextUndulate.PlayCount = -1;
+                    // This sets PlayCount to 1, so an undulation that is already playing completes
+                    // after its current cycle and the fade-out starts.
+                    warningTextUndulate.PlayCount = 1;
                     break;
                 case 1:
                     sound.StopAllInstancesOf("HeartBeat2", AudioStopOptions.AsAuthored);
@@ -338,7 +338,7 @@ namespace CardGame
                 return;
             }
 
-            if (warningLevel == 0)
+            if (warningLevel == 0 && cloudColor.A == 0)
             {
                 return;
             }
