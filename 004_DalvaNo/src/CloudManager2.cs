@@ -88,6 +88,7 @@ namespace DalvaNo
         /// </summary>
         bool alphaBlendRestoreState;
         bool depthBufferWriteEnableRestoreState;
+        bool depthBufferEnableRestoreState;
         bool pointSpriteRestoreState;
         Blend sourceBlendRestoreState;
         Blend destinationBlendRestoreState;
@@ -324,10 +325,11 @@ namespace DalvaNo
         private void CreateParticle(int cloud, short vertex,
                                     ref BoundingSphere cloudCenter)
         {
-            // Masking the global index gives the slot within its cloud only when every cloud has
-            // the same particlesInCloud and that count is a power of two; with 64 particles,
-            // vertex 70 maps to slot 6.
-            int numPars = vertex & (clouds[0].particlesInCloud - 1);
+            // Subtracting the particle counts of the earlier clouds from the global index gives
+            // the slot within this cloud; with 64 particles in cloud 0, vertex 70 maps to slot 6.
+            int numPars = vertex;
+            for (int c = 0; c < cloud; c++)
+                numPars -= clouds[c].particlesInCloud;
             Vector3 pos = particleCenters[cloud][numPars];
             float t = (float)random.NextDouble();
             float rotation = MathHelper.Lerp(clouds[cloud].particleRotation,
@@ -378,6 +380,7 @@ namespace DalvaNo
             rs.PointSpriteEnable = pointSpriteRestoreState;
             rs.AlphaBlendEnable = alphaBlendRestoreState;
             rs.DepthBufferWriteEnable = depthBufferWriteEnableRestoreState;
+            rs.DepthBufferEnable = depthBufferEnableRestoreState;
             rs.SourceBlend = sourceBlendRestoreState;
             rs.DestinationBlend = destinationBlendRestoreState;
         }
@@ -388,6 +391,7 @@ namespace DalvaNo
             pointSpriteRestoreState = rs.PointSpriteEnable;
             alphaBlendRestoreState = rs.AlphaBlendEnable;
             depthBufferWriteEnableRestoreState = rs.DepthBufferWriteEnable;
+            depthBufferEnableRestoreState = rs.DepthBufferEnable;
             sourceBlendRestoreState = rs.SourceBlend;
             destinationBlendRestoreState = rs.DestinationBlend;
         }
@@ -402,7 +406,7 @@ namespace DalvaNo
             rs.SourceBlend = Blend.One;
             rs.DestinationBlend = Blend.InverseSourceAlpha;
             // Depth writes are off so nearer translucent sprites do not hide farther ones; the
-            // depth test is disabled too and is not saved or restored.
+            // depth test is disabled too and is restored after drawing.
             rs.DepthBufferWriteEnable = false;
             rs.DepthBufferEnable = false;
         }
@@ -413,6 +417,9 @@ namespace DalvaNo
             camera.Update(gameTime);
            
             totalTime += gameTime.ElapsedGameTime.Milliseconds;
+
+            if (cloudVertices == null || cloudVertices.Length == 0)
+                return;
            
             // Save must run before SetStates so RestoreStates puts back the caller's values.
             SaveStates();
@@ -429,7 +436,7 @@ namespace DalvaNo
                 Game.GraphicsDevice.VertexDeclaration = vertexDeclaration;
                 Game.GraphicsDevice.Vertices[0].SetSource(vertexBuffer, 0, CloudVertex.VertexSize);
                 Game.GraphicsDevice.DrawPrimitives(PrimitiveType.PointList, 0,
-                    clouds.Count * clouds[0].particlesInCloud);
+                    cloudVertices.Length);
                 cloudEffect.CurrentTechnique.Passes[i].End();
             }
             cloudEffect.End();
