@@ -98,28 +98,35 @@ namespace CardGame
                 sound.PlaySound("RowColExplosion");
                 sound.PlaySound("FlangExplosion");
 
-                // Row 0 of the column is the reference card for the burst position. This throws if
-                // that slot holds no card.
+                // The first remaining card of the column is the reference card for the burst
+                // position.
                 Point point = new Point(column, 0);
                 Card card = gameScreen.GetGameBoard.GetCard(ref point);
+                while (card == null && point.Y < 3)
+                {
+                    point.Y++;
+                    card = gameScreen.GetGameBoard.GetCard(ref point);
+                }
+                if (card != null)
+                {
+                    columnRefract.ReleaseCol(card.Coords.X);
+                    columnBurst.ReleaseCol(card);
 
-                columnRefract.ReleaseCol(card.Coords.X);
-                columnBurst.ReleaseCol(card);
+                    // do 666 Magnetic Burst
+                    Rectangle rect = new Rectangle();
+                    // Bounds the sparkles to a 150 by 720 strip whose left edge is the card's left
+                    // edge (centre minus origin).
+                    rect.X = (int)(card.Coords.X - card.Origin.X);
+                    rect.Y = 0;
+                    rect.Width = 150;
+                    rect.Height = 720;
+                    purpleSparkleSystem.SetParticleBounds(rect);
+                    purpleSparkleSystem.Burst(card.Coords, purpleSparkleSystem.ParticleCount);
 
-                // do 666 Magnetic Burst
-                Rectangle rect = new Rectangle();
-                // Bounds the sparkles to a 150 by 720 strip whose left edge is the card's left
-                // edge (centre minus origin).
-                rect.X = (int)(card.Coords.X - card.Origin.X);
-                rect.Y = 0;
-                rect.Width = 150;
-                rect.Height = 720;
-                purpleSparkleSystem.SetParticleBounds(rect);
-                purpleSparkleSystem.Burst(card.Coords, purpleSparkleSystem.ParticleCount);
-
-                // Draw order 3500 puts the sparkles above this component, which draws at 750.
-                purpleSparkleSystem.DrawOrder = 3500;
-                purpleSparkleSystem.AddToLevel();
+                    // Draw order 3500 puts the sparkles above this component, which draws at 750.
+                    purpleSparkleSystem.DrawOrder = 3500;
+                    purpleSparkleSystem.AddToLevel();
+                }
 
                 // Cards explode before the glow and rays are hidden, so the column does not
                 // briefly appear unlit.
