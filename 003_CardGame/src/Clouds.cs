@@ -554,7 +554,7 @@ namespace CardGame
 
             // Drawing uses the resolution-independent scale, so upScaleRect covers the full
             // desired resolution whatever the target size.
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Camera.GetResolutionIndependentScale());
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, Camera.GetResolutionIndependentScale());
 
             PBComponent.Game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
             

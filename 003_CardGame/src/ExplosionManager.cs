@@ -506,7 +506,7 @@ namespace CardGame
 
             if (holyCardExplosions.ActiveObjectCount > 0)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred,
+                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate,
                     SaveStateMode.None, Camera.CameraPositionMatrix);
                 // Set after Begin so they override the alpha-blend states; these values are
                 // premultiplied-alpha blending.

@@ -861,7 +861,7 @@ namespace CardGame
             // when the quad is drawn.
             Game.GraphicsDevice.SetRenderTarget(0, handTarget);
             Game.GraphicsDevice.Clear(Color.TransparentBlack);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;
             Game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
@@ -900,7 +900,7 @@ namespace CardGame
             {
                 if (handAnimation.Visible)
                 {
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None,
+                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None,
                         Camera.GetResolutionIndependentScale());
 
                     Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;

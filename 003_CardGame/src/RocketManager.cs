@@ -197,7 +197,7 @@ namespace CardGame
             if (resolvedTexture == null) return;
 
             Set3D();
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
             // changing rendering states for refractive rockets
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;

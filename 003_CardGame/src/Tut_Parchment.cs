@@ -325,7 +325,7 @@ namespace CardGame
 
 
             //Draw the front scroll
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;
             Game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
@@ -338,7 +338,7 @@ namespace CardGame
 
             DrawStencil(gameTime);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;
             Game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;

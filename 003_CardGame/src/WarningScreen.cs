@@ -385,7 +385,7 @@ namespace CardGame
             if (darknessTexture == null) return;
 
             Set3D();
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             // The blend state is set after Begin so it overrides the AlphaBlend state: source One,
             // destination InverseSourceAlpha.
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;

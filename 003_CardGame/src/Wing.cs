@@ -300,7 +300,7 @@ namespace CardGame
             Game.GraphicsDevice.Clear(ClearOptions.Target, Color.TransparentWhite, 0f, 0);
 
             #region Draw Wing To Target
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             // Source One with inverse source alpha blends the layered segments as premultiplied
             // alpha on the transparent clear.
             Game.GraphicsDevice.RenderState.SourceBlend = Blend.One;
