@@ -99,6 +99,18 @@ public class DalvaNoTests
             manager.ClearClouds();
             manager.PrepareParticles();
             Assert.Equal(0, Driver.Field(manager, "vertexCount"));
+            // Drawn by the world once cleared, then with clouds of 48 and 16 particles; the depth test is put back.
+            manager.AddToLevel(0, 0);
+            host.Tick();
+            cloud.particlesInCloud = 48;
+            manager.AddCloud(ref cloud);
+            cloud.particlesInCloud = 16;
+            manager.AddCloud(ref cloud);
+            manager.PrepareParticles();
+            Assert.Equal(64, Driver.Field(manager, "vertexCount"));
+            host.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            host.Tick();
+            Assert.True(host.GraphicsDevice.RenderState.DepthBufferEnable);
         });
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using CardGame;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using static Microsoft.Xna.Framework.Input.Buttons;
 using PixelBurst_Core;
@@ -161,6 +162,86 @@ public class PlayTests
             foreach (var p in gs.GetGameBoard.GetBoardEnumerator()) Assert.DoesNotContain(At(gs, p.X, p.Y), chain);
             // The refill dealt the 8 chain cards and the 6 others within 2 slots of the last one.
             Assert.Equal(18, DeckCards(gs).Count);
+        });
+    }
+
+    [Fact]
+    public void PausingDuringABlastThenExitingLeavesNoHoldForTheNextGame()
+    {
+        GameHarness.Run(d =>
+        {
+            var gs = d.StartLevel();
+            // H12..H5 wind from (4,2) to (0,3); the eighth card's level 4 blast takes two rings, 250 ms apart.
+            var faces = new[] { 12, 11, 10, 9, 8, 7, 6, 5 };
+            var slots = new[] { 4, 2, 3, 2, 3, 1, 2, 1, 1, 1, 1, 2, 0, 2, 0, 3 };
+            var cards = new List<object>();
+            for (int i = 0; i < faces.Length; i++) cards.AddRange(new object[] { slots[2 * i], slots[2 * i + 1], C(gs, S.Heart, faces[i]) });
+            Lay(d, gs, true, cards.ToArray());
+            Go(d, DPadRight, DPadRight, DPadRight, DPadRight, DPadDown, DPadDown);
+            Go(d, A, DPadLeft, A, DPadUp, A, DPadLeft, A, DPadLeft, A, DPadDown, A, DPadLeft, A, DPadDown, A, A, A);
+            var em = gs.GetExplosionManager;
+            d.TickUntil(() => em.IsHoldIssued());
+            Go(d, Start);
+            Assert.Equal(GameScreen.GameState.Paused, gs.GetGameState);
+            d.Tick(60);
+            Go(d, DPadDown, DPadDown, A);
+            d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
+            // The board drops no card while the explosion manager holds it.
+            Assert.False(em.IsHoldIssued());
+        });
+    }
+
+    [Fact]
+    public void HintStillFindsAChainAfterASearchOfOverFiveHundredChains()
+    {
+        GameHarness.Run(d =>
+        {
+            var gs = d.StartLevel();
+            // Twenty fives: any card follows any other, so one start holds far more than 500 chains.
+            var cards = new List<object>();
+            for (int y = 0; y < 4; y++)
+                for (int x = 0; x < 5; x++) cards.AddRange(new object[] { x, y, C(gs, (S)((x + y) % 4), 4) });
+            Lay(d, gs, false, cards.ToArray());
+            var help = gs.GetHelpManager;
+            for (int i = 0; i < 2; i++)
+            {
+                Go(d, Y);
+                Assert.NotNull(Driver.Field(help, "activeCard"));
+                Go(d, DPadRight);
+                d.TickUntil(() => Driver.Field(help, "activeCard") == null);
+            }
+        });
+    }
+
+    [Fact]
+    public void WarningCloudsFadeOnceNoElementIsInDangerAndABrokenElementRestoresOnFreshChargeOnly()
+    {
+        GameHarness.Run(d =>
+        {
+            var gs = d.StartLevel();
+            var em = gs.GetElementManager;
+            var heart = (Element)Driver.Field(em, "heart");
+            var spade = (Element)Driver.Field(em, "spade");
+            var warning = Driver.Field(em, "warningScreen");
+            // 50 less 80% of 50 leaves 10: both in danger, warning level 2 brings the clouds in.
+            heart.ReduceHarmony(0.8f);
+            spade.ReduceHarmony(0.8f);
+            d.Tick(120);
+            Assert.True(((Color)Driver.Field(warning, "cloudColor")).A > 0);
+            heart.IncreaseHarmony(50, 1);
+            spade.IncreaseHarmony(50, 1);
+            d.Tick(1200);
+            Assert.Equal(0, ((Color)Driver.Field(warning, "cloudColor")).A);
+
+            // Broken with 10 of the 15 it needs, brought back by a guardian wing, then broken again:
+            // 5 more does not restore it.
+            heart.ReduceHarmony(1f);
+            heart.IncreaseHarmony(25, 1);
+            heart.ReleaseGuardianWing(SpriteEffects.None);
+            Assert.False(heart.IsBroken);
+            heart.ReduceHarmony(1f);
+            heart.IncreaseHarmony(12.5f, 1);
+            Assert.True(heart.IsBroken);
         });
     }
 

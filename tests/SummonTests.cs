@@ -87,4 +87,20 @@ public class SummonTests
             Assert.True(gs.GetCursor.Visible);
         }, PlayedBefore());
     }
+
+    [Fact]
+    public void AnElementKeptPerfectByItsGuardianWingStillCountsTowardTheSummon()
+    {
+        GameHarness.Run(d =>
+        {
+            GameScreen gs = d.StartLevel();
+            ElementManager em = gs.GetElementManager;
+            Fill(em, "heart", "spade", "diamond");
+            ((Element)Driver.Field(em, "diamond")).ReleaseGuardianWing(Microsoft.Xna.Framework.Graphics.SpriteEffects.None);
+            // What a breaking element does: every element without a wing loses perfect harmony.
+            em.KillAllPerfectHarmony();
+            Fill(em, "heart", "spade", "club");
+            Assert.True(IsShown(em.DidgerySummonPreparer));
+        }, PlayedBefore());
+    }
 }
