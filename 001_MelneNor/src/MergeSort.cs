@@ -61,9 +61,9 @@ namespace MelneNor {
         bool isRight = rightEntry != right;
         // True when leftValue is at least rightValue, so the larger value is taken first and ties
         // go to the left half, keeping equal values in their original order.
-        bool isNoEntryLeftIsGreaterThanOrEqualTheRightEntry = (leftValue > rightValue ? leftValue : rightValue) == leftValue;
+        bool isLeftGreaterThanOrEqualRight = (leftValue > rightValue ? leftValue : rightValue) == leftValue;
         // Once the right half is used up the left half must be drained regardless of values.
-        bool letTheLeftPass = !isRight || isNoEntryLeftIsGreaterThanOrEqualTheRightEntry;
+        bool letTheLeftPass = !isRight || isLeftGreaterThanOrEqualRight;
 
         if (isLeft && letTheLeftPass) {
           scratchAry[ii] = leftValue;

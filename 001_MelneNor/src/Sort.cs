@@ -23,7 +23,7 @@ namespace MelneNor {
       int start = 0;
       int largestNum = int.MinValue;
       int smallestNum = int.MaxValue;
-      int ballFlyer = 0;
+      int largestNumIndex = 0;
       int smallestNumIndex = 0;
       int numPasses = 0;
       // Each pass moves the smallest value of the unsorted window to its front and the largest to
@@ -32,7 +32,7 @@ namespace MelneNor {
         for (int cc = start; cc < currentIndex; ++cc) {
           if (ary[cc] >= largestNum) {
             largestNum = ary[cc];
-            ballFlyer = cc;
+            largestNumIndex = cc;
           }
           if (ary[cc] <= smallestNum) {
             smallestNum = ary[cc];
@@ -46,12 +46,12 @@ namespace MelneNor {
         // If the largest value sat at start it has just been moved to smallestNumIndex, so its
         // index is updated before the second swap.
         if (temp == largestNum) {
-          ballFlyer = smallestNumIndex;
+          largestNumIndex = smallestNumIndex;
         }
 
         int temp2 = ary[currentIndex - 1];
         ary[currentIndex - 1] = largestNum;
-        ary[ballFlyer] = temp2;
+        ary[largestNumIndex] = temp2;
         ++numPasses;
 
         // After n passes the window is [n, length - n); for length 6 the passes cover 0..5, 1..4
@@ -64,7 +64,7 @@ namespace MelneNor {
         smallestNum = largestNum;
         largestNum = int.MinValue;
         smallestNumIndex = 0;
-        ballFlyer = 0;
+        largestNumIndex = 0;
       }
     }
 
@@ -252,23 +252,23 @@ namespace MelneNor {
 
         // This loops the entire array right to left. We generate the number of 1's or w/e value in a standard array
         // we will use this array to sort from left to right.
-        int[] sortPost = new int[postCount[loop]];
-        int[] sortCounts = new int[postCount[loop]];
+        int[] bucketCounts = new int[postCount[loop]];
+        int[] bucketStarts = new int[postCount[loop]];
         for (int kk = 0; kk < arraySize; ++kk) {
           // Shifting allows us to move our index chunks around
-          sortPost[(array[kk] >> ii2) & maxValue]++;
+          bucketCounts[(array[kk] >> ii2) & maxValue]++;
         }
 
         // This offsets our index to the number of 10's, etc previous digits
-        for (int mm = 1; mm < sortCounts.Length; ++mm) {
-          sortCounts[mm] = sortCounts[mm - 1] + sortPost[mm - 1];
+        for (int mm = 1; mm < bucketStarts.Length; ++mm) {
+          bucketStarts[mm] = bucketStarts[mm - 1] + bucketCounts[mm - 1];
         }
 
         // Rebuild our incomplete sorted list from using our offset values
         for (int nn = 0; nn < arraySize; ++nn) {
           // Each pass is stable, so the later pass at shift 16 keeps the order set by the earlier
           // pass at shift 0.
-          tempArray[sortCounts[((array[nn] >> ii2) & maxValue)]++] = array[nn];
+          tempArray[bucketStarts[((array[nn] >> ii2) & maxValue)]++] = array[nn];
         }
 
         // Move our sorted values back to our array for a second pass
