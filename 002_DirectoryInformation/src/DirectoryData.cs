@@ -194,14 +194,11 @@ namespace DirectoryInformation
 
                     // Each child is copied into the new folder by BulkCopyDirectory, which
                     // recurses back into CopyDirectory for subfolders and files alike.
-                    string toComparePath = currentPath;
-                    int lastIndex = toComparePath.LastIndexOf(Path.DirectorySeparatorChar);
+                    int lastIndex = currentPath.LastIndexOf(Path.DirectorySeparatorChar);
                     // Keeps the last path segment with its leading separator, e.g.
                     // "/Data/Photos" gives "/Photos", so the copy lands in
                     // destinationPath/Photos rather than directly in destinationPath.
-                    toComparePath = toComparePath.Substring(lastIndex, toComparePath.Length - lastIndex);
-
-                    destinationPath = destinationPath + toComparePath;
+                    destinationPath = destinationPath + currentPath.Substring(lastIndex, currentPath.Length - lastIndex);
 
                     BulkCopyDirectory(paths.ToArray(), destinationPath);
                 }
@@ -308,8 +305,7 @@ namespace DirectoryInformation
                 // Files whose full path is 248 characters or longer are left out of the size.
                 if (files[i].Length < 248)
                 {
-                    FileInfo finfo = new FileInfo(files[i]);
-                    size += finfo.Length;
+                    size += new FileInfo(files[i]).Length;
                 }
             }
 
@@ -330,7 +326,7 @@ namespace DirectoryInformation
             int index = 0;
             int totalIndex = 0;
 
-            string[] subPathSplit = subPath.ToString().Split(Path.DirectorySeparatorChar);
+            string[] subPathSplit = subPath.Split(Path.DirectorySeparatorChar);
             string[] pathSplit = path.Split(Path.DirectorySeparatorChar);
             // Counts how many leading segments subPath and path share; path must have at least as
             // many segments as subPath.
@@ -348,14 +344,13 @@ namespace DirectoryInformation
             {
                 index = totalIndex;
 
-                subFolderResult = subPath.ToString();
+                subFolderResult = subPath;
             }
             int lastIndex = subFolderResult.LastIndexOf(Path.DirectorySeparatorChar);
             // Joins the last segment of subPath with the rest of path, e.g. path "C:\\A\\B\\C" and
             // subPath "C:\\A\\B" give "\\B\\C".
-            string actualDestination = subFolderResult.Substring(lastIndex, subFolderResult.Length - lastIndex) +
+            return subFolderResult.Substring(lastIndex, subFolderResult.Length - lastIndex) +
                 Path.DirectorySeparatorChar + path.Substring(subFolderResult.Length + 1, (path.Length - (subFolderResult.Length + 1)));
-            return actualDestination;
         }
     }
 }
