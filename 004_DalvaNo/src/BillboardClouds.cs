@@ -380,10 +380,10 @@ namespace DalvaNo
 				int cell = random.Next(spriteSheet.cellBounds.Length);
 				var cellInfo = spriteSheet.cellBounds[cell];
 				int flip = 1;
-				int asdf = random.Next(10);
+				int flipRoll = random.Next(10);
 				// Values 0..4 out of 0..9 give about a 50% chance of mirroring the UVs
 				// horizontally and reversing the rotation direction.
-				if (asdf <= 4)
+				if (flipRoll <= 4)
 				{
 					flip = -1; cellInfo = new Vector4(cellInfo.Z, cellInfo.W, cellInfo.X, cellInfo.Y);
 				}
@@ -417,12 +417,12 @@ namespace DalvaNo
 
 			while (n < indexCount)
 			{
-				indices[n] = (int)vertex;
-				indices[n + 1] = (int)vertex + 1;
-				indices[n + 2] = (int)vertex + 2;
-				indices[n + 3] = (int)vertex + 2;
-				indices[n + 4] = (int)vertex + 3;
-				indices[n + 5] = (int)vertex;
+				indices[n] = vertex;
+				indices[n + 1] = vertex + 1;
+				indices[n + 2] = vertex + 2;
+				indices[n + 3] = vertex + 2;
+				indices[n + 4] = vertex + 3;
+				indices[n + 5] = vertex;
 				n += 6;
 				vertex += 4;
 			}
@@ -566,9 +566,9 @@ namespace DalvaNo
             int min = Int32.MaxValue;
             int max = 0;
             camera.CameraFrustum.GetCorners(cameraCorners);
-            List<VizoCell> deb = grid.GetVisible(camera.CameraFrustum);
+            List<VizoCell> visibleCells = grid.GetVisible(camera.CameraFrustum);
 
-            foreach (var i in deb)
+            foreach (var i in visibleCells)
             {
                 // Cells with no clouds are skipped, since Min() would throw on an empty list.
                 if (i.startVertex.Count < 1)

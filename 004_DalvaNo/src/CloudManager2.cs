@@ -273,8 +273,7 @@ namespace DalvaNo
         private int Sorter(Vector3 i1, Vector3 i2)
         {
             float dist1, dist2;
-            Vector3 v1 = (camera.CurrentTransform.position - i1);
-            dist1 = v1.LengthSquared();
+            dist1 = (camera.CurrentTransform.position - i1).LengthSquared();
             dist2 = (camera.CurrentTransform.position - i2).LengthSquared();
             // Negated so larger squared distances sort first, giving farthest to nearest.
             return -dist1.CompareTo(dist2);
@@ -327,10 +326,10 @@ namespace DalvaNo
         {
             // Subtracting the particle counts of the earlier clouds from the global index gives
             // the slot within this cloud; with 64 particles in cloud 0, vertex 70 maps to slot 6.
-            int numPars = vertex;
+            int slotInCloud = vertex;
             for (int c = 0; c < cloud; c++)
-                numPars -= clouds[c].particlesInCloud;
-            Vector3 pos = particleCenters[cloud][numPars];
+                slotInCloud -= clouds[c].particlesInCloud;
+            Vector3 pos = particleCenters[cloud][slotInCloud];
             float t = (float)random.NextDouble();
             float rotation = MathHelper.Lerp(clouds[cloud].particleRotation,
                     clouds[cloud].particleRotation + clouds[cloud].particleRotationVariance,

@@ -74,11 +74,11 @@ namespace DalvaNo
 
 		private bool CheckBounds(ref Vector3 point)
 		{
-			ContainmentType debugShit;
-			masterBox.Contains(ref point, out debugShit);
+			ContainmentType containment;
+			masterBox.Contains(ref point, out containment);
 
 			// Points exactly on the outer boundary count as outside and are rejected.
-			return debugShit == ContainmentType.Contains;
+			return containment == ContainmentType.Contains;
 		}
 
 		private VizoCell GetCell(ref Vector3 point)
@@ -120,11 +120,8 @@ namespace DalvaNo
 			if (cell == null)
 				return false;
 
-			var a = cell.startVertex;
-			a.Add(startVertex);
-
-			var b = cell.endVertex;
-			b.Add(endVertex);
+			cell.startVertex.Add(startVertex);
+			cell.endVertex.Add(endVertex);
 			return true;
 		}
 
