@@ -61,10 +61,10 @@ namespace CardGame
             textBarAdd.RectangleCoords = add;
 
             SpriteFont largeHeaderFont = GameFonts.GetFont("Lindsey_XLarge");
-            Text noMovesLeft = new Text("Board Cleared!", largeHeaderFont, WorldProperties.ScreenCenter);
-            noMovesLeft.Origin = largeHeaderFont.MeasureString(noMovesLeft.TextString) / 2f;
+            Text boardClearedText = new Text("Board Cleared!", largeHeaderFont, WorldProperties.ScreenCenter);
+            boardClearedText.Origin = largeHeaderFont.MeasureString(boardClearedText.TextString) / 2f;
             // This shifts the text left by half its width so the banner is centred on screen.
-            noMovesLeft.Coords -= new Vector2(noMovesLeft.Origin.X, 0);
+            boardClearedText.Coords -= new Vector2(boardClearedText.Origin.X, 0);
 
             ColorCurve backgroundFadeInCurve = new ColorCurve();
             backgroundFadeInCurve.AddColorKey(Color.TransparentBlack, 0);
@@ -89,7 +89,7 @@ namespace CardGame
             textScaleOutMotionScript.AddKey(0, Vector2.Zero, 0, Vector2.One);
             textScaleOutMotionScript.AddKey(750, new Vector2(0, 10), MathHelper.ToRadians(0), new Vector2(1f));
 
-            textEffect = new TextEffect(noMovesLeft,
+            textEffect = new TextEffect(boardClearedText,
                 backgroundFadeInCurve,
                 textFadeOutCurve,
                 backgroundFadeOutCurve,

@@ -336,11 +336,11 @@ namespace CardGame
                 StoryLineManager.HideEvent = EnableBookShelf;
                 StoryLineManager.ReadParchment(activeReader);
 
-                var bit = Game.Services.GetService(typeof(BackgroundScreen)) as BackgroundScreen;
+                var backgroundScreen = Game.Services.GetService(typeof(BackgroundScreen)) as BackgroundScreen;
 
                 // Background clouds are downsampled harder while a chapter is open and set back to
                 // 1 when leaving.
-                bit.GetClouds.DownSampleAmt = 4f;
+                backgroundScreen.GetClouds.DownSampleAmt = 4f;
             }
             if (input.ButtonClicked(Buttons.Back, PlayerIndex.One))
             {
@@ -349,9 +349,9 @@ namespace CardGame
 
                 FadeOut();
 
-                var bit = Game.Services.GetService(typeof(BackgroundScreen)) as BackgroundScreen;
+                var backgroundScreen = Game.Services.GetService(typeof(BackgroundScreen)) as BackgroundScreen;
 
-                bit.GetClouds.DownSampleAmt = 1f;
+                backgroundScreen.GetClouds.DownSampleAmt = 1f;
             }
         }
 

@@ -32,7 +32,7 @@ namespace CardGame
 			DrawOrder = 650;
 			UpdateOrder = 650;
 
-			SpriteSheet tSS = Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
+			SpriteSheet sheet = Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
 
 			ChargeParticleSystem.parameters = new ParticleParameters();
 
@@ -45,9 +45,9 @@ namespace CardGame
 			parameters.rotationAmt = 1.5f;
 			parameters.rotationVariance = 3.5f;
 			parameters.Blending = ParticleParameters.BlendType.AdditiveOnBlack;
-			parameters.Texture = tSS.Texture;
+			parameters.Texture = sheet.Texture;
 			parameters.useAsSpriteSheet = true;
-			parameters.SourceRectangle = tSS["TinyExplosionParticle"];
+			parameters.SourceRectangle = sheet["TinyExplosionParticle"];
 			parameters.speed = 0f;
 			parameters.speedVariance = 0f;
 			parameters.startColor = Color.White;
@@ -105,22 +105,22 @@ namespace CardGame
 			system1.UnFreeze();
 			system2.UnFreeze();
 			
-			Vector2 topLeftOfSpawnOrigin = card.Coords;
+			Vector2 cardCenter = card.Coords;
 			// Throws if the card has no source rectangle.
 			Vector2 halfSize = new Vector2(card.SourceRectangle.Value.Width, card.SourceRectangle.Value.Height) / 2f;
 
 			// For a column, two 50 by 200 strips: one from 150 left of the card's X, the other
 			// from 100 right of it, both starting half a card height above its Y.
-			Rectangle SpawnBoundsTop = new Rectangle((int)(topLeftOfSpawnOrigin.X - 150f),
-															(int)(topLeftOfSpawnOrigin.Y - halfSize.Y),
+			Rectangle spawnBoundsLeft = new Rectangle((int)(cardCenter.X - 150f),
+															(int)(cardCenter.Y - halfSize.Y),
 															50, 200);
 
-			Rectangle SpawnBoundsBottom = new Rectangle((int)(topLeftOfSpawnOrigin.X + 100f),
-															(int)(topLeftOfSpawnOrigin.Y - halfSize.Y),
+			Rectangle spawnBoundsRight = new Rectangle((int)(cardCenter.X + 100f),
+															(int)(cardCenter.Y - halfSize.Y),
 															50, 200);
 
-			system1.SetParticleBounds(SpawnBoundsTop);
-			system2.SetParticleBounds(SpawnBoundsBottom);
+			system1.SetParticleBounds(spawnBoundsLeft);
+			system2.SetParticleBounds(spawnBoundsRight);
 
 			//add attractor at card position
 			system1.AddAttractor(card.Coords, 400f, 55f);
@@ -143,17 +143,17 @@ namespace CardGame
 			system1.UnFreeze();
 			system2.UnFreeze();
 
-			Vector2 topLeftOfSpawnOrigin = card.Coords;
+			Vector2 cardCenter = card.Coords;
 			Vector2 halfSize = new Vector2(card.SourceRectangle.Value.Width, card.SourceRectangle.Value.Height) / 2f;
 
 			// For a row, two 100 by 50 strips starting 100 left of the card's X: one ending 50
 			// above the card's top edge, the other starting 50 below its bottom edge.
-			Rectangle SpawnBoundsTop = new Rectangle((int)(topLeftOfSpawnOrigin.X - 100f),
-															(int)(topLeftOfSpawnOrigin.Y - halfSize.Y - 100f),
+			Rectangle SpawnBoundsTop = new Rectangle((int)(cardCenter.X - 100f),
+															(int)(cardCenter.Y - halfSize.Y - 100f),
 															100, 50);
 
-			Rectangle SpawnBoundsBottom = new Rectangle((int)(topLeftOfSpawnOrigin.X - 100f),
-															(int)(topLeftOfSpawnOrigin.Y + halfSize.Y + 50f),
+			Rectangle SpawnBoundsBottom = new Rectangle((int)(cardCenter.X - 100f),
+															(int)(cardCenter.Y + halfSize.Y + 50f),
 															100, 50);
 
 			system1.SetParticleBounds(SpawnBoundsTop);

@@ -37,7 +37,7 @@ namespace CardGame
         /// Divisor applied to the desired resolution to size the cloud render target; 2 gives a
         /// target of half the width and half the height.
         /// </summary>
-        private float DOWNSAMPLE_AMT;
+        private float downSampleAmt;
 
         private Vector4 cloud1Color,
                         cloud2Color,
@@ -62,20 +62,20 @@ namespace CardGame
 
         public float DownSampleAmt
         {
-            get{ return DOWNSAMPLE_AMT; }
+            get{ return downSampleAmt; }
             // Zero is ignored because it would divide the resolution by zero, and an unchanged
             // value skips rebuilding the target.
             set 
             {
-                if( value != 0f && value != DOWNSAMPLE_AMT )
+                if( value != 0f && value != downSampleAmt )
                 {
-                    DOWNSAMPLE_AMT = value;
+                    downSampleAmt = value;
 
                     // The old target is released before a new one of the divided size replaces it;
                     // origin is not recomputed here.
                     target.Dispose();
 
-                    target = new RenderTarget2D(Game.GraphicsDevice, (int)(WorldProperties.DesiredResolution.X / DOWNSAMPLE_AMT ), (int)(WorldProperties.DesiredResolution.Y / DOWNSAMPLE_AMT), 1, SurfaceFormat.Color);
+                    target = new RenderTarget2D(Game.GraphicsDevice, (int)(WorldProperties.DesiredResolution.X / downSampleAmt ), (int)(WorldProperties.DesiredResolution.Y / downSampleAmt), 1, SurfaceFormat.Color);
                 }
             }
         }
@@ -103,7 +103,7 @@ namespace CardGame
 
         public Clouds(BackgroundScreen screen)
         {
-            DOWNSAMPLE_AMT = 1f;
+            downSampleAmt = 1f;
 
             CanDrawSparkles = true;
 
@@ -132,7 +132,7 @@ namespace CardGame
 
             this.upScaleRect = new Rectangle(0, 0, (int)WorldProperties.DesiredResolution.X, (int)WorldProperties.DesiredResolution.Y);
 
-            this.target = new RenderTarget2D(game.GraphicsDevice, (int)(WorldProperties.DesiredResolution.X / DOWNSAMPLE_AMT), (int)(WorldProperties.DesiredResolution.Y / DOWNSAMPLE_AMT), 1, SurfaceFormat.Color);
+            this.target = new RenderTarget2D(game.GraphicsDevice, (int)(WorldProperties.DesiredResolution.X / downSampleAmt), (int)(WorldProperties.DesiredResolution.Y / downSampleAmt), 1, SurfaceFormat.Color);
 
             this.origin = new Vector2();
 

@@ -62,7 +62,7 @@ namespace CardGame
 
         private ColorCurvePlayer cursorFadeIn;
         private ColorCurvePlayer cursorFadeOut;
-        private ColorCurvePlayer outlineUngulate;
+        private ColorCurvePlayer outlineUndulate;
         private PBCurvePlayer cursorScaleIn;
         private PBCurvePlayer cursorScaleOut;
 
@@ -211,18 +211,18 @@ namespace CardGame
             warpInFade = new ColorCurvePlayer(warpInFadeCurve);
             warpInFade.Pause();
 
-            ColorCurve outlineUngulateCurve = new ColorCurve();
-            outlineUngulateCurve.AddColorKey(Color.TransparentWhite, 0);
-            outlineUngulateCurve.AddColorKey(Color.White, 2500);
-            outlineUngulateCurve.AddColorKey(Color.TransparentWhite, 5000);
-            outlineUngulate = new ColorCurvePlayer(outlineUngulateCurve);
+            ColorCurve outlineUndulateCurve = new ColorCurve();
+            outlineUndulateCurve.AddColorKey(Color.TransparentWhite, 0);
+            outlineUndulateCurve.AddColorKey(Color.White, 2500);
+            outlineUndulateCurve.AddColorKey(Color.TransparentWhite, 5000);
+            outlineUndulate = new ColorCurvePlayer(outlineUndulateCurve);
             // PlayCount -1 makes the 5000 ms outline pulse loop, from transparent to white and
             // back.
-            outlineUngulate.PlayCount = -1;
-            outlineUngulate.EvaluateAction = delegate() 
+            outlineUndulate.PlayCount = -1;
+            outlineUndulate.EvaluateAction = delegate() 
             {
             };
-            outlineUngulate.Pause();
+            outlineUndulate.Pause();
 
             PBCurve cursorScaleInCurve = new PBCurve();
             cursorScaleInCurve.AddKey(new CurveKey(0, 1.15f));
@@ -304,10 +304,10 @@ namespace CardGame
             cursorFadeIn.Reset();
             cursorFadeIn.Play();
 
-            outlineUngulate.Reset();
-            outlineUngulate.Play();
+            outlineUndulate.Reset();
+            outlineUndulate.Play();
             // The argument values are passed as they are.
-            outlineUngulate.AddToLevel(0, 0);
+            outlineUndulate.AddToLevel(0, 0);
 
             currentSlot = slot;
             state = CursorState.NonSelecting;
@@ -568,11 +568,11 @@ namespace CardGame
                         }
                         else
                         {
-                            Card chunk = gameScreen.GetChainManager.RetrieveLastCardInChain();
+                            Card lastCard = gameScreen.GetChainManager.RetrieveLastCardInChain();
 
                             // Stepping onto an unselectable slot takes off the previewed card, but
                             // never the base card.
-                            if (!chunk.OccupiedSlot.Equals(selectionBase))
+                            if (!lastCard.OccupiedSlot.Equals(selectionBase))
                             {
                                 gameScreen.GetChainManager.RemoveFromChain();
                             }
@@ -822,7 +822,7 @@ namespace CardGame
 
         private void ApplyCardToChain()
         {
-            Card chunk = gameScreen.GetGameBoard.GetCard(ref selectionBase);
+            Card baseCard = gameScreen.GetGameBoard.GetCard(ref selectionBase);
             Card currentCard = gameScreen.GetGameBoard.GetCard(ref currentSlot);
 
             if (gameScreen.GetChainManager.IsMovePlayable())
@@ -866,7 +866,7 @@ namespace CardGame
                 if (consecutiveIllegalMoves >= 0)
                 {
                     ErrorStatusMoveManager.ErrorStatusState errorState =
-                        ErrorStatusMoveManager.GetErrorStatusState(chunk, currentCard);
+                        ErrorStatusMoveManager.GetErrorStatusState(baseCard, currentCard);
                     ErrorCardHelp.DisplayErrorHelp(errorState);
                 }
 
@@ -1132,10 +1132,10 @@ namespace CardGame
                         if (!gameScreen.GetGameBoard.IsSlotNull(ref slot))
                         {
                             Vector2 slotPos = gameScreen.GetGameBoard.GetSlotPos(ref slot);
-                            float disto = Vector2.Distance(currentSlotPos, slotPos);
-                            if (disto < smallestDistance)
+                            float distance = Vector2.Distance(currentSlotPos, slotPos);
+                            if (distance < smallestDistance)
                             {
-                                smallestDistance = disto;
+                                smallestDistance = distance;
                                 returnSlot = slot;
                             }
                         }
@@ -1146,20 +1146,20 @@ namespace CardGame
             return returnSlot;
         }
 
-        private Point FindNearestRowNonNullSlot(Point desiredLocation, int row)
+        private Point FindNearestRowNonNullSlot(Point targetSlot, int row)
         {
             Point slot = currentSlot;
 
             // Moving right scans from column 0 upward and takes the first occupied slot at or past
             // the target column. Moving left scans from column 4 downward. If nothing is found,
             // the cursor stays on its current slot.
-            if (currentSlot.X < desiredLocation.X)
+            if (currentSlot.X < targetSlot.X)
             {
                 for (int j = 0; j < 5; ++j)
                 {
                     slot.X = j;
                     slot.Y = row;
-                    if (j >= desiredLocation.X && !gameScreen.GetGameBoard.IsSlotNull(ref slot))
+                    if (j >= targetSlot.X && !gameScreen.GetGameBoard.IsSlotNull(ref slot))
                     {
                         return slot;
                     }
@@ -1171,7 +1171,7 @@ namespace CardGame
                 {
                     slot.X = j;
                     slot.Y = row;
-                    if (j <= desiredLocation.X && !gameScreen.GetGameBoard.IsSlotNull(ref slot))
+                    if (j <= targetSlot.X && !gameScreen.GetGameBoard.IsSlotNull(ref slot))
                     {
                         return slot;
                     }
@@ -1181,13 +1181,13 @@ namespace CardGame
             return currentSlot;
         }
 
-        private Point FindNearestColumnNonNullSlot(Point desiredLocation, int col)
+        private Point FindNearestColumnNonNullSlot(Point targetSlot, int col)
         {
             Point slot = new Point();
             slot.X = col;
 
             int current = currentSlot.Y;
-            int desiredSlot = desiredLocation.Y;
+            int desiredSlot = targetSlot.Y;
 
             // Moving up onto an empty slot leaves the cursor where it is. Moving down takes the
             // first occupied slot in the column, starting at the target row.

@@ -277,9 +277,9 @@ namespace CardGame
                 x++;
             } while (!gameScreen.GetMoveManager.DoesDeckContainPlayableMoves(deck));
 
-            int que = 100;
+            int nextDrawOrder = 100;
 
-            int que2 = 100;
+            int nextUpdateOrder = 100;
 
             // DrawOrder and UpdateOrder count up from 100, so a card later in the list draws on
             // top of earlier ones. Deal takes the last card, which is therefore the topmost one.
@@ -288,8 +288,8 @@ namespace CardGame
                 float xHack = cardHolder.Coords.X + 8;
                 deck[i].Coords = new Vector2(xHack, slots[i].Y);
 
-                deck[i].DrawOrder = que++;
-                deck[i].UpdateOrder = que2++;
+                deck[i].DrawOrder = nextDrawOrder++;
+                deck[i].UpdateOrder = nextUpdateOrder++;
                 //original patent physics must occur
                 deck[i].Reset();
                
@@ -328,13 +328,13 @@ namespace CardGame
         }
 
         /// <summary>
-        /// Draws up to three specials at random and stops early if the pool empties. amt counts
+        /// Draws up to three specials at random and stops early if the pool empties. portalsTaken counts
         /// portals taken in the first two draws. The third draw is swapped so that a lone portal,
         /// or a lone partner of a portal, is avoided where the pool allows it.
         /// </summary>
         private void AddSpecials()
         {
-            int amt = 0;
+            int portalsTaken = 0;
             for (int i = 0; i < 3; ++i)
             {
                 if (specialDisposedPool.Count == 0)
@@ -351,7 +351,7 @@ namespace CardGame
                 {
                     if (i == 2)
                     {
-                        if (amt == 0)
+                        if (portalsTaken == 0)
                         {
                             //look for anotherr
                             for (int j = 0; j < specialDisposedPool.Count; ++j)
@@ -369,13 +369,13 @@ namespace CardGame
                     }
                     else
                     {
-                        amt++;
+                        portalsTaken++;
                     }
                 }
 
                 // Exactly one portal was taken earlier, so the third slot is traded for a pooled
                 // portal to complete the pair.
-                if (amt == 1 && i == 2 && card.Suite != Card.CardSuite.Portal)
+                if (portalsTaken == 1 && i == 2 && card.Suite != Card.CardSuite.Portal)
                 {
                     for (int j = 0; j < specialDisposedPool.Count; ++j)
                     {

@@ -74,16 +74,16 @@ namespace CardGame {
                 holyFlames[i].RotationSpeed = 1800;
             }
 
-            // Cue times in milliseconds after Show. kg must stay last, because it tears down and
+            // Cue times in milliseconds after Show. EndSummon must stay last, because it tears down and
             // calls Hide.
             schedular = new EventSchedular();
-            schedular.Schedule(ka, 8225);
-            schedular.Schedule(kb, 16000);
-            schedular.Schedule(kc, 26000);
-            schedular.Schedule(kd, 30200);
-            schedular.Schedule(ke, 34000);
-            schedular.Schedule(kf, 34500);
-            schedular.Schedule(kg, 39000);
+            schedular.Schedule(ShowHand, 8225);
+            schedular.Schedule(ShowHandCharger, 16000);
+            schedular.Schedule(ShowFirstHolyFlame, 26000);
+            schedular.Schedule(ShowSecondHolyFlame, 30200);
+            schedular.Schedule(ReleaseShockwave, 34000);
+            schedular.Schedule(EjectHolyFlames, 34500);
+            schedular.Schedule(EndSummon, 39000);
         }
 
         private float zoom = 1;
@@ -204,7 +204,7 @@ namespace CardGame {
             bloomIntensityPlayerShow.Reset();
             bloomIntensityPlayerShow.Play();
             // Bloom curve, scheduler and pre-resolver are placed in level 1, the level the cues
-            // run in. kg switches the world back to level 0 before Hide.
+            // run in. EndSummon switches the world back to level 0 before Hide.
             bloomIntensityPlayerShow.AddToLevel(1, 0);
 
             schedular.Reset();
@@ -329,7 +329,7 @@ namespace CardGame {
 
         #region Schedule methods
 
-        private void ka() {
+        private void ShowHand() {
             // Lower order than the hand charger (1000), so the charger is ordered after the hand.
             hand.DrawOrder = 998;
             hand.UpdateOrder = 998;
@@ -337,19 +337,19 @@ namespace CardGame {
             hand.AddToLevel(1, 0);
         }
 
-        private void kb() {
+        private void ShowHandCharger() {
             handCharger.DrawOrder = 1000;
             handCharger.UpdateOrder = 1000;
             handCharger.Show();
             handCharger.AddToLevel(1, 0);
         }
 
-        private void kc() {
+        private void ShowFirstHolyFlame() {
             holyFlames[0].Show();
             holyFlames[0].AddToWorld();
         }
 
-        private void kd() {
+        private void ShowSecondHolyFlame() {
             holyFlames[1].Show();
             holyFlames[1].AddToWorld();
         }
@@ -357,11 +357,11 @@ namespace CardGame {
         /// <summary>
         /// Fires 500 ms before the flames are ejected.
         /// </summary>
-        private void ke() {
+        private void ReleaseShockwave() {
             cloudRenderer.GetCloudManager.ReleaseShockwave();
         }
 
-        private void kf() {
+        private void EjectHolyFlames() {
             holyFlames[0].Eject();
             holyFlames[1].Eject();
         }
@@ -370,7 +370,7 @@ namespace CardGame {
         /// Final cue: hides the flames and removes the hand. The scheduler is reset and paused
         /// before removal, so it cannot fire again until the next Show resets and unpauses it.
         /// </summary>
-        private void kg() {
+        private void EndSummon() {
             holyFlames[0].Hide();
             holyFlames[1].Hide();
 

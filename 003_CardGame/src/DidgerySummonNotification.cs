@@ -18,7 +18,7 @@ namespace CardGame
 
         private Vector2[] springForces;
         private Vector2 desiredScale;
-        private Vector2 acceleration;
+        private Vector2 velocity;
 
         private float intermediateAlpha;
         private float desiredAlpha;
@@ -96,7 +96,7 @@ namespace CardGame
             // Starting at zero scale with no carried-over velocity makes every Show spring open
             // the same way.
             Scale = Vector2.Zero;
-            acceleration = Vector2.Zero;
+            velocity = Vector2.Zero;
 
             Color = Color.TransparentWhite;
             AddToLevel(0,0);
@@ -127,10 +127,10 @@ namespace CardGame
             Color = new Color(Color, intermediateAlpha);
 
             harmonicSpring.CalculateForce(Scale, desiredScale, 1.75f, ref springForces);
-            acceleration += springForces[0] * deltaT;
-            // Acceleration accumulates across frames and acts as velocity, giving the bounce; Show
+            velocity += springForces[0] * deltaT;
+            // velocity accumulates across frames, giving the bounce; Show
             // zeroes it.
-            Scale += acceleration;
+            Scale += velocity;
 
             base.Update(gameTime);
         }

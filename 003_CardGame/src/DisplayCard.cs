@@ -12,7 +12,7 @@ namespace CardGame
 		
 		private Card card = null;
 		Random random = new Random();
-		SpriteSheet sp = PBComponent.Game.Content.Load<SpriteSheet>("GameSpriteSheet");
+		SpriteSheet sheet = PBComponent.Game.Content.Load<SpriteSheet>("GameSpriteSheet");
 		MotionScript referenceScript;
 		MotionScriptPlayer transitionToMoneyBagPlayer;
 		ColorCurvePlayer fadeOutTransferPlayer;
@@ -80,14 +80,14 @@ namespace CardGame
 		public void SetAsChained() {
 		    isChained = true;
 		    chainBottom = new Sprite();
-		    chainBottom.Texture = sp.Texture;
-		    chainBottom.SourceRectangle = sp["LockedCardBottom"];
+		    chainBottom.Texture = sheet.Texture;
+		    chainBottom.SourceRectangle = sheet["LockedCardBottom"];
 		    chainBottom.CenterSourceRectOrigin();
 		    chainBottom.Color = Color.TransparentWhite;
 		    chainBottom.Scale = new Vector2(1.25f);
 		    chainTop = new Sprite();
-		    chainTop.Texture = sp.Texture;
-		    chainTop.SourceRectangle = sp["LockedCardTop"];
+		    chainTop.Texture = sheet.Texture;
+		    chainTop.SourceRectangle = sheet["LockedCardTop"];
 		    chainTop.CenterSourceRectOrigin();
 		    chainTop.Color = Color.TransparentWhite;
 		    chainTop.Scale = new Vector2(1.25f);

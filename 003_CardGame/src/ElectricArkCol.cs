@@ -107,7 +107,7 @@ namespace CardGame
         private int column;
         private List<Arc> visibleArcs;
         private Queue<Arc> queuedArcs;
-        private Timer addNewAnimation;
+        private Timer addArcTimer;
         private List<int> freeSlots;
         private Random random = new Random();
         private int electricDirection = 1;
@@ -129,8 +129,8 @@ namespace CardGame
             }
             //1 = topmost, 2 = middle, 3 = bottom
             freeSlots = new List<int>(4) {1, 2, 3};
-            addNewAnimation = new Timer(100, AddNewArc);
-            addNewAnimation.Pause();
+            addArcTimer = new Timer(100, AddNewArc);
+            addArcTimer.Pause();
         }
 
         /// <summary>
@@ -171,8 +171,8 @@ namespace CardGame
             }
             else
             {
-                addNewAnimation.Reset();
-                addNewAnimation.Pause();
+                addArcTimer.Reset();
+                addArcTimer.Pause();
             }
         }
 
@@ -190,13 +190,13 @@ namespace CardGame
         public void Show(int column)
         {
             this.column = column;
-            addNewAnimation.Resume();
+            addArcTimer.Resume();
         }
 
         public void Hide()
         {
-            addNewAnimation.Reset();
-            addNewAnimation.Pause();
+            addArcTimer.Reset();
+            addArcTimer.Pause();
             Reset();
         }
 

@@ -15,7 +15,7 @@ namespace CardGame
     public class ElementManager : PBComponent
     {
         readonly float MAX_MANTLE_ROT_SPEED = 15;
-        private const float MAX_ENGINE_COMPACITY = 99999;
+        private const float MAX_HARMONY = 99999;
         private const float INITIAL_INFLATION_RATE = 0.001f;
         private const float INITIAL_HARMONY = 1000f;
         private const float DEFAULT_TAX_CEIL = 0.0075f;
@@ -105,8 +105,8 @@ namespace CardGame
             {
                 // Only the upper bound is enforced here. Callers clamp at zero themselves where
                 // they need to.
-                if (value > MAX_ENGINE_COMPACITY)
-                    value = MAX_ENGINE_COMPACITY;
+                if (value > MAX_HARMONY)
+                    value = MAX_HARMONY;
                 harmonyLevel = value;
             }
         }
@@ -590,12 +590,12 @@ namespace CardGame
 
             // The worth comes from the move manager using the whole chain. The element that gains
             // is the suit of the last playable card, which need not be the card just added.
-            int FV = gameScreen.GetMoveManager.DiscoverWorthOfCard(chain.Count - 1, chain);
+            int worth = gameScreen.GetMoveManager.DiscoverWorthOfCard(chain.Count - 1, chain);
             Card lastCard = gameScreen.GetMoveManager.FindLastPlayableCard(chain);
 
             // The payout uses the multiplier before this card raises it. The multiplier then grows
             // by a quarter of the chain length: a third card adds 0.75.
-            float payout = FV * multiplier;
+            float payout = worth * multiplier;
             totalPayout += payout;
             IncreaseChainMultiplier(chain.Count / 4.0f);
             Harmony += payout;
@@ -611,7 +611,7 @@ namespace CardGame
             if (card.IsSpecial)
                 return;
 
-            AddCardToElement(FV, lastCard.Suite);
+            AddCardToElement(worth, lastCard.Suite);
         }
         public void ClearPendingChain()
         {
@@ -857,9 +857,9 @@ namespace CardGame
         /// </summary>
         public void WeakenCurse()
         {
-            float ceil = 0.95f;
-            baseDecreaseRate *= ceil;
-            lossElementRate *= ceil;
+            float weakenFactor = 0.95f;
+            baseDecreaseRate *= weakenFactor;
+            lossElementRate *= weakenFactor;
         }
         /// <summary>
         /// The base decay grows linearly with level: at level 4 it is 0.001 * 3.5 = 0.0035. Element
@@ -900,9 +900,9 @@ namespace CardGame
             if ((bindStatus & Bindings.BindElementLoss) != Bindings.BindElementLoss)
             {
                 int broken = GetBrokenElementCount();
-                // dogma is the frame time in seconds, since INITIAL_HARMONY is 1000 and ms() gives
+                // frameSeconds is the frame time in seconds, since INITIAL_HARMONY is 1000 and ms() gives
                 // milliseconds. Other per-second rates in this file are scaled the same way.
-                float dogma = (float)gameTime.ms() / INITIAL_HARMONY;
+                float frameSeconds = (float)gameTime.ms() / INITIAL_HARMONY;
                 float MAX_HARM = INITIAL_HARMONY;
                 float avg = CalculateAverageElementHarmony();
                 float MIN_HARM = (float)Math.Ceiling(MAX_HARM * avg);
@@ -921,10 +921,10 @@ namespace CardGame
 
                 // broken / 3 is integer division, so the factor steps rather than scales: 0–2
                 // broken elements give 1, 3 or 4 broken give 2. With lossElementRate 8,
-                // elementRatio 0.5 and a 16 ms frame (dogma 0.016) the drain is 8 * 0.5 * 0.016 *
+                // elementRatio 0.5 and a 16 ms frame (frameSeconds 0.016) the drain is 8 * 0.5 * 0.016 *
                 // 1 = 0.064.
-                float elementChargeLoss = lossElementRate * elementRatio * dogma * (1 + broken / 3);
-                float ba_Way = elementRatio * elementChargeLoss;
+                float elementChargeLoss = lossElementRate * elementRatio * frameSeconds * (1 + broken / 3);
+                float harmonyDrain = elementRatio * elementChargeLoss;
 
 
                 // When avg is zero MIN_HARM is zero too, so the lerp is skipped. Otherwise the
@@ -933,21 +933,21 @@ namespace CardGame
                 // zero and the unscaled drain.
                 if (avg != 0)
                 {
-                    ba_Way = MathHelper.Clamp(
+                    harmonyDrain = MathHelper.Clamp(
                     MathHelper.Lerp(
-                    ba_Way,
+                    harmonyDrain,
                     0,
                     MIN_HARM / Harmony
                     ),
                     0,
-                    ba_Way
+                    harmonyDrain
                     );
                 }
 
                 // Harmony only drops while the result stays above MIN_HARM, so the average element
                 // charge sets a floor. MIN_HARM is the ceiling of 1000 * avg, so an average charge
                 // of 0.5 holds Harmony at 500 or more.
-                float computed = Harmony - ba_Way;
+                float computed = Harmony - harmonyDrain;
                 if (computed > MIN_HARM)
                     Harmony = computed;
 
@@ -965,7 +965,7 @@ namespace CardGame
                     #region inflation rate
                     value * (taxCeil)
                     #endregion
-                    ) * (broken + 1) * dogma;
+                    ) * (broken + 1) * frameSeconds;
                 // Below 1 the score is treated as spent: it is zeroed, listeners are told once per
                 // frame while this stays true, and the warning screen is torn down.
                 if (Harmony < 1)

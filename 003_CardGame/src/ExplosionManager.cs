@@ -312,9 +312,9 @@ namespace CardGame
                 // One sound per level, played only when that ring held at least one card.
                 if (exploded)
                 {
-                    Microsoft.Xna.Framework.Audio.Cue i = sound.PlaySound("BulkExplosion");
-                    if (i != null)
-                        i.SetVariable("Volume", 45f);
+                    Microsoft.Xna.Framework.Audio.Cue cue = sound.PlaySound("BulkExplosion");
+                    if (cue != null)
+                        cue.SetVariable("Volume", 45f);
                 }
             }
             else
