@@ -25,11 +25,9 @@ namespace CardGame
         public float CalculateYScale()
         {
             // calculated resolution of device
-            float graphicsHeight = (float)WorldProperties.DesiredResolution.X * ((float)GraphicsSettings.startResolution.Y / (float)GraphicsSettings.startResolution.X);
+            float graphicsHeight = WorldProperties.DesiredResolution.X * ((float)GraphicsSettings.startResolution.Y / (float)GraphicsSettings.startResolution.X);
 
-            float scaleY = WorldProperties.DesiredResolution.Y / graphicsHeight;
-
-            return scaleY;
+            return WorldProperties.DesiredResolution.Y / graphicsHeight;
         }
 
         public override void Draw(GameTime gameTime)

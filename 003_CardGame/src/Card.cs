@@ -948,8 +948,8 @@ namespace CardGame
             {
                 transitionToBoard.Update(gameTime.ElapsedGameTime.Milliseconds);
 
-                Coords = (Vector2)transitionToBoard.GetPan();
-                Scale = (Vector2)transitionToBoard.GetScale();
+                Coords = transitionToBoard.GetPan();
+                Scale = transitionToBoard.GetScale();
             }
         }
 

@@ -35,7 +35,7 @@ namespace CardGame
                 float percentage = 0;
                 // Equal min and max would divide by zero; the bar stays empty instead.
                 if (!maxOffset.Equals(0f))
-                    percentage = (float)valueOffset / (float)maxOffset;
+                    percentage = valueOffset / maxOffset;
 
                 Rectangle rect = dataBar.RectangleCoords;
                 // With min 0, max 200 and value 50 on a 1280-wide background, the fill is 0.25 *

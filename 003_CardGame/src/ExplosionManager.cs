@@ -212,19 +212,16 @@ namespace CardGame
         private void IssueLv1Ring(Vector2 coords, Vector2 size, float intensity)
         {
             // create a new ring, and execute it
-            Lv1Explosion ring = rings.Dequeue();
-            ring.Show(coords, size, intensity);
+            rings.Dequeue().Show(coords, size, intensity);
         }
         private void IssueLv2Ring(Vector2 coords, Vector2 size, float intensity)
         {
             // create a new ring, and execute it
-            Lv2Explosion ring = largeRings.Dequeue();
-            ring.Show(coords, size, intensity);
+            largeRings.Dequeue().Show(coords, size, intensity);
         }
         private void IssueLv3Ring(Vector2 coords, Vector2 size, float intensity)
         {
-            Lv3Explosion ring = lv3Rings.Dequeue();
-            ring.Show(coords, size, intensity);
+            lv3Rings.Dequeue().Show(coords, size, intensity);
         }
         /// <summary>
         /// Returns true if explosions are queued up to happen on the board

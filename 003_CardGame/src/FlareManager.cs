@@ -26,8 +26,7 @@ namespace CardGame
             // With the pool empty the request is dropped.
             if (flares.FreeSpace == 0) return;
 
-            var flare = flares.Dequeue();
-            flare.Show(parent);
+            flares.Dequeue().Show(parent);
         }
 
         private void RemoveWaitingFlares()
