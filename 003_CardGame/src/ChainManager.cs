@@ -26,20 +26,20 @@ namespace CardGame
         private int consecutiveCardsExploded;
 
         private List<Card> tmpChain = new List<Card>(20);
-        private List<int> fullColumnExplosions = new List<int>(5);
-        private List<int> startingColumnExplodeChainIndex = new List<int>(5);
-        private List<int> fullRowExplosions = new List<int>(4);
-        private List<int> startingRowExplodeChainIndex = new List<int>(4);
+        private List<int> fullColumnExplosions = new List<int>(GameBoard.BOARD_COLUMNS);
+        private List<int> startingColumnExplodeChainIndex = new List<int>(GameBoard.BOARD_COLUMNS);
+        private List<int> fullRowExplosions = new List<int>(GameBoard.BOARD_ROWS);
+        private List<int> startingRowExplodeChainIndex = new List<int>(GameBoard.BOARD_ROWS);
         /// <summary>
         /// Indexed by X, so there is one flag per column. The length 5 matches the board width used
         /// in MarkColExplosions.
         /// </summary>
-        private bool[] rowExplosionSlots = new bool[5];
+        private bool[] rowExplosionSlots = new bool[GameBoard.BOARD_COLUMNS];
         /// <summary>
         /// Indexed by Y, so there is one flag per row. The length 4 matches the board height used
         /// in MarkRowExplosions.
         /// </summary>
-        private bool[] colExplosionSlots = new bool[4];
+        private bool[] colExplosionSlots = new bool[GameBoard.BOARD_ROWS];
 
         public bool IsHoldIssued
         {
@@ -449,9 +449,9 @@ namespace CardGame
                         // Skips the four cards the column blast took, so the one-by-one loop
                         // resumes on the card after the column. The marking requires exactly four
                         // consecutive chain cards in one column, so this count must match it.
-                        consecutiveCardsExploded += 4;
+                        consecutiveCardsExploded += GameBoard.BOARD_ROWS;
 
-                        gameScreen.GetArrowManager.CancelGroup(4);
+                        gameScreen.GetArrowManager.CancelGroup(GameBoard.BOARD_ROWS);
 
                         explodeTimer.Reset();
                         explodeTimer.TimeLimit = ROW_COL_EXPLODE_DELAY;
@@ -483,9 +483,9 @@ namespace CardGame
                         gameScreen.GetExplosionManager.ExplodeRow(fullRowExplosions[c]);
                         // Skips the five cards the row blast took. The marking requires exactly
                         // five consecutive chain cards in one row, so this count must match it.
-                        consecutiveCardsExploded += 5;
+                        consecutiveCardsExploded += GameBoard.BOARD_COLUMNS;
 
-                        gameScreen.GetArrowManager.CancelGroup(5);
+                        gameScreen.GetArrowManager.CancelGroup(GameBoard.BOARD_COLUMNS);
 
                         explodeTimer.Reset();
                         explodeTimer.TimeLimit = ROW_COL_EXPLODE_DELAY;
@@ -514,7 +514,7 @@ namespace CardGame
 
         private void MarkColExplosions()
         {
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < GameBoard.BOARD_COLUMNS; x++)
             {
                 CheckColumnExplosion(x);
             }
@@ -523,7 +523,7 @@ namespace CardGame
 
         private void MarkRowExplosions()
         {
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < GameBoard.BOARD_ROWS; y++)
             {
                 CheckRowExplosion(y);
             }
@@ -556,9 +556,9 @@ namespace CardGame
 
                     // Fewer than five cards left from c means no full row can start here. The loop
                     // then goes on scanning later cards in this row.
-                    if (c + 5 <= chain.Count)
+                    if (c + GameBoard.BOARD_COLUMNS <= chain.Count)
                     {
-                        int end = c + 5;
+                        int end = c + GameBoard.BOARD_COLUMNS;
                         for (int i = c; i < end; i++) //make sure that the next 4 cards also lie in the same row
                         {
                             if (chain[i].OccupiedSlot.Y != y)
@@ -609,9 +609,9 @@ namespace CardGame
                         colExplosionSlots[b] = false;
                     }
 
-                    if (c + 4 <= chain.Count)
+                    if (c + GameBoard.BOARD_ROWS <= chain.Count)
                     {
-                        for (int i = c; i < c + 4; i++) //make sure that the next 3 cards also lie in the same column
+                        for (int i = c; i < c + GameBoard.BOARD_ROWS; i++) //make sure that the next 3 cards also lie in the same column
                         {
                             if (chain[i].OccupiedSlot.X != x)
                             {

@@ -46,14 +46,14 @@ namespace CardGame
 
             // Four god rays for each of the four cards in the column, so 16 in all; BrightenCards
             // gives card c the slots c*4 to c*4+3.
-            godRays = new GodRay[4 * 4];
+            godRays = new GodRay[4 * GameBoard.BOARD_ROWS];
             for (int i = 0; i < godRays.Length; i++)
             {
                 godRays[i] = new GodRay();
             }
 
             // One brighten effect per card, indexed by row 0 to 3.
-            cardBrighten = new FullCardBrighten[4];
+            cardBrighten = new FullCardBrighten[GameBoard.BOARD_ROWS];
             for (int i = 0; i < cardBrighten.Length; i++)
             {
                 cardBrighten[i] = new FullCardBrighten();
@@ -195,7 +195,7 @@ namespace CardGame
 
             // Empty slots are skipped here, unlike BrightenCards and the burst event, which assume
             // every card exists.
-            for (int r = 0; r < 4; r++)
+            for (int r = 0; r < GameBoard.BOARD_ROWS; r++)
             {
                 point.Y = r;
                 Card card = gameScreen.GetGameBoard.GetCard(ref point);
@@ -233,7 +233,7 @@ namespace CardGame
         private void BrightenCards()
         {
             Point point = new Point(column, 0);
-            for (int c = 0; c < 4; c++)
+            for (int c = 0; c < GameBoard.BOARD_ROWS; c++)
             {
                 point.Y = c;
                 Card card = gameScreen.GetGameBoard.GetCard(ref point);

@@ -1118,9 +1118,9 @@ namespace CardGame
             // The board is 4 rows (i) by 5 columns (j), matching the 0..4 and 0..3 limits in the
             // Push methods. This returns the nearest occupied slot by on-screen distance. If no
             // slot is occupied it returns (0,0).
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < GameBoard.BOARD_ROWS; ++i)
             {
-                for (int j = 0; j < 5; ++j)
+                for (int j = 0; j < GameBoard.BOARD_COLUMNS; ++j)
                 {
                     // This compares loop indices with desiredLocation, which is a pixel position
                     // and not a slot index. The match depends on that position, not on which slot
@@ -1155,7 +1155,7 @@ namespace CardGame
             // the cursor stays on its current slot.
             if (currentSlot.X < targetSlot.X)
             {
-                for (int j = 0; j < 5; ++j)
+                for (int j = 0; j < GameBoard.BOARD_COLUMNS; ++j)
                 {
                     slot.X = j;
                     slot.Y = row;
@@ -1196,7 +1196,7 @@ namespace CardGame
                 return currentSlot;
             }
 
-            for (int i = desiredSlot; i < 4; ++i)
+            for (int i = desiredSlot; i < GameBoard.BOARD_ROWS; ++i)
             {
                 slot.Y = i;
                 if (!gameScreen.GetGameBoard.IsSlotNull(ref slot))

@@ -801,10 +801,10 @@ namespace CardGame
         /// </summary>
         public float CalculateAverageElementHarmony()
         {
-            float hm = heart.Charge / 100;
-            float sm = spade.Charge / 100;
-            float dm = diamond.Charge / 100;
-            float cm = club.Charge / 100;
+            float hm = heart.Charge / Element.MAX_CHARGE;
+            float sm = spade.Charge / Element.MAX_CHARGE;
+            float dm = diamond.Charge / Element.MAX_CHARGE;
+            float cm = club.Charge / Element.MAX_CHARGE;
             float combine = hm + sm + dm + cm;
             return combine / 4;
         }

@@ -345,7 +345,7 @@ namespace CardGame
             explodeRow.Pause();
             Point coords = new Point(0, rowToExplode);
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < GameBoard.BOARD_COLUMNS; i++)
             {
                 coords.X = i;
                 Card card = gameScreen.GetGameBoard.GetCard(ref coords);
