@@ -198,14 +198,14 @@ namespace CardGame
             
             // Half the desired resolution is the screen centre, where both board halves meet when
             // slid in.
-            var desiredRes = World.WorldProperties.DesiredResolution / 2;
+            var screenCenter = World.WorldProperties.DesiredResolution / 2;
             var sheet = game.Content.Load<SpriteSheet>("GameSpriteSheet");
             topBoard = new Sprite();
 	        topBoard.LoadTexture("Game//MetalGameBoard");
 	        // The top half hangs from its bottom edge, so its Coords mark the seam between the two
 	        // halves.
 	        topBoard.Origin = new Vector2(topBoard.Texture.Width / 2, topBoard.Texture.Height - 1);
-	        topBoard.Coords = new Vector2(desiredRes.X, 0.0f);
+	        topBoard.Coords = new Vector2(screenCenter.X, 0.0f);
             
             //Initialize the top normal mapped sprite.
             topBoardNor = (Sprite)topBoard.Clone();
@@ -226,16 +226,16 @@ namespace CardGame
 
             // Both halves rest at the centre when in; out positions are 250 pixels beyond it in
             // opposite directions, and start positions are the top and bottom of the screen.
-            topBoardDesiredPos = desiredRes;
-	        topBoardInPos = desiredRes;
-	        topBoardStartPos = new Vector2(desiredRes.X, 0);
+            topBoardDesiredPos = screenCenter;
+	        topBoardInPos = screenCenter;
+	        topBoardStartPos = new Vector2(screenCenter.X, 0);
             topBoardOutPos = new Vector2(topBoardInPos.X, topBoardInPos.Y - 250);
-            bottomBoardDesiredPos = desiredRes;
-	        bottomBoardInPos = desiredRes;
+            bottomBoardDesiredPos = screenCenter;
+	        bottomBoardInPos = screenCenter;
 	        bottomBoardStartPos = new Vector2(bottomBoard.Coords.X, game.GraphicsDevice.PresentationParameters.BackBufferHeight);
             bottomBoardOutPos = new Vector2(bottomBoardInPos.X, bottomBoardInPos.Y + 250);
 	        
-            var slotSize = new Rectangle(sheet["Slot"].X, sheet["Slot"].Y, sheet["Slot"].Width, sheet["Slot"].Height);
+            var slotSourceRect = new Rectangle(sheet["Slot"].X, sheet["Slot"].Y, sheet["Slot"].Width, sheet["Slot"].Height);
             // This must run after topBoardInPos, bottomBoardInPos and both origins are set,
             // because slot positions are computed from them.
             InitSlotPositions(new Vector2(sheet["Slot"].Width, sheet["Slot"].Height), Vector2.One);
@@ -255,7 +255,7 @@ namespace CardGame
                     var point = new Point(j, i);
                     slots[i][j] = new Sprite();
                     slots[i][j].Texture = sheet.Texture;
-                    slots[i][j].SourceRectangle = slotSize;
+                    slots[i][j].SourceRectangle = slotSourceRect;
                     slots[i][j].Origin = halfSlotSize;
                     slots[i][j].Coords = GetSlotPos(ref point);
                     // Slots start fully transparent and are faded in by UpdateGraphics once

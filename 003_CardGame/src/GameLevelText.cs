@@ -133,11 +133,11 @@ namespace CardGame
             desiredPos.Add(Vector2.One);
             bounceCount.Add(0);
 
-            Sprite temp2;
-            temp2 = new Sprite();
-            temp2.LoadTexture("Cards//Card_DropShadow");
-            temp2.CenterOrigin();
-            dropShadows.Add(temp2);
+            Sprite dropShadow;
+            dropShadow = new Sprite();
+            dropShadow.LoadTexture("Cards//Card_DropShadow");
+            dropShadow.CenterOrigin();
+            dropShadows.Add(dropShadow);
         }
 
         /// <summary>

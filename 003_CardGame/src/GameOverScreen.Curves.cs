@@ -114,7 +114,7 @@ namespace CardGame
             eventSchedular.Schedule(BackgroundApp, 1000);
             eventSchedular.Schedule(FlashWhite, 5000);
             eventSchedular.Schedule(ShowGameOverTextAndHideSkull, 5100);
-            eventSchedular.Schedule(NoPause2, 7500);
+            eventSchedular.Schedule(ShowContinuePrompt, 7500);
             eventSchedular.Schedule(EnableInput, 8000);
             eventSchedular.RemoveFromWorld();
 

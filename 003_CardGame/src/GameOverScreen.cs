@@ -110,34 +110,34 @@ namespace CardGame
             text.Coords = World.WorldProperties.GetPixelCoord(0.5f, 0.25f) - text.Origin;
             text.BlendMode = SpriteBlendMode.Additive;
 
-            ColorCurve mainE = new ColorCurve();
-            mainE.AddColorKey(Color.TransparentWhite, 0);
-            mainE.AddColorKey(Color.White, 350);
+            ColorCurve textFadeIn = new ColorCurve();
+            textFadeIn.AddColorKey(Color.TransparentWhite, 0);
+            textFadeIn.AddColorKey(Color.White, 350);
             // Alpha 255 is fully opaque, the same as Color.White, so the text stays fully visible
             // from 350 to 550.
-            mainE.AddColorKey(new Color(Color.White, 255), 550);
+            textFadeIn.AddColorKey(new Color(Color.White, 255), 550);
 
-            ColorCurve mainF = new ColorCurve();
-            mainF.AddColorKey(Color.White, 0);
-            mainF.AddColorKey(Color.TransparentWhite, 350);
+            ColorCurve textFadeOut = new ColorCurve();
+            textFadeOut.AddColorKey(Color.White, 0);
+            textFadeOut.AddColorKey(Color.TransparentWhite, 350);
 
-            ColorCurve mainG = new ColorCurve();
-            mainG.AddColorKey(new Color(Color.White, 255), 0);
+            ColorCurve textIdle = new ColorCurve();
+            textIdle.AddColorKey(new Color(Color.White, 255), 0);
 
-            MotionScript mainH = new MotionScript();
-            mainH.AddKey(0, Vector2.Zero, 0, new Vector2(1.1f));
+            MotionScript textScaleScript = new MotionScript();
+            textScaleScript.AddKey(0, Vector2.Zero, 0, new Vector2(1.1f));
             // Text settles from 1.1 scale to 1 over 1000 ms; the same script is passed twice to
             // the text effect.
-            mainH.AddKey(1000, Vector2.Zero, 0, new Vector2(1));
+            textScaleScript.AddKey(1000, Vector2.Zero, 0, new Vector2(1));
 
-            MotionScript mainMove = new MotionScript();
-            mainMove.AddKey(0, new Vector2(0, 0), 0, Vector2.One);
+            MotionScript textIdleMotion = new MotionScript();
+            textIdleMotion.AddKey(0, new Vector2(0, 0), 0, Vector2.One);
             // Drifts 5 left, then 10 right, then back to the origin over 4000 ms.
-            mainMove.AddKey(1000, new Vector2(-5, 0), 0, Vector2.One);
-            mainMove.AddKey(3000, new Vector2(10, 0), 0, Vector2.One);
-            mainMove.AddKey(4000, new Vector2(0, 0), 0, Vector2.One);
+            textIdleMotion.AddKey(1000, new Vector2(-5, 0), 0, Vector2.One);
+            textIdleMotion.AddKey(3000, new Vector2(10, 0), 0, Vector2.One);
+            textIdleMotion.AddKey(4000, new Vector2(0, 0), 0, Vector2.One);
 
-            gameOverText = new TextEffect(text, mainE, mainF, mainG, mainH, mainH, mainMove, TextEffect.SplitType.All, 0, 25f, 25f);
+            gameOverText = new TextEffect(text, textFadeIn, textFadeOut, textIdle, textScaleScript, textScaleScript, textIdleMotion, TextEffect.SplitType.All, 0, 25f, 25f);
 
             // Continue Background.
             continueBackground = new Sprite();
@@ -169,12 +169,12 @@ namespace CardGame
             jawSegment.Translate(new Vector2(0, 100));
             skullSegment.Translate(World.WorldProperties.DesiredResolution / 2f - new Vector2(0, 100));
 
-            MotionScript jawA = new MotionScript();
-            jawA.AddKey(0, new Vector2(0, 140), 0, Vector2.One);
-            jawA.AddKey(10000, new Vector2(0, 135), 0, Vector2.One);
+            MotionScript jawScript = new MotionScript();
+            jawScript.AddKey(0, new Vector2(0, 140), 0, Vector2.One);
+            jawScript.AddKey(10000, new Vector2(0, 135), 0, Vector2.One);
 
             // CutOut Animation.
-            jawSegment.motionScipt = new MotionScriptPlayer(jawA);
+            jawSegment.motionScipt = new MotionScriptPlayer(jawScript);
             jawSegment.motionScipt.Pause();
 
             skullAnimation = new CutOutAnimation();
@@ -617,7 +617,7 @@ namespace CardGame
         /// <summary>
         /// Shows the continue button.
         /// </summary>
-        void NoPause2()
+        void ShowContinuePrompt()
         {
             ShowContinueButton();
         }

@@ -36,23 +36,23 @@ namespace CardGame
         }
 
         /// <summary>
-        /// Explicit accessors route subscriptions into the private ga event, so only this class can
+        /// Explicit accessors route subscriptions into the private gamePaused event, so only this class can
         /// raise it from TogglePause.
         /// </summary>
         public event GamePaused GamePausedEvent
         {
-            add { ga += value; }
-            remove { ga -= value; }
+            add { gamePaused += value; }
+            remove { gamePaused -= value; }
         }
 
         /// <summary>
-        /// Routes subscriptions into the private gb event, raised only when TogglePause leaves the
+        /// Routes subscriptions into the private gameResumed event, raised only when TogglePause leaves the
         /// Paused state.
         /// </summary>
         public event GameResumed GameResumedEvent
         {
-            add { gb += value; }
-            remove { gb -= value; }
+            add { gameResumed += value; }
+            remove { gameResumed -= value; }
         }
 
         public GameBoard GetGameBoard
@@ -197,8 +197,8 @@ namespace CardGame
         /// </summary>
         private bool hasCompleteBeenCalledForLevel;
 
-        private event GamePaused ga;
-        private event GameResumed gb;
+        private event GamePaused gamePaused;
+        private event GameResumed gameResumed;
 
         public GameScreen()
         {
@@ -740,13 +740,13 @@ namespace CardGame
             this.gameState = (gameState == GameState.Playing ? GameState.Paused : GameState.Playing);
             if (gameState == GameState.Paused)
             {
-                if (ga != null)
-                    ga();
+                if (gamePaused != null)
+                    gamePaused();
             }
             else
             {
-                if (gb != null)
-                    gb();
+                if (gameResumed != null)
+                    gameResumed();
             }
         }
 

@@ -73,11 +73,11 @@ namespace CardGame
 
         private void PlayThunder()
         {
-	        float elements = elementManager.CalculateAverageElementHarmony();
+	        float averageHarmony = elementManager.CalculateAverageElementHarmony();
 
 	        // Thunder stops itself once average harmony rises above 0.32 or harmony reaches zero;
 	        // Update adds it back.
-	        if (elements > 0.32f || elementManager.Harmony.Equals(0))
+	        if (averageHarmony > 0.32f || elementManager.Harmony.Equals(0))
 	        {
 		        thunderTimer.RemoveFromWorld();
 				return;
@@ -98,17 +98,17 @@ namespace CardGame
 
 		private void PlayGrowl()
 		{
-			int counter = elementManager.GetBrokenElementCount();
+			int brokenElementCount = elementManager.GetBrokenElementCount();
 			float harmony = elementManager.Harmony;
 
 			// A count below 1 already ends the method, so the later zero check is never reached.
-			if (counter < 1 || harmony == 0)
+			if (brokenElementCount < 1 || harmony == 0)
 			{
 				growlTimer.RemoveFromWorld();
 				return;
 			}
 
-			if (counter == 0)
+			if (brokenElementCount == 0)
 			{
 				growlTimer.Reset();
 				return;
@@ -174,9 +174,9 @@ namespace CardGame
             saturation += volumeSpring.CalculateForce(saturation, desiredSaturation).X / gameTime.ms();
 
             float averageElementHarmony = elementManager.CalculateAverageElementHarmony();
-            float divergent = elementManager.FindWeakestElement().Charge / 100;
+            float weakestCharge = elementManager.FindWeakestElement().Charge / 100;
             // Blends average harmony with the weakest charge, weighting the weakest at 70%.
-            float finalMetric = MathHelper.Lerp(averageElementHarmony, divergent, 0.7f);
+            float finalMetric = MathHelper.Lerp(averageElementHarmony, weakestCharge, 0.7f);
 
             contrastIntensity.Update(gameTime);
 

@@ -216,15 +216,15 @@ namespace CardGame
             }
         }
 
-        internal Card TutorialHelp(Card startingSlot)
+        internal Card TutorialHelp(Card startingCard)
         {
             tutorialHelp = true;
-            if (startingSlot != null)
+            if (startingCard != null)
             {
-                helpSlot = startingSlot.OccupiedSlot;
-                ActivateHelp(startingSlot);
+                helpSlot = startingCard.OccupiedSlot;
+                ActivateHelp(startingCard);
             }
-            return startingSlot;
+            return startingCard;
         }
 
         internal void HideTutorialHelp()

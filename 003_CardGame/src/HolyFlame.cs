@@ -25,7 +25,7 @@ namespace CardGame
         
         private Vector2 startPosition, targetDirection;
 
-        private HolyFlame collisionDetect;
+        private HolyFlame partnerFlame;
 
         private ExplosionManager explosionManager;
 
@@ -286,7 +286,7 @@ namespace CardGame
             // The flame hides once its squared distance from the start reaches the squared
             // start-to-screen-centre distance. So it travels as far as it began from the centre.
             desiredMovementAmt = ( WorldProperties.ScreenCenter - startPosition ).LengthSquared();
-            collisionDetect = otherFlame;
+            partnerFlame = otherFlame;
             IsExplosion = true;
             targetDirection = direction;
 
@@ -437,7 +437,7 @@ namespace CardGame
                 if ( distSquared >= desiredMovementAmt )
                 {
                     Hide();
-                    collisionDetect.Hide();
+                    partnerFlame.Hide();
 
                     // This flame's pauseMovement is set before it checks its partner's. The
                     // partner's flag is still false only if this flame got there first, so the
@@ -445,7 +445,7 @@ namespace CardGame
                     pauseMovement = true;
 
                     // When both HolyFlames hide, release the explosion only once.
-                    if ( !collisionDetect.pauseMovement )
+                    if ( !partnerFlame.pauseMovement )
                         explosionManager.ReleaseHolyExplosion();
                 }
             }

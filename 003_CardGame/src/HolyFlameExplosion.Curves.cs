@@ -62,8 +62,8 @@ namespace CardGame
             jitterIntensityPlayer = CreatePlayer(jitterintensity, 0, 0, 2675, 6f, 2900, 0);
             jitterIntensityPlayer.ScriptCompletedEvent += jitterIntensityPlayer_Trigger;
 
-            saturationIntensityPlayer = CreatePlayer(cameracontraint, 0, 1f, 2675, 1.6f, 3500, 1f);
-            saturationIntensityPlayer.ScriptCompletedEvent += saturationIntensityPlayer_Trigger;
+            contrastIntensityPlayer = CreatePlayer(contrastintensity, 0, 1f, 2675, 1.6f, 3500, 1f);
+            contrastIntensityPlayer.ScriptCompletedEvent += contrastIntensityPlayer_Trigger;
 
             bloomIntensityPlayer = CreatePlayer(bloomintensity, 0, 0, 2675, 0.6f, 4000, 0);
             bloomIntensityPlayer.ScriptCompletedEvent += bloomIntensityPlayer_Trigger;

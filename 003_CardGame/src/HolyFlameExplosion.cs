@@ -49,7 +49,7 @@ namespace CardGame
                        brightDotScalePlayer,
                        starGlowScalePlayer,
 
-                       jitterIntensityPlayer, saturationIntensityPlayer,
+                       jitterIntensityPlayer, contrastIntensityPlayer,
                        bloomIntensityPlayer,
                        redAdjustIntensityPlayer,
                        controllerRumbleCurve;
@@ -295,9 +295,9 @@ namespace CardGame
             jitterIntensityPlayer.Play();
             jitterIntensityPlayer.AddToWorld();
 
-            saturationIntensityPlayer.Reset();
-            saturationIntensityPlayer.Play();
-            saturationIntensityPlayer.AddToWorld();
+            contrastIntensityPlayer.Reset();
+            contrastIntensityPlayer.Play();
+            contrastIntensityPlayer.AddToWorld();
 
             bloomIntensityPlayer.Reset();
             bloomIntensityPlayer.Play();
@@ -565,13 +565,13 @@ namespace CardGame
             CameraScripts.PlayLv3Script();
         }
 
-        void cameracontraint()
+        void contrastintensity()
         {
-            colorAdjust.ContrastIntensity = saturationIntensityPlayer.Evaluate();
+            colorAdjust.ContrastIntensity = contrastIntensityPlayer.Evaluate();
         }
-        void saturationIntensityPlayer_Trigger()
+        void contrastIntensityPlayer_Trigger()
         {
-            saturationIntensityPlayer.RemoveFromWorld();
+            contrastIntensityPlayer.RemoveFromWorld();
         }
 
         void bloomintensity()

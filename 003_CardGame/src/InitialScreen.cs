@@ -56,17 +56,17 @@ namespace CardGame
         public InitialScreen(GameScreen gameScreen)
         {
 
-            Game cur = Game;
+            Game game = Game;
            sound = SoundManager.GetSoundManager();
             input = InputManager.GetInputManager();
 
-            colorAdjust = (ColorAdjust)cur.Services.GetService(typeof(ColorAdjust));
-            highscoreBoard = (HighscoreBoard)cur.Services.GetService(typeof(HighscoreBoard));
+            colorAdjust = (ColorAdjust)game.Services.GetService(typeof(ColorAdjust));
+            highscoreBoard = (HighscoreBoard)game.Services.GetService(typeof(HighscoreBoard));
 
             this.gameScreen = gameScreen;
             // Integer halves of the back buffer; e.g. 1280x720 gives a center of (640, 360). The
             // three buttons sit 200 px apart around it.
-            Vector2 center = new Vector2(cur.GraphicsDevice.PresentationParameters.BackBufferWidth / 2, cur.GraphicsDevice.PresentationParameters.BackBufferHeight / 2);
+            Vector2 center = new Vector2(game.GraphicsDevice.PresentationParameters.BackBufferWidth / 2, game.GraphicsDevice.PresentationParameters.BackBufferHeight / 2);
             selector = new Selector(center - new Vector2(200, 0));
             char1 = new SelectCharButton(center - new Vector2(200, 0),selector);
             char2 = new SelectCharButton(center, selector);
@@ -86,7 +86,7 @@ namespace CardGame
 
             //the lines
             topLine = new Sprite();
-            topLine.Texture = cur.Content.Load<Texture2D>(@"Game/InitialScreenBar");
+            topLine.Texture = game.Content.Load<Texture2D>(@"Game/InitialScreenBar");
             topLine.Origin = new Vector2(topLine.Texture.Width / 2, topLine.Texture.Height / 2);
 
             topLine.Coords = center - new Vector2(0, 150);

@@ -99,7 +99,7 @@ namespace CardGame
 
 		public InstructionViewer()
 		{
-			Game c = Game;
+			Game game = Game;
 
 			input = InputManager.GetInputManager();
 			sound = SoundManager.GetSoundManager();
@@ -110,49 +110,49 @@ namespace CardGame
 			chapterIndex = new List<string>();
 
 			leftArrow = new Sprite();
-			leftArrow.Texture = c.Content.Load<Texture2D>("Menu/InstructionSelectArrow");
+			leftArrow.Texture = game.Content.Load<Texture2D>("Menu/InstructionSelectArrow");
 			leftArrow.Origin = new Vector2(leftArrow.Texture.Width / 2, leftArrow.Texture.Height / 2);
 			leftArrow.Rotate(-90f);
 			leftArrow.Coords = WorldProperties.DesiredResolution * new Vector2(.25f, .5f);
 			leftArrow.Color = Color.TransparentWhite;
 
 			rightArrow = new Sprite();
-			rightArrow.Texture = c.Content.Load<Texture2D>("Menu/InstructionSelectArrow");
+			rightArrow.Texture = game.Content.Load<Texture2D>("Menu/InstructionSelectArrow");
 			rightArrow.Origin = new Vector2(rightArrow.Texture.Width / 2, rightArrow.Texture.Height / 2);
 			rightArrow.Rotate(90f);
 			rightArrow.Coords = WorldProperties.DesiredResolution * new Vector2(.75f, .5f);
 			rightArrow.Color = Color.TransparentWhite;
 
 			backButton = new Sprite();
-			backButton.Texture = c.Content.Load<Texture2D>("Controller Images/xboxControllerBack");
+			backButton.Texture = game.Content.Load<Texture2D>("Controller Images/xboxControllerBack");
 			backButton.Origin = new Vector2(backButton.Texture.Width / 2, backButton.Texture.Height / 2);
 			backButton.Coords = WorldProperties.DesiredResolution * new Vector2(.8f, .88f);
 			backButton.Scale = new Vector2(.55f);
 			backButton.Color = Color.TransparentWhite;
 
 			bButton = new Sprite();
-			bButton.Texture = c.Content.Load<Texture2D>("Controller Images/xboxControllerButtonB");
+			bButton.Texture = game.Content.Load<Texture2D>("Controller Images/xboxControllerButtonB");
 			bButton.Origin = new Vector2(bButton.Texture.Width / 2, bButton.Texture.Height / 2);
 			bButton.Coords = WorldProperties.DesiredResolution * new Vector2(.75f, .8f);
 			bButton.Scale = new Vector2(.45f);
 			bButton.Color = Color.TransparentWhite;
 
 			aButton = new Sprite();
-			aButton.Texture = c.Content.Load<Texture2D>("Controller Images/xboxControllerButtonA");
+			aButton.Texture = game.Content.Load<Texture2D>("Controller Images/xboxControllerButtonA");
 			aButton.Origin = new Vector2(aButton.Texture.Width / 2, aButton.Texture.Height / 2);
 			aButton.Coords = WorldProperties.DesiredResolution * new Vector2(.75f, .75f);
 			aButton.Scale = new Vector2(.45f);
 			aButton.Color = Color.TransparentWhite;
 
 			xButton = new Sprite();
-			xButton.Texture = c.Content.Load<Texture2D>("Controller Images/xboxControllerButtonX");
+			xButton.Texture = game.Content.Load<Texture2D>("Controller Images/xboxControllerButtonX");
 			xButton.Origin = new Vector2(xButton.Texture.Width / 2, xButton.Texture.Height / 2);
 			xButton.Coords = WorldProperties.DesiredResolution * new Vector2(.85f, .75f);
 			xButton.Scale = new Vector2(.45f);
 			xButton.Color = Color.TransparentWhite;
 
 			yButton = new Sprite();
-			yButton.Texture = c.Content.Load<Texture2D>("Controller Images/xboxControllerButtonY");
+			yButton.Texture = game.Content.Load<Texture2D>("Controller Images/xboxControllerButtonY");
 			yButton.Origin = new Vector2(yButton.Texture.Width / 2, yButton.Texture.Height / 2);
 			yButton.Coords = WorldProperties.DesiredResolution * new Vector2(.85f, .8f);
 			yButton.Scale = new Vector2(.45f);

@@ -19,11 +19,11 @@ namespace CardGame
         public Lv1Explosion() : 
             base("ExplosionRing", "ExplosionRing", 500, 500)
         {
-            SpriteSheet SpriteSheet = Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
+            SpriteSheet spriteSheet = Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
 
             explosionLines = new Sprite();
-            explosionLines.Texture = SpriteSheet.Texture;
-            explosionLines.SourceRectangle = SpriteSheet["ExplosionLines2"];
+            explosionLines.Texture = spriteSheet.Texture;
+            explosionLines.SourceRectangle = spriteSheet["ExplosionLines2"];
             explosionLines.CenterSourceRectOrigin();
             
             SetUpCurves();

@@ -24,7 +24,7 @@ namespace CardGame
 
         private Sprite text;
 
-        private static SpriteSheet sp = Game.Content.Load<SpriteSheet>("MenuSymbolSpriteSheet");
+        private static SpriteSheet menuSymbolSheet = Game.Content.Load<SpriteSheet>("MenuSymbolSpriteSheet");
 
         private PBCurvePlayer fadeIn;
         private PBCurvePlayer fadeOut;
@@ -45,8 +45,8 @@ namespace CardGame
             END_POS = coords - new Vector2(0f, 60f);
 
             this.text = new Sprite();
-            this.text.Texture = sp.Texture;
-            this.text.SourceRectangle = sp[text];
+            this.text.Texture = menuSymbolSheet.Texture;
+            this.text.SourceRectangle = menuSymbolSheet[text];
             this.text.CenterSourceRectOrigin();
             this.text.Coords = coords;
 

@@ -51,29 +51,29 @@ namespace CardGame
 
         private void SetUpCurves()
         {
-            PixelBurst_Core.MotionScript ohShowScript = new PixelBurst_Core.MotionScript();
+            PixelBurst_Core.MotionScript showMotion = new PixelBurst_Core.MotionScript();
             // Basically the intro 'back' button goes off screen and snaps in
-            ohShowScript.AddKey(0, startLocation, -360.0f, Vector2.One);
+            showMotion.AddKey(0, startLocation, -360.0f, Vector2.One);
             // Rotation goes from -360 to -80 over 200 ms while it slides into place.
-            ohShowScript.AddKey(200.0f, desiredLocation, -80.0f, Vector2.One);
-            showScript = new PixelBurst_Core.MotionScriptPlayer(ohShowScript);
+            showMotion.AddKey(200.0f, desiredLocation, -80.0f, Vector2.One);
+            showScript = new PixelBurst_Core.MotionScriptPlayer(showMotion);
             showScript.Pause();
 
-            PixelBurst_Core.MotionScript ohHideScript = new PixelBurst_Core.MotionScript();
-            ohHideScript.AddKey(0, desiredLocation, -80.0f, Vector2.One);
-            ohHideScript.AddKey(200.0f, startLocation, -360.0f, Vector2.One);
-            hideScript = new PixelBurst_Core.MotionScriptPlayer(ohHideScript);
+            PixelBurst_Core.MotionScript hideMotion = new PixelBurst_Core.MotionScript();
+            hideMotion.AddKey(0, desiredLocation, -80.0f, Vector2.One);
+            hideMotion.AddKey(200.0f, startLocation, -360.0f, Vector2.One);
+            hideScript = new PixelBurst_Core.MotionScriptPlayer(hideMotion);
             hideScript.Pause();
 
             Spring spring = new Spring(0.0f, 0.5f);
-            PixelBurst_Core.MotionScript ohSelectedScript = new PixelBurst_Core.MotionScript();
+            PixelBurst_Core.MotionScript selectedMotion = new PixelBurst_Core.MotionScript();
             // Idle sway between -89 and -92 degrees over 8000 ms, looping forever (PlayCount -1)
             // through the spring.
-            ohSelectedScript.AddKey(0, desiredLocation, -91.0f, Vector2.One);
-            ohSelectedScript.AddKey(2000.0f, desiredLocation, -89.0f, Vector2.One);
-            ohSelectedScript.AddKey(6000.0f, desiredLocation, -92.0f, Vector2.One);
-            ohSelectedScript.AddKey(8000.0f, desiredLocation, -91.0f, Vector2.One);
-            selectedScript = new PixelBurst_Core.MotionScriptPlayer(ohSelectedScript, spring);
+            selectedMotion.AddKey(0, desiredLocation, -91.0f, Vector2.One);
+            selectedMotion.AddKey(2000.0f, desiredLocation, -89.0f, Vector2.One);
+            selectedMotion.AddKey(6000.0f, desiredLocation, -92.0f, Vector2.One);
+            selectedMotion.AddKey(8000.0f, desiredLocation, -91.0f, Vector2.One);
+            selectedScript = new PixelBurst_Core.MotionScriptPlayer(selectedMotion, spring);
             selectedScript.PlayCount = -1;
             selectedScript.Pause();
 

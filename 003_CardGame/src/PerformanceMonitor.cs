@@ -99,12 +99,12 @@ namespace CardGame
         /// <summary>
         /// Sum of total time in update accumulated of all frames
         /// </summary>
-        private float avgUpdateTime;
+        private float totalUpdateTime;
 
         /// <summary>
         /// Sum of total time in draw accumulated of all frames
         /// </summary>
-        private float avgDrawTime;
+        private float totalDrawTime;
 
         /// <summary>
         /// Minimum observed frames per second.
@@ -275,8 +275,8 @@ namespace CardGame
             this.dataBar.CurrentValue = this.avgFrames;
 
             //Reset all time counters.
-            this.avgUpdateTime = 0;
-            this.avgDrawTime = 0;
+            this.totalUpdateTime = 0;
+            this.totalDrawTime = 0;
             this.updateCount = 0;
             this.drawCount = 0;
 
@@ -291,8 +291,8 @@ namespace CardGame
             // The summed milliseconds divided by the call count give the mean frame time; for
             // example 10 updates totalling 160 ms give 16 ms each, so 1000 / 16 = 62.5 frames per
             // second.
-            float updateFPS = (1000.0f / (avgUpdateTime / updateCount));
-            float drawFPS = (1000.0f / (avgDrawTime / drawCount));
+            float updateFPS = (1000.0f / (totalUpdateTime / updateCount));
+            float drawFPS = (1000.0f / (totalDrawTime / drawCount));
             // The slower of update and draw is taken, since the lower rate is the one the player
             // sees.
             this.avgFrames = MathHelper.Min(updateFPS, drawFPS);
@@ -323,7 +323,7 @@ namespace CardGame
             updateCount++;
             // Both sums and counts grow until the timer fires, then SetDisplayText sets them back
             // to zero.
-            avgUpdateTime += gameTime.ms();
+            totalUpdateTime += gameTime.ms();
 
             dataBar.Update(gameTime);
             base.Update(gameTime);
@@ -336,7 +336,7 @@ namespace CardGame
         public override void Draw(GameTime gameTime)
         {
             drawCount++;
-            avgDrawTime += gameTime.ms();
+            totalDrawTime += gameTime.ms();
 
             dataBar.Draw(gameTime);
 

@@ -28,7 +28,7 @@ namespace CardGame
             DrawOrder = 1000;
             UpdateOrder = 1000;
 
-            var sss = Game.Content.Load<SpriteSheetRuntime.SpriteSheet>("ExplosionParticleSpriteSheet");
+            var particleSheet = Game.Content.Load<SpriteSheetRuntime.SpriteSheet>("ExplosionParticleSpriteSheet");
 
             ParticleParameters plasmaParameters = new ParticleParameters();
             plasmaParameters.startScale = new Vector2(0.75f);
@@ -39,9 +39,9 @@ namespace CardGame
             plasmaParameters.rotationAmt = 3f;
             plasmaParameters.rotationVariance = 5f;
             plasmaParameters.Blending = ParticleParameters.BlendType.Additive;
-            plasmaParameters.Texture = sss.Texture;
+            plasmaParameters.Texture = particleSheet.Texture;
             plasmaParameters.useAsSpriteSheet = true;
-            plasmaParameters.SourceRectangle = sss["PlasmaParticle"];
+            plasmaParameters.SourceRectangle = particleSheet["PlasmaParticle"];
             plasmaParameters.speed = 1f;
             plasmaParameters.speedVariance = 2f;
             plasmaParameters.startColor = new Microsoft.Xna.Framework.Graphics.Color(Microsoft.Xna.Framework.Graphics.Color.White, (byte)35);
@@ -56,9 +56,9 @@ namespace CardGame
             flareParameters.rotationAmt = 3f;
             flareParameters.rotationVariance = 5f;
             flareParameters.Blending = ParticleParameters.BlendType.Additive;
-            flareParameters.Texture = sss.Texture;
+            flareParameters.Texture = particleSheet.Texture;
             flareParameters.useAsSpriteSheet = true;
-            flareParameters.SourceRectangle = sss["TinyExplosionParticle"];
+            flareParameters.SourceRectangle = particleSheet["TinyExplosionParticle"];
             flareParameters.speed = 0.5f;
             flareParameters.speedVariance = 2.55f;
             flareParameters.acceleration = new Vector2(0, 0.045f * 1000);
@@ -114,16 +114,16 @@ namespace CardGame
                     visibleSystems++;
                     
                     // Particle bounds are a 100 by 100 box offset from the card position.
-                    Rectangle b = new Microsoft.Xna.Framework.Rectangle();
-                    b.X = (int)(card.Coords.X - 45);
-                    b.Y = (int)(card.Coords.Y - 70);
-                    b.Width = 100; b.Height = 100;
+                    Rectangle bounds = new Microsoft.Xna.Framework.Rectangle();
+                    bounds.X = (int)(card.Coords.X - 45);
+                    bounds.Y = (int)(card.Coords.Y - 70);
+                    bounds.Width = 100; bounds.Height = 100;
 
-                    plasmaSystems[i].SetParticleBounds(b);
+                    plasmaSystems[i].SetParticleBounds(bounds);
                     plasmaSystems[i].Burst(card.Coords, plasmaSystems[i].ParticleCount);
                     plasmaSystems[i].Visible = true;
 
-                    flareSystems[i].SetParticleBounds(b);
+                    flareSystems[i].SetParticleBounds(bounds);
                     flareSystems[i].Burst(card.Coords, flareSystems[i].ParticleCount);
                     flareSystems[i].Visible = true;
 

@@ -13,7 +13,7 @@ namespace CardGame
         ColorCurvePlayer fadeIn;
         ColorCurvePlayer fadeOut;
         Vector2 desiredScale;
-        Vector2 scaleAcceleration;
+        Vector2 scaleVelocity;
         Vector2[] springForces;
         HarmonicSpring spring;
 
@@ -51,18 +51,18 @@ namespace CardGame
             tintCurve.AddColorKey(new Color(color, (byte)0), 250);
             tintCurve.AddColorKey(color, 500);
 
-            MotionScript pos = new MotionScript();
-            pos.AddKey(0, Vector2.Zero, 0, Vector2.Zero);
-            pos.AddKey(150, Vector2.Zero, 0, Vector2.One);
+            MotionScript inScript = new MotionScript();
+            inScript.AddKey(0, Vector2.Zero, 0, Vector2.Zero);
+            inScript.AddKey(150, Vector2.Zero, 0, Vector2.One);
 
-            MotionScript random = new MotionScript();
-            random.AddKey(0, Vector2.Zero, 0, Vector2.One);
+            MotionScript outScript = new MotionScript();
+            outScript.AddKey(0, Vector2.Zero, 0, Vector2.One);
 
-            MotionScript variance = new MotionScript();
-            variance.AddKey(0, Vector2.Zero, 0, Vector2.One);
+            MotionScript idleScript = new MotionScript();
+            idleScript.AddKey(0, Vector2.Zero, 0, Vector2.One);
 
             // Created disabled; Show and Hide drive its visibility.
-            text = new TextEffect(txt, lightIn, blinking, tintCurve, pos, random, variance, TextEffect.SplitType.None, 0.0f, 85, 85);
+            text = new TextEffect(txt, lightIn, blinking, tintCurve, inScript, outScript, idleScript, TextEffect.SplitType.None, 0.0f, 85, 85);
             text.Enabled = false;
 
             springForces = new Vector2[2];
@@ -119,7 +119,7 @@ namespace CardGame
             text.Show();
             desiredScale = new Vector2(0.55f);
             // Velocity is cleared so a repeat Show does not carry over the last motion.
-            scaleAcceleration = Vector2.Zero;
+            scaleVelocity = Vector2.Zero;
             fadeIn.Reset();
             fadeIn.Play();
             fadeIn.AddToLevel(0, 0);
@@ -141,8 +141,8 @@ namespace CardGame
             // Accumulated velocity is added to the scale every frame, so the banner overshoots and
             // settles around 0.55.
             spring.CalculateForce(background.Scale, desiredScale, 12.5f, ref springForces);
-            scaleAcceleration += (springForces[0] * (gameTime.ElapsedGameTime.Milliseconds / 1000f));
-            background.Scale += scaleAcceleration;
+            scaleVelocity += (springForces[0] * (gameTime.ElapsedGameTime.Milliseconds / 1000f));
+            background.Scale += scaleVelocity;
             background.Update(gameTime);
             text.Update(gameTime);
             base.Update(gameTime);
