@@ -349,8 +349,7 @@ namespace CardGame
         private void AddDebuggers()
         {
             perfMonitor = new PerformanceMonitor(1000f, GameFonts.GetFont("PrimerPrint_Small"));
-            PerfMonWatch perfMon = new PerfMonWatch("Refract Sprite Count: ", Services.GetService(typeof(Refract)), "GetSpriteCount");
-            perfMonitor.AddWatch(perfMon);
+            perfMonitor.AddWatch(new PerfMonWatch("Refract Sprite Count: ", Services.GetService(typeof(Refract)), "GetSpriteCount"));
 
             GameDebugger debugger = new GameDebugger((GameScreen)Services.GetService(typeof(GameScreen)));
             debugger.AddToWorld();

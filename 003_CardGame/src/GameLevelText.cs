@@ -112,9 +112,7 @@ namespace CardGame
         {
             numerials.Clear();
 
-            int amount = number.Length;
-
-            for (int i = 0; i < amount; i++)
+            for (int i = 0; i < number.Length; i++)
             {
                 int suite = random.Next(4);
                 int num = int.Parse(number[i].ToString()) - 1;
@@ -127,8 +125,7 @@ namespace CardGame
 
         void GenerateNewCard()
         {
-            Physics temp = new Physics();
-            text.Add(temp);
+            text.Add(new Physics());
 
             desiredPos.Add(Vector2.One);
             bounceCount.Add(0);
@@ -146,8 +143,7 @@ namespace CardGame
         /// </summary>
         void ApplyNumerals()
         {
-            int extra = 4;
-            int offset = extra;
+            int offset = 4;
             int localExtra = 0;
 
             for (int i = offset; i < offset + numerials.Count; i++)

@@ -228,8 +228,7 @@ namespace CardGame
             systemTop.IsLayerIndependent = true;
             systemTop.DrawOrder = 1501;
             systemTop.UpdateOrder = 1501;
-            Rectangle r = (new Rectangle(0, 0, (int)World.WorldProperties.ScreenResolution.X, (int)World.WorldProperties.ScreenResolution.Y));
-            systemTop.SetParticleBounds(r);
+            systemTop.SetParticleBounds(new Rectangle(0, 0, (int)World.WorldProperties.ScreenResolution.X, (int)World.WorldProperties.ScreenResolution.Y));
             #endregion
 
             // Setup all the curves for animating.

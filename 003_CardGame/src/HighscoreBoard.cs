@@ -42,8 +42,7 @@ namespace CardGame
         public void SaveHighscores()
         {
             savePending = false;
-            HighscoreBoard data = this;
-            StorageManager.SaveFile(null, data, "Didgery_TheAncientTableOfSaves", SaveLocation);
+            StorageManager.SaveFile(null, this, "Didgery_TheAncientTableOfSaves", SaveLocation);
         }
 
         public bool IsHighScore(HighscorePlayer highscore)

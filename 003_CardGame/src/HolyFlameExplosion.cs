@@ -85,7 +85,7 @@ namespace CardGame
             sound = SoundManager.GetSoundManager();
             // All sprites, the sparkle burst and the attractor sit at the centre of the design
             // resolution, so the effect is screen-centred whatever the board layout.
-            shockwaveCenter = (Vector2)World.WorldProperties.DesiredResolution * 0.5f;
+            shockwaveCenter = World.WorldProperties.DesiredResolution * 0.5f;
 
             SpriteSheet set = PBComponent.Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
             refract = new Sprite();

@@ -310,7 +310,7 @@ namespace CardGame
 			Unset3D();
 
 			//Set the primary rendertarget back to default
-            Game.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            Game.GraphicsDevice.SetRenderTarget(0, null);
 
 			// The texture is taken after the device target is reset to the back buffer; Draw skips
 			// drawing until this first runs.

@@ -232,10 +232,9 @@ namespace CardGame
             watches.Add(watch);
             // Every watch text is placed at the same position, so several watches are drawn over
             // one another.
-            Text txt = new Text(watch.Tagline, font,
+            watchText.Add(new Text(watch.Tagline, font,
                 new Vector2(120f, 480f),
-                Vector2.One, 0f, Color.Black);
-            watchText.Add(txt);
+                Vector2.One, 0f, Color.Black));
         }
 
         /// <summary>

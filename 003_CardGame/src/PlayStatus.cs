@@ -75,8 +75,7 @@ namespace CardGame
         /// </summary>
         private static void WriteStatusToDisk()
         {
-            string saveVal = isFirstTimePlaying.ToString();
-            StorageManager.SaveFile(null, saveVal, "Didgery_TheAncientTableOfSaves", "PlayStatus.txt");
+            StorageManager.SaveFile(null, isFirstTimePlaying.ToString(), "Didgery_TheAncientTableOfSaves", "PlayStatus.txt");
         }
 
         #endregion
