@@ -151,7 +151,7 @@ namespace CardGame
         /// <summary>
         /// Flags indicating that a hold has been issued for a column.
         /// </summary>
-        private bool[] columnHolds = new bool[5];
+        private bool[] columnHolds = new bool[BOARD_COLUMNS];
 
         /// <summary>
         /// The exiting flag.
@@ -241,7 +241,7 @@ namespace CardGame
             InitSlotPositions(new Vector2(sheet["Slot"].Width, sheet["Slot"].Height), Vector2.One);
             // The board is 4 rows by 5 columns, indexed [row][column]; a Point carries the column
             // in X and the row in Y throughout this class.
-            slots = new Sprite[4][];
+            slots = new Sprite[BOARD_ROWS][];
             // One fade time per slot; visibleSlots never holds duplicates, so it can hold at most
             // these 20 entries.
             times = new float[20];
@@ -249,7 +249,7 @@ namespace CardGame
             visibleSlots = new List<Sprite>(20);
             for (int i = 0; i < slots.Length; i++)
             {
-                slots[i] = new Sprite[5];
+                slots[i] = new Sprite[BOARD_COLUMNS];
                 for (int j = 0; j < slots[i].Length; j++)
                 {
                     var point = new Point(j, i);
@@ -264,10 +264,10 @@ namespace CardGame
                     slots[i][j].Scale = new Vector2(0.75f);
                 }
             }
-            cards = new Card[4][];
+            cards = new Card[BOARD_ROWS][];
             for (int i = 0; i < cards.Length; i++)
             {
-                cards[i] = new Card[5];
+                cards[i] = new Card[BOARD_COLUMNS];
                 for (int j = 0; j < cards[i].Length; j++)
                 {
                     // A null entry marks an empty slot; the emptiness checks, the fill search and
@@ -299,7 +299,7 @@ namespace CardGame
             spring = new Spring(0.0f, 2.45f);
             // This yields every column 0 to 4 with every row 0 to 3, column by column: (0,0),
             // (0,1) … (4,3), 20 points in all.
-            boardEnumerator = Enumerable.Range(0, 5).SelectMany(x => Enumerable.Range(0, 4), (x, y) => new Point(x, y));
+            boardEnumerator = Enumerable.Range(0, BOARD_COLUMNS).SelectMany(x => Enumerable.Range(0, BOARD_ROWS), (x, y) => new Point(x, y));
         }
 
         public IEnumerable<Point> GetBoardEnumerator()
@@ -347,9 +347,9 @@ namespace CardGame
                 // been marked.
                 return true;
             }
-            for (int j = 0; j < 4; j++)
+            for (int j = 0; j < BOARD_ROWS; j++)
             {
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < BOARD_COLUMNS; i++)
                 {
                     if (IsHoldIssued(new Point(i, j))) 
                     {
@@ -390,10 +390,10 @@ namespace CardGame
         public void ClearBoard()
         {
             var point = new Point();
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < BOARD_ROWS; y++)
             {
                 point.Y = y;
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < BOARD_COLUMNS; x++)
                 {
                     point.X = x;
                     if (!IsSlotNull(ref point))
@@ -482,14 +482,14 @@ namespace CardGame
         /// </summary>
         private void InitSlotPositions(Vector2 slotSize, Vector2 scale)
         {
-            slotPositions = new Vector2[4][];
+            slotPositions = new Vector2[BOARD_ROWS][];
 	        // This offset is always 0 here, so the spacing is fixed at 101 pixels between columns
 	        // and 143 pixels between rows.
 	        float xOffset = 0.0f;
 
             for (int i = 0; i < 2; i++)
 	        {
-	            slotPositions[i] = new Vector2[5];
+	            slotPositions[i] = new Vector2[BOARD_COLUMNS];
 	            var current = topBoardInPos - topBoard.Origin;
 	            // Top rows begin 111 pixels down and 136 pixels across from the top half's corner;
 	            // for example, row 1, column 2 sits at (136 + 202, 111 + 143) from that corner.
@@ -504,9 +504,9 @@ namespace CardGame
 	            }
 	        }
 	        
-            for (int i = 2; i < 4; i++)
+            for (int i = 2; i < BOARD_ROWS; i++)
 	        {
-                slotPositions[i] = new Vector2[5];
+                slotPositions[i] = new Vector2[BOARD_COLUMNS];
                 var current = bottomBoardInPos - bottomBoard.Origin;
                 // Bottom rows begin 73 pixels below the bottom half's top edge, using the same
                 // column and row spacing as the top rows.
@@ -710,10 +710,10 @@ namespace CardGame
         private bool IsCardPreparingToRocket()
         {
             var point = new Point();
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < BOARD_ROWS; y++)
             {
                 point.Y = y;
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < BOARD_COLUMNS; x++)
                 {
                     point.X = x;
                     var card = GetCard(ref point);
@@ -751,7 +751,7 @@ namespace CardGame
             
             // Each column is scanned bottom up, so every card moves into the lowest empty slot
             // beneath it and the cards keep their order.
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < BOARD_COLUMNS; x++)
             {
                 int verticalOffset = 0;
                 for (int y = cards.Length - 1; y >= 0; y--)
@@ -852,10 +852,10 @@ namespace CardGame
             var count = 0;
 
             var point = new Point();
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < BOARD_ROWS; y++)
             {
                 point.Y = y;
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < BOARD_COLUMNS; x++)
                 {
                     point.X = x;
                     if (!IsSlotNull(ref point))
@@ -877,10 +877,10 @@ namespace CardGame
             int ordinal = 0;
 
             var point = new Point();
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < BOARD_ROWS; y++)
             {
                 point.Y = y;
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < BOARD_COLUMNS; x++)
                 {
                     point.X = x;
                     if (!IsSlotNull(ref point))
@@ -1018,7 +1018,7 @@ namespace CardGame
         public bool IsColumnFalling(int column)
         {
 	        var point = new Point(column, 0);
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < BOARD_ROWS; y++)
 	        {
                 point.Y = y;
                 var card = GetCard(ref point);
@@ -1039,7 +1039,7 @@ namespace CardGame
         /// </summary>
         public bool IsAnyColumnFalling()
         {
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < BOARD_COLUMNS; x++)
             {
                 if (IsColumnFalling(x))
                     return true;
@@ -1106,9 +1106,9 @@ namespace CardGame
         /// </summary>
         public bool IsBoardCleared()
         {
-	        for (int y = 0; y < 4; y++)
+	        for (int y = 0; y < BOARD_ROWS; y++)
 	        {
-	            for (int x = 0; x < 5; x++)
+	            for (int x = 0; x < BOARD_COLUMNS; x++)
 	            {
 	                if (cards[y][x] != null)
 	                {
@@ -1268,7 +1268,7 @@ namespace CardGame
         /// </summary>
         private void CheckForRemoveHold()
         {
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < BOARD_COLUMNS; x++)
             {
                 if (columnHolds[x])
                 {

@@ -23,9 +23,9 @@ namespace CardGame
             StreamWriter sw = new StreamWriter(writePath);
             
             Point tilePos = new Point();
-            for (int j = 0; j < 4; ++j)
+            for (int j = 0; j < GameBoard.BOARD_ROWS; ++j)
             {
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < GameBoard.BOARD_COLUMNS; ++i)
                 {
                     tilePos.X = i;
                     tilePos.Y = j;

@@ -219,10 +219,10 @@ namespace CardGame
                 16f
                 );
             Point p = new Point();
-            for (int row = 0; row < 4; row++)
+            for (int row = 0; row < GameBoard.BOARD_ROWS; row++)
             {
                 p.Y = row;
-                for (int col = 0; col < 5; col++)
+                for (int col = 0; col < GameBoard.BOARD_COLUMNS; col++)
                 {
                     p.X = col;
                     Card card = gameScreen.GetGameBoard.GetCard(ref p);

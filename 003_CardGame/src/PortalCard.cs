@@ -110,10 +110,10 @@ namespace CardGame
             // Scans a fixed 5 by 4 grid of slots and returns the first portal found, so with more
             // than two portals the pairing depends on scan order.
             Point slot = new Point();
-            for (int y = 0; y < 4; y++)
+            for (int y = 0; y < GameBoard.BOARD_ROWS; y++)
             {
                 slot.Y = y;
-                for (int x = 0; x < 5; x++)
+                for (int x = 0; x < GameBoard.BOARD_COLUMNS; x++)
                 {
                     slot.X = x;
 
