@@ -50,16 +50,16 @@ namespace CardGame
             chapter.CenterOrigin();
             title = new Text(titleStr, FONT, Vector2.Zero, Vector2.One, 0f, Color.TransparentWhite);
             title.CenterOrigin();
-            SpriteSheet level = Game.Content.Load<SpriteSheet>("GameSpriteSheet");
+            SpriteSheet spriteSheet = Game.Content.Load<SpriteSheet>("GameSpriteSheet");
 
             background = new Sprite();
-            background.Texture = level.Texture;
-            background.SourceRectangle = level["ParchmentReader"];
+            background.Texture = spriteSheet.Texture;
+            background.SourceRectangle = spriteSheet["ParchmentReader"];
             background.CenterSourceRectOrigin();
 
             locked = new Sprite();
-            locked.Texture = level.Texture;
-            locked.SourceRectangle = level["WhitePadLock"];
+            locked.Texture = spriteSheet.Texture;
+            locked.SourceRectangle = spriteSheet["WhitePadLock"];
             locked.CenterSourceRectOrigin();
 
             // Arguments (0, 2.75f) are passed to Spring as given. The same instance drives

@@ -185,11 +185,11 @@ namespace CardGame
         {
             bool isCardInChain = gameScreen.GetChainManager.IsCardInChain(referenceCard, ref chain);
 
-            bool doSlotsHaveTwinsBetweenThem =
+            bool hasTwoOrMoreTwins =
                 gameScreen.GetChainManager.GetTwinCount(chain) < 2 ?
                                                         false :   true;
 
-            return isCardInChain || doSlotsHaveTwinsBetweenThem;
+            return isCardInChain || hasTwoOrMoreTwins;
         }
         /// <returns>returns false when Slot is empty or not playable</returns>
         private bool GetChainsAtSlot(Point slot, List<Card> referenceChain, List<List<Card>> allChains, int limit)
@@ -473,15 +473,15 @@ namespace CardGame
         {
             if (chain.Count == 0) return null;
 
-            int tmpInt = chain.Count - 1;
+            int index = chain.Count - 1;
 
             Card card = null;
             do
             {
-                card = chain[tmpInt];
-                tmpInt--;
+                card = chain[index];
+                index--;
             }
-            while (card.IsSpecial && tmpInt >= 0);
+            while (card.IsSpecial && index >= 0);
             return card;
         }
         public int FindLastFaceValue(List<Card> chain)
@@ -502,14 +502,14 @@ namespace CardGame
             }
             int offSetGreat = 0;
 
-            int tmpInt = endChainIndex;
+            int index = endChainIndex;
             Card c = null;
             do
             {
-                c = chain[tmpInt];
-                tmpInt--;
+                c = chain[index];
+                index--;
 
-                if (tmpInt > 0)
+                if (index > 0)
                 {
                     if (c.Suite == Card.CardSuite.Guardian || c.Suite == Card.CardSuite.Twin)
                     {
@@ -517,7 +517,7 @@ namespace CardGame
                     }
                 }
             }
-            while (c.IsSpecial && tmpInt >= 0);
+            while (c.IsSpecial && index >= 0);
 
             if (c.IsSpecial)
             {
@@ -764,12 +764,12 @@ namespace CardGame
             {
                 return 0;
             }
-            int i = 0;
+            int worth = 0;
             for (int index = 0; index < cards.Count; index++)
             {
-                i += DiscoverWorthOfCard(index, cards);
+                worth += DiscoverWorthOfCard(index, cards);
             }
-            return i;
+            return worth;
         }
         /// <summary>
         /// Returns the slot of the first card of the chain with the highest score, starting from
@@ -781,7 +781,7 @@ namespace CardGame
             int highest = 0;
             Point startingPoint = new Point(-1, -1);
 
-            int rawChainCount;
+            int chainWorth;
             for (int i = 0; i < slots.Count; i++)
             {
                 for (int c = 0; c < allChains.Count; c++)
@@ -797,12 +797,12 @@ namespace CardGame
                     {
                         continue;
                     }
-                    rawChainCount = GetRawChainWorth(cards);
+                    chainWorth = GetRawChainWorth(cards);
                     //this pivots on ">" meaning the first evaluated chain with the highest worth
                     //will always be the primary choice
-                    if (rawChainCount > highest)
+                    if (chainWorth > highest)
                     {
-                        highest = rawChainCount;
+                        highest = chainWorth;
                         startingPoint = cards[0].OccupiedSlot;
                     }
                 }

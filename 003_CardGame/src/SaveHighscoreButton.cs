@@ -29,7 +29,7 @@ namespace CardGame
 
         private ColorCurvePlayer fadeInPlayer;
         private ColorCurvePlayer fadeOutPlayer;
-        private ColorCurvePlayer outlineUngulate;
+        private ColorCurvePlayer outlineUndulate;
         private Color deselectedColor;
         private Color selectedColor;
         MotionScriptPlayer selectedScript;
@@ -123,24 +123,24 @@ namespace CardGame
 
 
             // One half of the glow and sway cycle, in milliseconds. A full loop takes 3500 ms.
-            float ungulate_step = 1750;
+            float undulateStep = 1750;
             colorCurve = new ColorCurve();
             colorCurve.AddColorKey(Color.TransparentWhite, 0);
-            colorCurve.AddColorKey(new Color(Color.LightCoral, (byte)255), ungulate_step);
-            colorCurve.AddColorKey(Color.TransparentWhite, ungulate_step * 2);
+            colorCurve.AddColorKey(new Color(Color.LightCoral, (byte)255), undulateStep);
+            colorCurve.AddColorKey(Color.TransparentWhite, undulateStep * 2);
 
-            outlineUngulate = new ColorCurvePlayer(colorCurve);
-            outlineUngulate.Pause();
+            outlineUndulate = new ColorCurvePlayer(colorCurve);
+            outlineUndulate.Pause();
             // A PlayCount of -1 is used here and for selectedScript so both loops repeat until
             // Deselected pauses them.
-            outlineUngulate.PlayCount = -1;
+            outlineUndulate.PlayCount = -1;
 
 
             // Sets up the selected script player, responsible for the sway back and forth
             MotionScript motionScript = new MotionScript();
             motionScript.AddKey(0, inPos, -90, Vector2.One);
-            motionScript.AddKey(ungulate_step, inPos + new Vector2(10, 0), -93, Vector2.One);
-            motionScript.AddKey(ungulate_step * 2, inPos, -90, Vector2.One);
+            motionScript.AddKey(undulateStep, inPos + new Vector2(10, 0), -93, Vector2.One);
+            motionScript.AddKey(undulateStep * 2, inPos, -90, Vector2.One);
 
             selectedScript = new MotionScriptPlayer(motionScript);
             selectedScript.Pause();
@@ -222,7 +222,7 @@ namespace CardGame
             transitionIn.Update(gameTime);
             transitionOut.Update(gameTime);
             selectedScript.Update(gameTime);
-            outlineUngulate.Update(gameTime);
+            outlineUndulate.Update(gameTime);
             
             // Only alpha comes from the fade curves; the RGB set by Selected or Deselected is
             // kept.
@@ -248,8 +248,8 @@ namespace CardGame
             if(!transitionOut.IsPaused)
                 button.Scale = transitionOut.GetScale();
 
-            if (!outlineUngulate.IsPaused)
-                saveHighscoreButtonOutline.Color = outlineUngulate.GetColor();
+            if (!outlineUndulate.IsPaused)
+                saveHighscoreButtonOutline.Color = outlineUndulate.GetColor();
 
 
             // The outline follows the button after the spring and scale updates, so both are drawn
@@ -301,8 +301,8 @@ namespace CardGame
             // The current alpha is kept so selecting during a fade does not jump the opacity.
             button.Color = new Color( selectedColor, button.Color.A );
 
-            outlineUngulate.Reset();
-            outlineUngulate.Play();
+            outlineUndulate.Reset();
+            outlineUndulate.Play();
         }
 
         public void Deselected()
@@ -312,7 +312,7 @@ namespace CardGame
             // The color is replaced outright, so any partial fade alpha becomes fully opaque.
             button.Color = deselectedColor; 
             selectedScript.Pause();
-            outlineUngulate.Pause();
+            outlineUndulate.Pause();
 
             saveHighscoreButtonOutline.Color = Color.TransparentWhite;
         }

@@ -91,20 +91,20 @@ namespace CardGame
         {
             // One bob cycle lasts 4 * 800 = 3200 ms: up 5 px by 800, down to +5 by 2400, back to
             // rest by 3200, then it repeats.
-            float happyTime = 800f;
+            float bobStep = 800f;
 
             arrowTopScript = new PBCurve();
             arrowTopScript.AddKey(new CurveKey(0, arrowTop.Coords.Y));
-            arrowTopScript.AddKey(new CurveKey(happyTime, arrowTop.Coords.Y - 5));
-            arrowTopScript.AddKey(new CurveKey(happyTime * 3, arrowTop.Coords.Y + 5));
-            arrowTopScript.AddKey(new CurveKey(happyTime * 4, arrowTop.Coords.Y));
+            arrowTopScript.AddKey(new CurveKey(bobStep, arrowTop.Coords.Y - 5));
+            arrowTopScript.AddKey(new CurveKey(bobStep * 3, arrowTop.Coords.Y + 5));
+            arrowTopScript.AddKey(new CurveKey(bobStep * 4, arrowTop.Coords.Y));
             arrowTopScript.PostLoop = CurveLoopType.Cycle;
 
             arrowBottomScript = new PBCurve();
             arrowBottomScript.AddKey(new CurveKey(0f, arrowBottom.Coords.Y));
-            arrowBottomScript.AddKey(new CurveKey(happyTime, arrowBottom.Coords.Y + 5));
-            arrowBottomScript.AddKey(new CurveKey(happyTime * 3, arrowBottom.Coords.Y - 5));
-            arrowBottomScript.AddKey(new CurveKey(happyTime * 4, arrowBottom.Coords.Y));
+            arrowBottomScript.AddKey(new CurveKey(bobStep, arrowBottom.Coords.Y + 5));
+            arrowBottomScript.AddKey(new CurveKey(bobStep * 3, arrowBottom.Coords.Y - 5));
+            arrowBottomScript.AddKey(new CurveKey(bobStep * 4, arrowBottom.Coords.Y));
             arrowBottomScript.PostLoop = CurveLoopType.Cycle;
 
             ColorCurve clear2White = new ColorCurve();

@@ -41,7 +41,7 @@ namespace CardGame
     private MotionScriptPlayer idleScript;
     private Sprite shockwave;
     private Refract refract;
-    private ColorCurvePlayer fadeOutSockwave;
+    private ColorCurvePlayer fadeOutShockwave;
     private PBCurvePlayer shockwaveScaleCurve;
     private Element element;
 
@@ -158,15 +158,15 @@ namespace CardGame
       {
         // End point: 95 units from the shield centre, along the direction of the origin offset.
         Vector2 dir = (shield.Coords + shield.Origin);
-        Vector2 dirToCenter = dir - shield.Coords;
-        dirToCenter.Normalize();
-        shieldSheenDesiredPos = shield.Coords + 95f * dirToCenter;
+        Vector2 dirFromCenter = dir - shield.Coords;
+        dirFromCenter.Normalize();
+        shieldSheenDesiredPos = shield.Coords + 95f * dirFromCenter;
 
         // Start point: 95 units on the opposite side. The sheen then moves across over 350 ms.
         dir = (shield.Coords - shield.Origin);
-        dirToCenter = dir - shield.Coords;
-        dirToCenter.Normalize();
-        shieldSheen.Coords = shield.Coords + 95f * dirToCenter;
+        dirFromCenter = dir - shield.Coords;
+        dirFromCenter.Normalize();
+        shieldSheen.Coords = shield.Coords + 95f * dirFromCenter;
 
         shieldSheenStartPos = shieldSheen.Coords;
         sheenTime = 0f;
@@ -213,9 +213,9 @@ namespace CardGame
       c = new ColorCurve();
       c.AddColorKey(Color.White, 0f);
       c.AddColorKey(Color.TransparentWhite, 450f);
-      fadeOutSockwave = new ColorCurvePlayer(c);
-      fadeOutSockwave.Pause();
-      fadeOutSockwave.ScriptCompletedEvent += new ScriptCompleted(() => { shockwave.Color = Color.TransparentWhite; });
+      fadeOutShockwave = new ColorCurvePlayer(c);
+      fadeOutShockwave.Pause();
+      fadeOutShockwave.ScriptCompletedEvent += new ScriptCompleted(() => { shockwave.Color = Color.TransparentWhite; });
 
       c = new ColorCurve();
       c.AddColorKey(Color.TransparentWhite, 0f);
@@ -249,8 +249,8 @@ namespace CardGame
         removePerfectHarmony.Reset();
         removePerfectHarmony.Resume();
         shockwave.Visible = true;
-        fadeOutSockwave.Reset();
-        fadeOutSockwave.Play();
+        fadeOutShockwave.Reset();
+        fadeOutShockwave.Play();
         shockwaveScaleCurve.Reset();
         shockwaveScaleCurve.Play();
         textFadeInCurve.Reset();
@@ -342,7 +342,7 @@ namespace CardGame
       fadeInCurve.Update(gameTime);
       textFadeInCurve.Update(gameTime);
       fadeOutCurve.Update(gameTime);
-      fadeOutSockwave.Update(gameTime);
+      fadeOutShockwave.Update(gameTime);
       appearScript.Update(gameTime);
       hideScript.Update(gameTime);
       idleScript.Update(gameTime);
@@ -370,9 +370,9 @@ namespace CardGame
         godRays1.Color = shield.Color;
         godRays2.Color = shield.Color;
       }
-      if (!fadeOutSockwave.IsPaused)
+      if (!fadeOutShockwave.IsPaused)
       {
-        shockwave.Color = fadeOutSockwave.GetColor();
+        shockwave.Color = fadeOutShockwave.GetColor();
       }
       if(!shockwaveScaleCurve.IsPaused)
       {

@@ -375,14 +375,14 @@ namespace CardGame
                 statPos.Y += 55;
                 string minuteString = levelStats.localStats.levelTime.Minute + "m";
                 string secondString = "";
-                int retVal = 0;
+                int seconds = 0;
 
-                retVal = levelStats.localStats.levelTime.Second;
+                seconds = levelStats.localStats.levelTime.Second;
 
                 // A whole number of minutes omits the seconds part. For example, 2:00 shows as "2m
                 // ".
-                if (retVal != 0)
-                    secondString = retVal + "s";
+                if (seconds != 0)
+                    secondString = seconds + "s";
 
                 string rating = CalculateLevelTimeRating();
                 // For time, lower is better, so a new best needs a strictly shorter time.

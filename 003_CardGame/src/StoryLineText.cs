@@ -144,21 +144,21 @@ namespace CardGame
                 yVelocity *= (1f - (drag * delta));
 
                 float duration = 2500;
-                float forceUp = 0;
+                float force = 0;
                 // Holding down gives a negative force and holding up a positive one. Each ramps to
                 // full strength over 2.5 s of holding, and the stronger direction wins.
                 float forceDown = -MathHelper.Clamp(input.ButtonHeldDuration(Buttons.LeftThumbstickDown) / duration, 0, 1);
-                float forceDown2 = MathHelper.Clamp(input.ButtonHeldDuration(Buttons.LeftThumbstickUp) / duration, 0, 1);
-                if (Math.Abs(forceDown) > forceDown2)
+                float forceUp = MathHelper.Clamp(input.ButtonHeldDuration(Buttons.LeftThumbstickUp) / duration, 0, 1);
+                if (Math.Abs(forceDown) > forceUp)
                 {
-                    forceUp = forceDown;
+                    force = forceDown;
                 }
                 else
                 {
-                    forceUp = forceDown2;
+                    force = forceUp;
                 }
 
-                yVelocity += SCROLL_RATE * forceUp;
+                yVelocity += SCROLL_RATE * force;
                 if(yVelocity > SCROLL_RATE)
                 {
                     yVelocity = SCROLL_RATE;

@@ -194,10 +194,10 @@ namespace CardGame
         /// <summary>
         /// The component to draw onto the parchment. Recommended to be a text field.
         /// </summary>
-        /// <param name="texture"></param>
-        public void SetComponent(PBComponent texture)
+        /// <param name="component"></param>
+        public void SetComponent(PBComponent component)
         {
-            commandment = texture;
+            commandment = component;
             commandment.Coords = parchment.Coords + new Vector2(0, 40);
         }
 

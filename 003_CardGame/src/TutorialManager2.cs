@@ -28,7 +28,7 @@ namespace CardGame
 
         private Thread loadingThread;
         /// <summary>
-        /// Guards the state handed from the loading thread to the game thread: isAlive, the button
+        /// Guards the state handed from the loading thread to the game thread: isLoading, the button
         /// flags, resolveTex and the draw hooks.
         /// </summary>
         private object lockObject;
@@ -36,7 +36,7 @@ namespace CardGame
         /// True while chapters are still loading; Update starts the first chapter only once this is
         /// false.
         /// </summary>
-        private bool isAlive;
+        private bool isLoading;
 
         //Buttons
         private Sprite aButton;
@@ -122,7 +122,7 @@ namespace CardGame
             // Starts out of the world; Show resets it and adds it back.
             beginLoadingThread.RemoveFromWorld();
             // Set before any thread exists so Update cannot start the tutorial on an empty queue.
-            isAlive = true;
+            isLoading = true;
 
             //Button images..
             aButton = new Sprite();
@@ -202,7 +202,7 @@ namespace CardGame
 
         /// <summary>
         /// Runs on the loading thread. Everything it hands to the game thread is written inside
-        /// lockObject, and isAlive is cleared last.
+        /// lockObject, and isLoading is cleared last.
         /// </summary>
         private void LoadTutScreens()
         {
@@ -220,13 +220,13 @@ namespace CardGame
                 {
                     // Each chapter gets its own base of 25000 plus 25 per index, e.g. chapter 2
                     // gets 25050.
-                    Tutorial_Chapter currentChapter = Tutorial_Chapter.ConvertIntoChapter(tutChapters[i], (i*25) + 25000);
-                    this.chapters.Enqueue(currentChapter);
+                    Tutorial_Chapter chapter = Tutorial_Chapter.ConvertIntoChapter(tutChapters[i], (i*25) + 25000);
+                    this.chapters.Enqueue(chapter);
 
                     // Chapters draw and update above the manager's own order of 35000, in file
                     // order.
-                    currentChapter.DrawOrder = 50000 + i;
-                    currentChapter.UpdateOrder= 50000 + i;
+                    chapter.DrawOrder = 50000 + i;
+                    chapter.UpdateOrder= 50000 + i;
                 }
 
                 lock (lockObject)
@@ -241,7 +241,7 @@ namespace CardGame
                     currentAButtonColor = 0f;
                     isBackEnabled = true;
                     isAButtonEnabled = true;
-                    isAlive = false;
+                    isLoading = false;
                 }
             }
         }
@@ -373,7 +373,7 @@ namespace CardGame
         {
             lock (lockObject)
             {
-                if (!hasTutStarted && !isAlive)
+                if (!hasTutStarted && !isLoading)
                 {
                     hasTutStarted = true;
 

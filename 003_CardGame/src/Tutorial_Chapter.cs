@@ -118,9 +118,9 @@ namespace CardGame
             Tutorial_Chapter chapter = new Tutorial_Chapter(headerText);
 
             TutorialScreen screen;
-            foreach(var intScreens in intermediateChapter.Screens)
+            foreach(var intermediateScreen in intermediateChapter.Screens)
             {
-                screen = TutorialScreen.ConvertIntoScreen(intScreens);
+                screen = TutorialScreen.ConvertIntoScreen(intermediateScreen);
                 // Each screen gets the next order after the previous one: order 10 with three
                 // screens gives 10, 11 and 12.
                 screen.DrawOrder = order + order_differential;

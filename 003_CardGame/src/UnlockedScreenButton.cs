@@ -17,7 +17,7 @@ namespace CardGame
 
         Timer hideTimer;
         static readonly Vector3 SELECTED_COLOR = Color.White.ToVector3();
-        static readonly Vector3 UNSELCTED_COLOR = Color.Gray.ToVector3();
+        static readonly Vector3 UNSELECTED_COLOR = Color.Gray.ToVector3();
 
         Spring spring;
         Vector3 desiredColor;
@@ -90,7 +90,7 @@ namespace CardGame
         {
             wasClicked = false;
             this.IsPrepared = false;
-            desiredColor = UNSELCTED_COLOR;
+            desiredColor = UNSELECTED_COLOR;
             desiredAlpha = 0f;
             hideTimer.Reset();
             hideTimer.Resume();
@@ -137,7 +137,7 @@ namespace CardGame
 
         public void Deselected()
         {
-            desiredColor = UNSELCTED_COLOR;
+            desiredColor = UNSELECTED_COLOR;
         }
 
         public void Clicked()

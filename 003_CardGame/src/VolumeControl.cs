@@ -31,14 +31,14 @@ namespace CardGame
         public VolumeControl(int defaultVolumeLevel, Vector2 startLocation)
             : base()
         {
-            var sss = Game.Content.Load<SpriteSheetRuntime.SpriteSheet>("MenuSymbolSpriteSheet");
+            var menuSymbols = Game.Content.Load<SpriteSheetRuntime.SpriteSheet>("MenuSymbolSpriteSheet");
 
             volumeLevel = defaultVolumeLevel;
 
             minusSymbol = new Sprite();
-            minusSymbol.Texture = sss.Texture;
-            minusSymbol.SourceRectangle = sss.SourceRectangle("Minus");
-            minusSymbol.Origin = sss.GetSize("Minus") / 2f;
+            minusSymbol.Texture = menuSymbols.Texture;
+            minusSymbol.SourceRectangle = menuSymbols.SourceRectangle("Minus");
+            minusSymbol.Origin = menuSymbols.GetSize("Minus") / 2f;
             minusSymbol.Coords = startLocation;
 
             isReleaseActive = false;
@@ -52,16 +52,16 @@ namespace CardGame
             for (int i = 0; i < 10; i++)
             {
                 volumeBlocks[i] = new Sprite();
-                volumeBlocks[i].Texture = sss.Texture;
-                volumeBlocks[i].SourceRectangle = sss.SourceRectangle("VolumeNibbit");
-                volumeBlocks[i].Origin = sss.GetSize("VolumeNibbit") / 2f;
+                volumeBlocks[i].Texture = menuSymbols.Texture;
+                volumeBlocks[i].SourceRectangle = menuSymbols.SourceRectangle("VolumeNibbit");
+                volumeBlocks[i].Origin = menuSymbols.GetSize("VolumeNibbit") / 2f;
                 volumeBlocks[i].Coords = currPos;
 
                 glowBlocks[i] = new Sprite();
                 glowBlocks[i].Color = Color.TransparentWhite;
-                glowBlocks[i].Texture = sss.Texture;
-                glowBlocks[i].SourceRectangle = sss.SourceRectangle("VolumeNibbitGlow");
-                glowBlocks[i].Origin = sss.GetSize("VolumeNibbitGlow") / 2f;
+                glowBlocks[i].Texture = menuSymbols.Texture;
+                glowBlocks[i].SourceRectangle = menuSymbols.SourceRectangle("VolumeNibbitGlow");
+                glowBlocks[i].Origin = menuSymbols.GetSize("VolumeNibbitGlow") / 2f;
                 glowBlocks[i].Coords = currPos;
 
                 // Each block's glow starts 15 ms after the previous one, giving a left-to-right
@@ -75,9 +75,9 @@ namespace CardGame
             currPos.X += 10f;
 
             plusSymbol = new Sprite();
-            plusSymbol.Texture = sss.Texture;
-            plusSymbol.SourceRectangle = sss.SourceRectangle("Plus");
-            plusSymbol.Origin = sss.GetSize("Plus") / 2f;
+            plusSymbol.Texture = menuSymbols.Texture;
+            plusSymbol.SourceRectangle = menuSymbols.SourceRectangle("Plus");
+            plusSymbol.Origin = menuSymbols.GetSize("Plus") / 2f;
             plusSymbol.Coords = currPos;
 
             fadeInGlow = new ColorCurve();
