@@ -62,9 +62,7 @@ namespace CardGame
             centerLocations = new Vector2[splitText.Length];
             for (int i = 0; i < splitText.Length; i++)
             {
-                Vector2 stringSize = font.MeasureString(splitText[i]);
-                Vector2 size = stringSize / 2;
-                centerLocations[i] = screenCenter - size;
+                centerLocations[i] = screenCenter - font.MeasureString(splitText[i]) / 2;
             }
           
                     characters = new string[text.Length];

@@ -98,13 +98,11 @@ namespace CardGame
         /// </summary>
         public void ReclaimRocket(Card parent)
         {
-            Rocket toReclaim = null;
             foreach (Rocket rocket in activeRockets)
             {
                 if (rocket.Parent == parent)
                 {
-                    toReclaim = rocket;
-                    toReclaim.Hide();
+                    rocket.Hide();
                 }
             }
         }

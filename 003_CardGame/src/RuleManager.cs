@@ -861,10 +861,7 @@ namespace CardGame
                 {
                     return 0;
                 }
-                int jesterPoints = FindLastFaceValue(chain) + 1;
-
-
-                return jesterPoints;
+                return FindLastFaceValue(chain) + 1;
             }
             else
             {

@@ -286,8 +286,7 @@ namespace CardGame
             // The bright overlay's alpha is sprung toward zero, so a press makes it flash and then
             // fade back out on its own.
             int change = (int)(spring.CalculateForce(selectorBright.Color.A, 0f).X / gameTime.ElapsedGameTime.Milliseconds);
-            Color newColor = new Color(selectorBright.Color, (byte)(selectorBright.Color.A + change));
-            selectorBright.Color = newColor;
+            selectorBright.Color = new Color(selectorBright.Color, (byte)(selectorBright.Color.A + change));
             // The overlay follows the selector's sprung position rather than being sprung on its
             // own.
             selectorBright.Coords = selector.Coords;

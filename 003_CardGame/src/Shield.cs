@@ -171,7 +171,7 @@ namespace CardGame
         shieldSheenStartPos = shieldSheen.Coords;
         sheenTime = 0f;
         runSheenTimer.Reset();
-        runSheenTimer.TimeLimit = (float)random.Next(6500, 10500);
+        runSheenTimer.TimeLimit = random.Next(6500, 10500);
       }));
       runSheenTimer.RemoveFromWorld();
 

@@ -42,7 +42,7 @@ namespace CardGame
 		/// </summary>
 		public StatViewerScreen() : base(0)
 		{
-            Microsoft.Xna.Framework.Game game = (Microsoft.Xna.Framework.Game)PixelBurst_Core.PBComponent.Game;
+            Microsoft.Xna.Framework.Game game = PixelBurst_Core.PBComponent.Game;
 
             Visible = false;
             Enabled = false;

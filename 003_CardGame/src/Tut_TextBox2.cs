@@ -39,7 +39,7 @@ namespace CardGame
 			Point startPixelPos = WorldProperties.GetPixelCoord(startPos.X, startPos.Y).ToPoint();
             // Converts the centre position to a top-left corner. Example: centre (400,300) with a
             // 200x100 box gives (300,250).
-            Point pos = new Point((int)startPixelPos.X - (int)(boxSize.X / 2), (int)startPixelPos.Y - (int)(boxSize.Y / 2));
+            Point pos = new Point(startPixelPos.X - boxSize.X / 2, startPixelPos.Y - boxSize.Y / 2);
             
             Rectangle box = new Rectangle(pos.X, pos.Y, boxSize.X, boxSize.Y);
             

@@ -261,7 +261,7 @@ namespace CardGame
             //---------------------------------------------
             // Particle Engine Specific
             // and the Magic Begins...
-            SpriteSheet particleSpriteSheet = (SpriteSheet)Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
+            SpriteSheet particleSpriteSheet = Game.Content.Load<SpriteSheet>("ExplosionParticleSpriteSheet");
 
             ParticleParameters whirlParam = new ParticleParameters()
             {

@@ -546,8 +546,7 @@ namespace CardGame
 
             Vector2 old = displayCard.Scale;
 
-            Vector2 newScale = new Vector2(currentScale);
-            displayCard.Scale = newScale;
+            displayCard.Scale = new Vector2(currentScale);
 
             // God rays receive only the change in scale, so they keep their own base scale and
             // follow the card's motion.

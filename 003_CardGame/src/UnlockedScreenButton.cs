@@ -108,9 +108,7 @@ namespace CardGame
 
             currentColor += forces[0] * elapsed;
             currentAlpha += spring.CalculateForce(currentAlpha, desiredAlpha).X * elapsed;
-            Vector4 result = new Vector4(currentColor, currentAlpha);
-
-            background.Color = new Color(result);
+            background.Color = new Color(new Vector4(currentColor, currentAlpha));
             // Text stays black and only follows the button's alpha.
             text.Color = new Color(Color.Black, currentAlpha);
         }

@@ -71,8 +71,7 @@ namespace CardGame
             p.endColor = Color.TransparentBlack;
 
             Rectangle r = new Rectangle();
-            int count = 250;
-            darknessSystem = new DynamicParticleSystem(count, Vector2.Zero, 270, 270, 0, ref p, DynamicParticleSystem.Priority.Normal);
+            darknessSystem = new DynamicParticleSystem(250, Vector2.Zero, 270, 270, 0, ref p, DynamicParticleSystem.Priority.Normal);
             darknessSystem.IsInfinite = true;
             darknessSystem.DrawOrder = 3750;
             darknessSystem.UpdateOrder = 3750;
