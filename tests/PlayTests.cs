@@ -17,9 +17,9 @@ public class PlayTests
     {
         var board = gs.GetGameBoard;
         if (!fill) board.ClearBoard();
-        for (int y = 0; fill && y < 4; y++)
-            for (int x = 0; x < 5; x++)
-                Put(gs, x, y, new Card(board, (S)(x % 2 + 2 * (y % 2)), (x + 5 * y) % 13));
+        for (int y = 0; fill && y < GameBoard.BOARD_ROWS; y++)
+            for (int x = 0; x < GameBoard.BOARD_COLUMNS; x++)
+                Put(gs, x, y, new Card(board, (S)(x % 2 + 2 * (y % 2)), (x + GameBoard.BOARD_COLUMNS * y) % 13));
         for (int i = 0; i < cards.Length; i += 3)
             Put(gs, (int)cards[i], (int)cards[i + 1], (Card)cards[i + 2]);
         gs.GetHandManager.ClearHand();
@@ -199,8 +199,8 @@ public class PlayTests
             var gs = d.StartLevel();
             // Twenty fives: any card follows any other, so one start holds far more than 500 chains.
             var cards = new List<object>();
-            for (int y = 0; y < 4; y++)
-                for (int x = 0; x < 5; x++) cards.AddRange(new object[] { x, y, C(gs, (S)((x + y) % 4), 4) });
+            for (int y = 0; y < GameBoard.BOARD_ROWS; y++)
+                for (int x = 0; x < GameBoard.BOARD_COLUMNS; x++) cards.AddRange(new object[] { x, y, C(gs, (S)((x + y) % 4), 4) });
             Lay(d, gs, false, cards.ToArray());
             var help = gs.GetHelpManager;
             for (int i = 0; i < 2; i++)

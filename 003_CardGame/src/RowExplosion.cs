@@ -39,7 +39,7 @@ namespace CardGame
             {
                 godRays[i] = new GodRay();
             }
-            cardBrighten = new FullCardBrighten[5];
+            cardBrighten = new FullCardBrighten[GameBoard.BOARD_COLUMNS];
             for (int i = 0; i < cardBrighten.Length; i++)
             {
                 cardBrighten[i] = new FullCardBrighten();
@@ -158,7 +158,7 @@ namespace CardGame
             pos.Y = row;
             // Nulls are skipped here because cards may already be gone by the time the blast
             // fires.
-            for (int x = 0; x < 5; x++)
+            for (int x = 0; x < GameBoard.BOARD_COLUMNS; x++)
             {
                 pos.X = x;
                 Card card = gameScreen.GetGameBoard.GetCard(ref pos);
@@ -194,7 +194,7 @@ namespace CardGame
         void BrightenCards()
         {
             Point pos = new Point(0, row);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < GameBoard.BOARD_COLUMNS; i++)
             {
                 pos.X = i;
                 Card card = gameScreen.GetGameBoard.GetCard(ref pos);

@@ -24,13 +24,13 @@ namespace CardGame
         private Card[][] cards;
         public RuleManager(GameScreen gameScreen)
         {
-            this.tmpDeck = new List<Card>(60);
+            this.tmpDeck = new List<Card>(Deck.DECK_SIZE);
             // Scratch grid of 4 rows by 5 columns. DoesDeckContainPlayableMoves fills it from the
             // top of a deck.
-            this.cards = new Card[4][];
+            this.cards = new Card[GameBoard.BOARD_ROWS][];
             for (int i = this.cards.Length - 1; i >= 0; i--)
             {
-                this.cards[i] = new Card[5];
+                this.cards[i] = new Card[GameBoard.BOARD_COLUMNS];
             }
 
             this.chain = new List<Card>(21);
@@ -78,8 +78,6 @@ namespace CardGame
             }
 
             Point searchPoint = new Point();
-            // The scan uses GameBoard.BOARD_ROWS, but the grid has only 4 rows. This only works
-            // when BOARD_ROWS is 4 or less.
             for (int y = 0; y < GameBoard.BOARD_ROWS; y++)
             {
                 for (int x = 0; x < GameBoard.BOARD_COLUMNS; x++)
