@@ -93,7 +93,6 @@ namespace CardGame {
         public override void Update(GameTime gameTime) {
             //Slowly rise up the cards
             if (shouldShowCards) {
-                // The shared fade-out timer advances once per frame.
                 if (isFadingOut)
                     fadeOutTime += gameTime.ElapsedGameTime.Milliseconds;
 
