@@ -251,6 +251,23 @@ public class TutorialTests
     }
 
     [Fact]
+    public void ExitingAsAChapterStartsLeavesNoTutorialScreenBehind()
+    {
+        GameHarness.Run(d =>
+        {
+            TutorialManager2 tm = Started(d);
+            Tutorial_Chapter chapter = tm.GetActiveChapter;
+            d.Press(Buttons.Back);
+            d.Tick(30);
+            d.Press(Buttons.A);
+            d.TickUntil(() => !tm.IsInWorld);
+            d.Tick(300);
+            Assert.All((List<TutorialScreen>)Driver.Field(chapter, "screens"), s => Assert.False(s.IsInWorld));
+            Assert.False(chapter.IsInWorld);
+        });
+    }
+
+    [Fact]
     public void HowToPlayPagesWithAOrRightAndBOrLeftChangesChapterWithXAndYAndBackReturnsToTheMainMenu()
     {
         string dir = GameHarness.NewStorage();

@@ -204,6 +204,10 @@ namespace CardGame
 
             screens[currentScreen].Hide();
 
+            // A chapter hidden while it is still starting must not show its header or screen later.
+            startChapterTimer.RemoveFromWorld();
+            showScreenTimer.RemoveFromWorld();
+
             // After 1250 ms the chapter leaves the world, but only if the current screen has
             // already become invisible; otherwise it stays.
             killTimer.Reset();
