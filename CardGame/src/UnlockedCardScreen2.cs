@@ -337,6 +337,9 @@ namespace CardGame
             // deceiving them 'til the end
             IsLocked = showWithBlock;
 
+            // take the trial state now, so only a purchase made while the screen is up unlocks again
+            wasPreviouslyTrial = TrialManager.IsTrialMode();
+
             // keep the screen in the world while it is shown
             cleanUp.Pause();
 
