@@ -596,6 +596,7 @@ namespace CardGame
             issueFillRequestTimer.Pause();
             dropCardsTimer.Reset();
             dropCardsTimer.Pause();
+            isDropTimerWaiting = false;
         }
 
         /// <summary>
