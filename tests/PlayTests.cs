@@ -188,6 +188,8 @@ public class PlayTests
             d.TickUntil(() => d.CurrentMenu is MainMenuScreen);
             // The board drops no card while the explosion manager holds it.
             Assert.False(em.IsHoldIssued());
+            // Nor does the board hold back the next game's hints.
+            Assert.False(gs.GetGameBoard.IsHoldIssued());
         });
     }
 
@@ -343,7 +345,7 @@ public class PlayTests
     }
 
     [Fact]
-    public void ClearedBoardUnlocksTheJesterWritesUnlockedCardsAndContinueStartsTheNextLevel()
+    public void ClearedBoardUnlocksTheJesterWritesUnlockedCardsAndContinueStartsTheNextLevelAndAfterBuyingOneCardAtATime()
     {
         GameHarness.Run(d =>
         {
@@ -365,6 +367,19 @@ public class PlayTests
             Go(d, DPadDown, A);
             d.TickUntil(() => gs.GetLevel == 2);
             d.WaitForCursor(gs);
+
+            // Bought away from the unlock screen: the next unlock grants one card, with one Details and Continue.
+            Microsoft.Xna.Framework.GamerServices.Guide.SimulateTrialMode = false;
+            Set(gs, "totalHarmony", 5000f);
+            Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
+            EmptyDeck(gs);
+            Go(d, A, DPadRight, A, A, A);
+            d.TickUntil(() => (bool)Driver.Field(stats, "inputEnabled"), 3000);
+            Go(d, A);
+            d.TickUntil(() => unlocked.IsInputEnabled);
+            Assert.True(UnlockedCardManager.IsCardUnlocked(S.Bridge));
+            Assert.False(UnlockedCardManager.IsCardUnlocked(S.Imposter));
+            Assert.Equal(2, ((System.Collections.IList)Driver.Field(((Menu)Driver.Field(unlocked, "menu")).MenuList, "rows")).Count);
         });
     }
 
