@@ -30,16 +30,16 @@ public class MelneNorTests {
 
   [Fact]
   public void RadixSortFloats() {
-    Assert.Equal(new[] { 0.5f, 1.25f, 3f, 100f }, Sort.RadixSort(new[] { 3f, 100f, 0.5f, 1.25f }));
+    Assert.Equal(new[] { 0.5f, 1.25f, 3f, 100f, 100.25f }, Sort.RadixSort(new[] { 3f, 100.25f, 100f, 0.5f, 1.25f }));
   }
 
   [Fact]
   public void RadixSortFloatKeysCarriesValues() {
-    float[] keys = { 2.5f, 0.25f, 9f };
-    int[] values = { 1, 2, 3 };
+    float[] keys = { 2.5f, 100.25f, 0.25f, 100f, 9f };
+    int[] values = { 1, 2, 3, 4, 5 };
     Sort.RadixSort(ref keys, ref values);
-    Assert.Equal(new[] { 0.25f, 2.5f, 9f }, keys);
-    Assert.Equal(new[] { 2, 1, 3 }, values);
+    Assert.Equal(new[] { 0.25f, 2.5f, 9f, 100f, 100.25f }, keys);
+    Assert.Equal(new[] { 3, 1, 5, 4, 2 }, values);
   }
 
   [Fact]

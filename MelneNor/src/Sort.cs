@@ -77,11 +77,11 @@ namespace MelneNor {
 
       if (array.Length == 0) return array;
       
-      // Two passes of 15-bit digits taken at shifts 0 and 16 read the float's raw bits through an
+      // Two passes of 16-bit digits taken at shifts 0 and 16 read the float's raw bits through an
       // int pointer.
       int indexCount = 2;
-      int arraySize = 32768;
-      int maxValue = 32767;
+      int arraySize = 65536;
+      int maxValue = 65535;
       // Buffers are sized once and the count tables are cleared on every pass.
       float[] tempArray = new float[array.Length];
       int[] count = new int[arraySize];
@@ -95,8 +95,8 @@ namespace MelneNor {
           Array.Clear(postCount, 0, postCount.Length);
 
           for (int jj = 0; jj < array.Length; jj++) {
-            // Each float's bit pattern is read as an int, shifted, and masked to a 15-bit bucket
-            // between 0 and 32767.
+            // Each float's bit pattern is read as an int, shifted, and masked to a 16-bit bucket
+            // between 0 and 65535.
             count[pInt[jj] >> ii & maxValue]++;
           }
 
@@ -137,8 +137,8 @@ namespace MelneNor {
       // depending on the size of the array being sorted.
 
       int indexCount = 2;
-      int arraySize = 32768;
-      int maxValue = 32767;
+      int arraySize = 65536;
+      int maxValue = 65535;
       float[] tempKeys = new float[keys.Length];
       int[] tempValues = new int[values.Length];
       int[] count = new int[arraySize];
