@@ -61,6 +61,20 @@ public class PlayTests
         foreach (var b in presses) d.Press(b);
     }
 
+    // Clears a board of two kings, waits out the stats screen and returns the unlock screen once it takes input.
+    static UnlockedCardScreen2 ClearToUnlockScreen(Driver d, GameScreen gs)
+    {
+        Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
+        EmptyDeck(gs);
+        Go(d, A, DPadRight, A, A, A);
+        var stats = (StatsScreen)Driver.Field(gs, "statsScreen");
+        d.TickUntil(() => (bool)Driver.Field(stats, "inputEnabled"), 3000);
+        Go(d, A);
+        var unlocked = (UnlockedCardScreen2)Driver.Field(gs, "unlockedCardScreen");
+        d.TickUntil(() => unlocked.IsInputEnabled);
+        return unlocked;
+    }
+
     [Fact]
     public void PlayGameShowsTheQuoteThenDealsLevelOneAndTheCursor()
     {
@@ -371,12 +385,7 @@ public class PlayTests
             // Bought away from the unlock screen: the next unlock grants one card, with one Details and Continue.
             Microsoft.Xna.Framework.GamerServices.Guide.SimulateTrialMode = false;
             Set(gs, "totalHarmony", 5000f);
-            Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
-            EmptyDeck(gs);
-            Go(d, A, DPadRight, A, A, A);
-            d.TickUntil(() => (bool)Driver.Field(stats, "inputEnabled"), 3000);
-            Go(d, A);
-            d.TickUntil(() => unlocked.IsInputEnabled);
+            ClearToUnlockScreen(d, gs);
             Assert.True(UnlockedCardManager.IsCardUnlocked(S.Bridge));
             Assert.False(UnlockedCardManager.IsCardUnlocked(S.Imposter));
             Assert.Equal(2, ((System.Collections.IList)Driver.Field(((Menu)Driver.Field(unlocked, "menu")).MenuList, "rows")).Count);
@@ -396,14 +405,7 @@ public class PlayTests
             Assert.Equal(UnlockedCardManager.UnlockErrors.GameNotPurchased, UnlockedCardManager.GrabErrors());
             d.Play();
             Set(gs, "totalHarmony", 3000f);
-            Lay(d, gs, false, 0, 0, C(gs, S.Heart, 12), 1, 0, C(gs, S.Diamond, 12));
-            EmptyDeck(gs);
-            Go(d, A, DPadRight, A, A, A);
-            var stats = (StatsScreen)Driver.Field(gs, "statsScreen");
-            d.TickUntil(() => (bool)Driver.Field(stats, "inputEnabled"), 3000);
-            Go(d, A);
-            var unlocked = (UnlockedCardScreen2)Driver.Field(gs, "unlockedCardScreen");
-            d.TickUntil(() => unlocked.IsInputEnabled);
+            var unlocked = ClearToUnlockScreen(d, gs);
             Assert.True(unlocked.IsLocked);
             Assert.False(UnlockedCardManager.IsCardUnlocked(S.Imposter));
         });
