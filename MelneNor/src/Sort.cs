@@ -78,7 +78,8 @@ namespace MelneNor {
       if (array.Length == 0) return array;
       
       // Two passes of 16-bit digits taken at shifts 0 and 16 read the float's raw bits through an
-      // int pointer.
+      // int pointer. Each pattern is first turned into an unsigned-order key: a negative float has
+      // all its bits flipped and any other has its sign bit set, so negatives come first.
       int indexCount = 2;
       int arraySize = 65536;
       int maxValue = 65535;
@@ -95,9 +96,8 @@ namespace MelneNor {
           Array.Clear(postCount, 0, postCount.Length);
 
           for (int jj = 0; jj < array.Length; jj++) {
-            // Each float's bit pattern is read as an int, shifted, and masked to a 16-bit bucket
-            // between 0 and 65535.
-            count[pInt[jj] >> ii & maxValue]++;
+            // Each float's key is shifted and masked to a 16-bit bucket between 0 and 65535.
+            count[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++;
           }
 
           for (int jj = 1; jj < postCount.Length; jj++) {
@@ -109,7 +109,7 @@ namespace MelneNor {
           for (int jj = 0; jj < array.Length; jj++) {
             // Elements are placed in input order within a bucket, which keeps the pass stable and
             // lets the second pass build on the first.
-            tempArray[postCount[pInt[jj] >> ii & maxValue]++] = array[jj];
+            tempArray[postCount[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++] = array[jj];
           }
 
           tempArray.CopyTo(array, 0);
@@ -152,7 +152,8 @@ namespace MelneNor {
           Array.Clear(postCount, 0, postCount.Length);
 
           for (int jj = 0; jj < keys.Length; jj++) {
-            count[pInt[jj] >> ii & maxValue]++;
+            // The key is made as in the float overload, so negative keys come first.
+            count[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++;
           }
 
           for (int jj = 1; jj < postCount.Length; jj++) {
@@ -162,8 +163,8 @@ namespace MelneNor {
           for (int jj = 0; jj < keys.Length; jj++) {
             // The slot is read once and shared by key and value so each pair stays aligned after
             // the move.
-            int last = postCount[pInt[jj] >> ii & maxValue];
-            postCount[pInt[jj] >> ii & maxValue]++;
+            int last = postCount[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue];
+            postCount[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++;
             tempKeys[last] = keys[jj];
             tempValues[last] = values[jj];
           }
@@ -255,8 +256,9 @@ namespace MelneNor {
         int[] bucketCounts = new int[postCount[loop]];
         int[] bucketStarts = new int[postCount[loop]];
         for (int kk = 0; kk < arraySize; ++kk) {
-          // Shifting allows us to move our index chunks around
-          bucketCounts[(array[kk] >> ii2) & maxValue]++;
+          // Shifting allows us to move our index chunks around; flipping the sign bit puts
+          // negative values in the lowest buckets of the high digit.
+          bucketCounts[((array[kk] ^ int.MinValue) >> ii2) & maxValue]++;
         }
 
         // This offsets our index to the number of 10's, etc previous digits
@@ -268,7 +270,7 @@ namespace MelneNor {
         for (int nn = 0; nn < arraySize; ++nn) {
           // Each pass is stable, so the later pass at shift 16 keeps the order set by the earlier
           // pass at shift 0.
-          tempArray[bucketStarts[((array[nn] >> ii2) & maxValue)]++] = array[nn];
+          tempArray[bucketStarts[(((array[nn] ^ int.MinValue) >> ii2) & maxValue)]++] = array[nn];
         }
 
         // Move our sorted values back to our array for a second pass
@@ -295,8 +297,9 @@ namespace MelneNor {
       int previousVal = array[0].Key;
 
       for (int ii = 0; ii < array.Length; ++ii) {
-        int index1 = (array[ii].Key) & maxValue;
-        int index2 = (array[ii].Key >> 16) & maxValue;
+        // The sign bit is flipped, as in the int overload, so negative keys come first.
+        int index1 = (array[ii].Key ^ int.MinValue) & maxValue;
+        int index2 = ((array[ii].Key ^ int.MinValue) >> 16) & maxValue;
         if (index1 > maxIntValue) maxIntValue = index1;
         if (index2 > maxIntValue) maxIntValue = index2;
         if (previousVal > array[ii].Key) {
@@ -319,10 +322,10 @@ namespace MelneNor {
         Array.Clear(postCount, 0, postCount.Length);
         Array.Clear(offset, 0, offset.Length);
         bool needsMorePasses = true;
-        previousVal = array[0].Key >> ii2 & maxValue;
+        previousVal = (array[0].Key ^ int.MinValue) >> ii2 & maxValue;
 
         for (int kk = 0; kk < arraySize; ++kk) {
-          int value = array[kk].Key >> ii2 & maxValue;
+          int value = (array[kk].Key ^ int.MinValue) >> ii2 & maxValue;
           postCount[value]++;
           // The flag drops when some index is below the one before it; a pass whose indexes are
           // already in order moves nothing.
@@ -338,7 +341,7 @@ namespace MelneNor {
           for (int nn = 0; nn < arraySize; ++nn) {
             // A masked index above maxIntValue - 1 would overrun these tables, so their size must
             // cover every index reached on every pass.
-            tempArray[offset[array[nn].Key >> ii2 & maxValue]++] = array[nn];
+            tempArray[offset[(array[nn].Key ^ int.MinValue) >> ii2 & maxValue]++] = array[nn];
           }
 
           tempArray.CopyTo(array, 0);
