@@ -21,6 +21,14 @@ public class DirectoryInformationTests {
     Assert.Equal(2, info.directoryCount);
     Assert.Equal(15, info.DirectorySize);
     Assert.Equal(5, DirectoryData.GetDirectorySize(root));
+    // A subfolder whose path is over 248 characters is counted but not read, and the scan goes on.
+    string deep = Path.Combine(root, "a", new string('d', 250 - root.Length));
+    Directory.CreateDirectory(deep);
+    File.WriteAllText(Path.Combine(deep, "far.txt"), "12");
+    info = DirectoryData.GetDirectoryInformation(root);
+    Assert.Equal(3, info.fileCount);
+    Assert.Equal(3, info.directoryCount);
+    Assert.Equal(15, info.DirectorySize);
   }
 
   [Fact]

@@ -243,11 +243,11 @@ namespace DirectoryInformation
         /// <returns>All attributes of the directory found</returns>
         public static DirectoryData.DirectoryAttributes GetDirectoryInformation(string directory)
         {
-            // An over-long path returns a default struct whose files and directories lists are
-            // null.
+            // An over-long path returns empty files and directories lists and zero counts, so a
+            // caller can add them like any other folder's.
             if (directory.Length > 248)
             {
-                return new DirectoryAttributes();
+                return new DirectoryAttributes { files = new List<string>(), directories = new List<string>() };
             }
             DirectoryAttributes attributes = new DirectoryAttributes();
 
