@@ -509,6 +509,25 @@ public class PlayTests
     }
 
     [Fact]
+    public void AHolyExplosionOverAOneCardChainReleasesItsCard()
+    {
+        GameHarness.Run(d =>
+        {
+            var gs = d.StartLevel();
+            var guardian = new GuardianCard(gs.GetGameBoard);
+            Lay(d, gs, true, gs.GetCursor.Slot.X, gs.GetCursor.Slot.Y, guardian);
+            Go(d, A);
+            Assert.Equal(1, gs.GetChainManager.GetChainLength);
+            // What the summon's flames release when they meet.
+            gs.GetExplosionManager.ReleaseHolyExplosion();
+            d.TickUntil(() => gs.GetGameBoard.IsAnySlotNull());
+            Assert.Equal(0, gs.GetChainManager.GetChainLength);
+            Assert.Empty((List<Sprite>)Driver.Field(gs.GetGameBoard, "visibleSlots"));
+            Assert.True(((MotionScriptPlayer)Driver.Field(guardian, "selectedMotionScript")).IsPaused);
+        });
+    }
+
+    [Fact]
     public void BurstIsRefusedUnderTwoCardsAndOnABridge()
     {
         GameHarness.Run(d =>

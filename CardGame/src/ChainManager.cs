@@ -328,10 +328,11 @@ namespace CardGame
 
         public void ExplodeChain()
         {
-            // A one-card chain is dropped without selection cleanup or stats. Only the begin arrow
-            // is hidden.
+            // A one-card chain is cancelled without stats: its card is deselected and its slot,
+            // hand card and arrows are released, as CancelChain does.
             if (chain.Count < 2)
             {
+                CancelChain();
                 chain.Clear();
                 gameScreen.GetArrowManager.HideBeginArrow();
             }
