@@ -618,6 +618,14 @@ public class PlayTests
             Assert.False(rm.IsMoveAllowed(nine, bridge));
             b.AddCard(C(gs, S.Spade, 8), new Point(2, 1));
             Assert.True(rm.IsMoveAllowed(nine, bridge));
+            // A deck to deal, laid out as Lay lays a board with no move: the bridge in it keeps its
+            // board slot, but the cards about to be dealt beside it are not on the board.
+            var deck = new List<Card>();
+            for (int i = 0; i < 20; i++)
+                deck.Add(C(gs, (S)(i % 5 % 2 + 2 * ((3 - i / 5) % 2)), (i % 5 + 5 * (3 - i / 5)) % 13));
+            Assert.False(rm.DoesDeckContainPlayableMoves(deck));
+            deck[7] = bridge;
+            Assert.False(rm.DoesDeckContainPlayableMoves(deck));
             // Portal: needs its partner on the board; the card after the pair follows the card before it.
             var p1 = new PortalCard(b);
             p1.AddToBoard(b, new Point(3, 0), 0);

@@ -96,7 +96,8 @@ namespace CardGame
         }
         /// <summary>
         /// Checks only direct pairs with IsMoveAllowed. It builds no full chains, because the dealt
-        /// cards are not on the board and the chain search reads from the board.
+        /// cards are not on the board and the chain search reads from the board. For the same
+        /// reason a pair onto a bridge or twin is not counted, since CanBridge reads the board.
         /// </summary>
         private bool IsAnyMovesInDeck(Card[][] deck, Point startingSlot)
         {
@@ -135,7 +136,7 @@ namespace CardGame
 
                     testCard = deck[searchPoint.Y][searchPoint.X];
 
-                    if (IsMoveAllowed(checkCard, testCard))
+                    if (!IsBridgeAttempted(testCard) && IsMoveAllowed(checkCard, testCard))
                     {
                         return true;
                     }
