@@ -229,7 +229,8 @@ namespace CardGame
 
         internal void HideTutorialHelp()
         {
-            if (activeCard == null)
+            // A tutorial hint whose card has already been released still clears the tutorial flag.
+            if (activeCard == null && !tutorialHelp)
             {
                 return;
             }
