@@ -446,7 +446,8 @@ namespace CardGame
 
         private void ManualUpdate(GameTime gameTime)
         {
-            foreach (KeyValuePair<String, MMethod> entry in updateMethods)
+            // A copy is walked, so an update hook may remove itself.
+            foreach (KeyValuePair<String, MMethod> entry in new List<KeyValuePair<String, MMethod>>(updateMethods))
             {
                 entry.Value.Invoke(gameTime);
             }

@@ -231,12 +231,9 @@ namespace CardGame
 
                 lock (lockObject)
                 {
-                    // Loading is over, so the backdrop hooks go and the captured frame is
-                    // released. ManualDraw takes the same lock, so it never draws a disposed
-                    // texture.
-                    this.game1.RemoveDrawUpdateMethod("Tutorial");
-                    resolveTex.Dispose();
-
+                    // Loading is over; ManualUpdate then takes the backdrop hooks out and releases
+                    // the captured frame on the game thread, so no hook is removed while the game
+                    // runs them and no draw finds a disposed texture.
                     desiredBackButtonColor = 1f;
                     currentAButtonColor = 0f;
                     isBackEnabled = true;
@@ -541,6 +538,12 @@ namespace CardGame
             lock (lockObject)
             {
                 loadingScreen.Update(gameTime);
+
+                if (!isLoading)
+                {
+                    this.game1.RemoveDrawUpdateMethod("Tutorial");
+                    resolveTex.Dispose();
+                }
             }
         }
 
