@@ -69,6 +69,14 @@ namespace MelneNor {
     }
 
     /// <summary>
+    /// Turns a float's bit pattern into a key whose unsigned order is the float's order: a negative
+    /// float has all its bits flipped and any other has its sign bit set, so negatives come first.
+    /// </summary>
+    static int FloatRadixKey(int bits) {
+      return bits ^ (bits >> 31 | int.MinValue);
+    }
+
+    /// <summary>
     /// This method will radix sort an array of float values.
     /// </summary>
     unsafe public static float[] RadixSort(float[] array) {
@@ -78,8 +86,7 @@ namespace MelneNor {
       if (array.Length == 0) return array;
       
       // Two passes of 16-bit digits taken at shifts 0 and 16 read the float's raw bits through an
-      // int pointer. Each pattern is first turned into an unsigned-order key: a negative float has
-      // all its bits flipped and any other has its sign bit set, so negatives come first.
+      // int pointer, each pattern first turned into its FloatRadixKey.
       int indexCount = 2;
       int arraySize = 65536;
       int maxValue = 65535;
@@ -97,7 +104,7 @@ namespace MelneNor {
 
           for (int jj = 0; jj < array.Length; jj++) {
             // Each float's key is shifted and masked to a 16-bit bucket between 0 and 65535.
-            count[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++;
+            count[FloatRadixKey(pInt[jj]) >> ii & maxValue]++;
           }
 
           for (int jj = 1; jj < postCount.Length; jj++) {
@@ -109,7 +116,7 @@ namespace MelneNor {
           for (int jj = 0; jj < array.Length; jj++) {
             // Elements are placed in input order within a bucket, which keeps the pass stable and
             // lets the second pass build on the first.
-            tempArray[postCount[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++] = array[jj];
+            tempArray[postCount[FloatRadixKey(pInt[jj]) >> ii & maxValue]++] = array[jj];
           }
 
           tempArray.CopyTo(array, 0);
@@ -152,8 +159,7 @@ namespace MelneNor {
           Array.Clear(postCount, 0, postCount.Length);
 
           for (int jj = 0; jj < keys.Length; jj++) {
-            // The key is made as in the float overload, so negative keys come first.
-            count[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++;
+            count[FloatRadixKey(pInt[jj]) >> ii & maxValue]++;
           }
 
           for (int jj = 1; jj < postCount.Length; jj++) {
@@ -163,8 +169,8 @@ namespace MelneNor {
           for (int jj = 0; jj < keys.Length; jj++) {
             // The slot is read once and shared by key and value so each pair stays aligned after
             // the move.
-            int last = postCount[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue];
-            postCount[(pInt[jj] ^ (pInt[jj] >> 31 | int.MinValue)) >> ii & maxValue]++;
+            int last = postCount[FloatRadixKey(pInt[jj]) >> ii & maxValue];
+            postCount[FloatRadixKey(pInt[jj]) >> ii & maxValue]++;
             tempKeys[last] = keys[jj];
             tempValues[last] = values[jj];
           }
@@ -297,8 +303,9 @@ namespace MelneNor {
       int previousVal = array[0].Key;
 
       for (int ii = 0; ii < array.Length; ++ii) {
-        // The sign bit is flipped, as in the int overload, so negative keys come first.
-        int index1 = (array[ii].Key ^ int.MinValue) & maxValue;
+        // The high digit has its sign bit flipped, as in the int overload, so negative keys come
+        // first.
+        int index1 = (array[ii].Key) & maxValue;
         int index2 = ((array[ii].Key ^ int.MinValue) >> 16) & maxValue;
         if (index1 > maxIntValue) maxIntValue = index1;
         if (index2 > maxIntValue) maxIntValue = index2;
