@@ -333,7 +333,6 @@ namespace CardGame
             if (chain.Count < 2)
             {
                 CancelChain();
-                chain.Clear();
                 gameScreen.GetArrowManager.HideBeginArrow();
             }
             else
